@@ -1,0 +1,434 @@
+using System;
+
+namespace RiseOfAges.SimCore;
+
+public enum CyberUpgradeBranch
+{
+    Economy = 0,
+    Warfare = 1,
+    Influence = 2
+}
+
+/// <summary>
+/// The stored numbers identify each building kind, so existing values must not be renumbered.
+/// </summary>
+public enum BuildingKind
+{
+    TownHall = 0,
+    Hut = 1,
+    Storage = 2,
+    ForagerCamp = 3,
+    Field = 4,
+    Mill = 5,
+    Bakery = 6,
+    Market = 7,
+    Well = 8,
+    FirewatchPost = 9,
+    HealerHut = 10,
+    Road = 11,
+    Toolmaker = 12,
+    StonePit = 13,
+    BronzeSmelter = 14,
+    CopperMine = 15,
+    Barracks = 16,
+    Woodcutter = 17,
+    TinMine = 18,
+    ClayPit = 19,
+    PotteryWorkshop = 20,
+    IronMine = 21,
+    CoalMine = 22,
+    SteelForge = 23,
+    FlaxField = 24,
+    Weaver = 25,
+    Wall = 26,
+    WatchTower = 27,
+    HeroBase = 28,
+    PartsWorkshop = 29,
+    MachineFactory = 30,
+    ApplianceWorkshop = 31,
+    OilWell = 32,
+    Refinery = 33,
+    PowerPlant = 34,
+    ElectronicsFactory = 35,
+    SiliconMine = 36,
+    ChipFab = 37,
+    DataCenter = 38,
+    AiCore = 39,
+    Spaceport = 40
+}
+
+public enum ResourceId
+{
+    Water = 0,
+    Wheat = 1,
+    Flour = 2,
+    Bread = 3,
+    Meat = 4,
+    Berries = 5,
+    Wood = 6,
+    Stone = 7,
+    Tools = 8,
+    Copper = 9,
+    Bronze = 10,
+    Tin = 11,
+    BronzeTools = 12,
+    Clay = 13,
+    Pottery = 14,
+    Iron = 15,
+    Coal = 16,
+    Steel = 17,
+    SteelTools = 18,
+    Flax = 19,
+    Cloth = 20,
+    MachineParts = 21,
+    Machines = 22,
+    Appliances = 23,
+    Oil = 24,
+    Fuel = 25,
+    Plastics = 26,
+    Electricity = 27,
+    Electronics = 28,
+    Silicon = 29,
+    Chips = 30,
+    Data = 31,
+    AiCore = 32,
+    Spacecraft = 33,
+    /// <summary>
+    /// Count follows the last resource and equals the number of resources, which makes it usable as
+    /// an array length; adding a resource before it moves Count.
+    /// </summary>
+    Count
+}
+
+/// <summary>
+/// Immutable view of one hero. Only the first ten parameters are required; the optional ones
+/// default to id 1, not fallen, no station, no items and no abilities.
+/// </summary>
+public sealed class SimHeroSnapshot
+{
+    public SimHeroSnapshot(
+        Int2 position,
+        Int2 targetPosition,
+        int moveStartTick,
+        int moveDurationTicks,
+        int level,
+        int experience,
+        int health,
+        int attack,
+        int defense,
+        int recoveryUntilTick,
+        int id = 1,
+        bool isFallen = false,
+        int reviveCooldownUntilTick = 0,
+        string weaponItemId = "",
+        string armorItemId = "",
+        Int2 stationPosition = default,
+        bool hasStation = false,
+        string accessoryItemId = "",
+        int abilityPoints = 0,
+        string[]? learnedAbilityIds = null,
+        string activeAbilityId = "",
+        int activeAbilityCooldownUntilTick = 0)
+    {
+        Id = id;
+        Position = position;
+        TargetPosition = targetPosition;
+        MoveStartTick = moveStartTick;
+        MoveDurationTicks = moveDurationTicks;
+        Level = level;
+        Experience = experience;
+        Health = health;
+        Attack = attack;
+        Defense = defense;
+        RecoveryUntilTick = recoveryUntilTick;
+        IsFallen = isFallen;
+        ReviveCooldownUntilTick = reviveCooldownUntilTick;
+        // Item ids are normalised to empty strings, so an empty id means the slot holds nothing.
+        WeaponItemId = weaponItemId ?? string.Empty;
+        ArmorItemId = armorItemId ?? string.Empty;
+        // StationPosition defaults to the zero point, so it only has meaning when HasStation is
+        // true.
+        StationPosition = stationPosition;
+        HasStation = hasStation;
+        AccessoryItemId = accessoryItemId ?? string.Empty;
+        AbilityPoints = abilityPoints;
+        // A null list becomes a shared empty array; a list that was passed in is kept as given,
+        // not copied.
+        LearnedAbilityIds = learnedAbilityIds ?? Array.Empty<string>();
+        ActiveAbilityId = activeAbilityId ?? string.Empty;
+        ActiveAbilityCooldownUntilTick = activeAbilityCooldownUntilTick;
+    }
+
+    public int Id { get; }
+    public Int2 Position { get; }
+    public Int2 TargetPosition { get; }
+    public int MoveStartTick { get; }
+    public int MoveDurationTicks { get; }
+    public int Level { get; }
+    public int Experience { get; }
+    public int Health { get; }
+    public int Attack { get; }
+    public int Defense { get; }
+    public int RecoveryUntilTick { get; }
+    public bool IsFallen { get; }
+    public int ReviveCooldownUntilTick { get; }
+    public string WeaponItemId { get; }
+    public string ArmorItemId { get; }
+    public Int2 StationPosition { get; }
+    public bool HasStation { get; }
+    public string AccessoryItemId { get; }
+    public int AbilityPoints { get; }
+    public string[] LearnedAbilityIds { get; }
+    public string ActiveAbilityId { get; }
+    public int ActiveAbilityCooldownUntilTick { get; }
+}
+
+public enum HeroItemSlot
+{
+    Weapon = 0,
+    Armor = 1,
+    Accessory = 2
+}
+
+/// <summary>
+/// None is zero, so a default snapshot means no body is being controlled.
+/// </summary>
+public enum PossessionBodyKind
+{
+    None = 0,
+    Citizen = 1,
+    Hero = 2
+}
+
+public enum PossessionActionKind
+{
+    None = 0,
+    Moving = 1,
+    Carrying = 2,
+    Working = 3
+}
+
+/// <summary>
+/// Snapshot of the body under direct control, with its movement window and any carried resource.
+/// </summary>
+public sealed class SimPossessionSnapshot
+{
+    public SimPossessionSnapshot(
+        PossessionBodyKind bodyKind,
+        int bodyId,
+        Int2 position,
+        Int2 targetPosition,
+        int moveStartTick,
+        int moveDurationTicks,
+        PossessionActionKind actionKind,
+        ResourceId heldResource,
+        int heldAmount,
+        int sourceBuildingId,
+        int targetBuildingId)
+    {
+        BodyKind = bodyKind;
+        BodyId = bodyId;
+        Position = position;
+        TargetPosition = targetPosition;
+        MoveStartTick = moveStartTick;
+        MoveDurationTicks = moveDurationTicks;
+        ActionKind = actionKind;
+        HeldResource = heldResource;
+        HeldAmount = heldAmount;
+        SourceBuildingId = sourceBuildingId;
+        TargetBuildingId = targetBuildingId;
+    }
+
+    public PossessionBodyKind BodyKind { get; }
+    public int BodyId { get; }
+    public Int2 Position { get; }
+    public Int2 TargetPosition { get; }
+    public int MoveStartTick { get; }
+    public int MoveDurationTicks { get; }
+    public PossessionActionKind ActionKind { get; }
+    public ResourceId HeldResource { get; }
+    public int HeldAmount { get; }
+    public int SourceBuildingId { get; }
+    public int TargetBuildingId { get; }
+}
+
+/// <summary>
+/// Snapshot of an expedition; a null id, unit or ally node becomes an empty string.
+/// </summary>
+public sealed class SimExpeditionSnapshot
+{
+    public SimExpeditionSnapshot(
+        int id,
+        string nationId,
+        string unitId,
+        int count,
+        int startTick,
+        int returnTick,
+        int allyCount = 0,
+        string allyNodeId = "")
+    {
+        Id = id;
+        NationId = nationId ?? string.Empty;
+        UnitId = unitId ?? string.Empty;
+        Count = count;
+        StartTick = startTick;
+        ReturnTick = returnTick;
+        AllyCount = allyCount;
+        AllyNodeId = allyNodeId ?? string.Empty;
+    }
+
+    public int Id { get; }
+    public string NationId { get; }
+    public string UnitId { get; }
+    public int Count { get; }
+    public int StartTick { get; }
+    public int ReturnTick { get; }
+
+    // E3-S2: ally-aid defenders returning home alongside (0 when not a merged return).
+    public int AllyCount { get; }
+    /// <summary>
+    /// Empty when AllyCount is 0.
+    /// </summary>
+    public string AllyNodeId { get; }
+}
+
+/// <summary>
+/// Snapshot of a world-map nation. Null ids and names become empty strings.
+/// </summary>
+public sealed class SimWorldNodeSnapshot
+{
+    public SimWorldNodeSnapshot(
+        string id,
+        string displayName,
+        Int2 position,
+        int eraIndex,
+        int strength,
+        int relation,
+        WorldRelationStatus status,
+        ResourceId primaryExport,
+        ResourceId primaryImport,
+        int development)
+    {
+        Id = id ?? string.Empty;
+        DisplayName = displayName ?? string.Empty;
+        Position = position;
+        EraIndex = eraIndex;
+        Strength = strength;
+        Relation = relation;
+        Status = status;
+        PrimaryExport = primaryExport;
+        PrimaryImport = primaryImport;
+        Development = development;
+    }
+
+    public string Id { get; }
+    public string DisplayName { get; }
+    public Int2 Position { get; }
+    public int EraIndex { get; }
+    public int Strength { get; }
+    public int Relation { get; }
+    public WorldRelationStatus Status { get; }
+    public ResourceId PrimaryExport { get; }
+    public ResourceId PrimaryImport { get; }
+    public int Development { get; }
+}
+
+/// <summary>
+/// Directed link from FromNodeId to ToNodeId with a travel time in ticks; null node ids become
+/// empty strings.
+/// </summary>
+public sealed class SimWorldRouteSnapshot
+{
+    public SimWorldRouteSnapshot(int id, string fromNodeId, string toNodeId, int distanceTicks, bool built, int health, int traffic)
+    {
+        Id = id;
+        FromNodeId = fromNodeId ?? string.Empty;
+        ToNodeId = toNodeId ?? string.Empty;
+        DistanceTicks = distanceTicks;
+        Built = built;
+        Health = health;
+        Traffic = traffic;
+    }
+
+    public int Id { get; }
+    public string FromNodeId { get; }
+    public string ToNodeId { get; }
+    public int DistanceTicks { get; }
+    public bool Built { get; }
+    public int Health { get; }
+    public int Traffic { get; }
+}
+
+public enum WorldPoiKind
+{
+    Ruins = 0,
+    BanditCamp = 1,
+    NeutralTown = 2
+}
+
+/// <summary>
+/// Snapshot of a world point of interest. A null RewardItemId becomes empty, which means there is
+/// no item reward.
+/// </summary>
+public sealed class SimWorldPoiSnapshot
+{
+    public SimWorldPoiSnapshot(
+        string id,
+        string displayName,
+        WorldPoiKind kind,
+        Int2 position,
+        int difficulty,
+        ResourceId rewardResource,
+        int rewardAmount,
+        string rewardItemId,
+        bool discovered,
+        bool cleared)
+    {
+        Id = id ?? string.Empty;
+        DisplayName = displayName ?? string.Empty;
+        Kind = kind;
+        Position = position;
+        Difficulty = difficulty;
+        RewardResource = rewardResource;
+        RewardAmount = rewardAmount;
+        RewardItemId = rewardItemId ?? string.Empty;
+        Discovered = discovered;
+        Cleared = cleared;
+    }
+
+    public string Id { get; }
+    public string DisplayName { get; }
+    public WorldPoiKind Kind { get; }
+    public Int2 Position { get; }
+    public int Difficulty { get; }
+    public ResourceId RewardResource { get; }
+    public int RewardAmount { get; }
+    public string RewardItemId { get; }
+    public bool Discovered { get; }
+    public bool Cleared { get; }
+}
+
+public enum SimServiceKind
+{
+    Water = 0,
+    Firewatch = 1,
+    Healer = 2
+}
+
+public enum SimBattleEventKind
+{
+    Raid = 0,
+    Expedition = 1,
+    CaravanAmbush = 2,
+    HeroEncounter = 3
+}
+
+/// <summary>
+/// Draw is zero, so a default battle event reports a draw.
+/// </summary>
+public enum BattleWinner
+{
+    Draw = 0,
+    Attacker = 1,
+    Defender = 2
+}
