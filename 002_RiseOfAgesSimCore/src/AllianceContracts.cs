@@ -22,7 +22,8 @@ public enum SimAllianceRole
     None = 0,
     Leader = 1,
     Officer = 2,
-    Fighter = 3
+    Fighter = 3,
+    Member = Fighter
 }
 
 /// <summary>

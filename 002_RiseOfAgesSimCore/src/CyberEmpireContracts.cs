@@ -54,50 +54,9 @@ public enum BuildingKind
     ChipFab = 37,
     DataCenter = 38,
     AiCore = 39,
-    Spaceport = 40
-}
-
-public enum ResourceId
-{
-    Water = 0,
-    Wheat = 1,
-    Flour = 2,
-    Bread = 3,
-    Meat = 4,
-    Berries = 5,
-    Wood = 6,
-    Stone = 7,
-    Tools = 8,
-    Copper = 9,
-    Bronze = 10,
-    Tin = 11,
-    BronzeTools = 12,
-    Clay = 13,
-    Pottery = 14,
-    Iron = 15,
-    Coal = 16,
-    Steel = 17,
-    SteelTools = 18,
-    Flax = 19,
-    Cloth = 20,
-    MachineParts = 21,
-    Machines = 22,
-    Appliances = 23,
-    Oil = 24,
-    Fuel = 25,
-    Plastics = 26,
-    Electricity = 27,
-    Electronics = 28,
-    Silicon = 29,
-    Chips = 30,
-    Data = 31,
-    AiCore = 32,
-    Spacecraft = 33,
-    /// <summary>
-    /// Count follows the last resource and equals the number of resources, which makes it usable as
-    /// an array length; adding a resource before it moves Count.
-    /// </summary>
-    Count
+    Spaceport = 40,
+    Farm = 41,
+    Kitchen = 42
 }
 
 /// <summary>

@@ -104,13 +104,14 @@ namespace RiseOfAges.SimCore
     /// </summary>
     public readonly struct HomeLevelBalance
     {
-        public HomeLevelBalance(int level, int capacity, HomeNeedSet needs, int[] upgradeCost, int degradeGraceTicks)
+        public HomeLevelBalance(int level, int capacity, HomeNeedSet needs, int[] upgradeCost, int degradeGraceTicks = 0, int burningDurationTicks = 0)
         {
             Level = level;
             Capacity = capacity;
             Needs = needs;
             UpgradeCost = upgradeCost;
             DegradeGraceTicks = degradeGraceTicks;
+            BurningDurationTicks = burningDurationTicks;
         }
 
         public int Level { get; }
@@ -118,6 +119,7 @@ namespace RiseOfAges.SimCore
         public HomeNeedSet Needs { get; }
         public int[] UpgradeCost { get; }
         public int DegradeGraceTicks { get; }
+        public int BurningDurationTicks { get; }
     }
 
     public readonly struct ResourceStorageCapacity

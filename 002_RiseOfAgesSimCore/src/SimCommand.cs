@@ -4,7 +4,7 @@ namespace RiseOfAges.SimCore;
 
 public readonly struct SimCommand
 {
-    private SimCommand(SimCommandKind kind, int targetTick, BuildingKind buildingKind, Int2 position, Int2 endPosition, int level, int buildingId, Fix taxRate, string unitId, int count, string nationId, ResourceId resource, TradeDirection tradeDirection, int routeId, int caravanCount)
+    internal SimCommand(SimCommandKind kind, int targetTick, BuildingKind buildingKind, Int2 position, Int2 endPosition, int level, int buildingId, Fix taxRate, string unitId, int count, string nationId, ResourceId resource, TradeDirection tradeDirection, int routeId, int caravanCount)
     {
         // Every factory funnels through here, so a negative target tick is rejected for all
         // command kinds. Zero is the default that every factory passes when no tick is given.

@@ -205,7 +205,7 @@ namespace RiseOfAges.SimCore
             int baseAiCoreCost,
             int costGrowthPercent,
             int effectPerLevel,
-            string prerequisiteId)
+            string prerequisiteId = "")
         {
             Id = string.IsNullOrWhiteSpace(id) ? "cyber_upgrade" : id;
             DisplayName = string.IsNullOrWhiteSpace(displayName) ? Id : displayName;

@@ -284,6 +284,24 @@ public sealed class SimHero
 
 public readonly struct HeroItemDefinition
 {
+    /// <summary>
+    /// Bonuses are floored at 0 and the level requirement at 1, like the ability definitions; a
+    /// blank rarity reads as "common".
+    /// </summary>
+    public HeroItemDefinition(string id, HeroItemSlot slot, int attackBonus, int defenseBonus, int healthBonus, int levelRequirement, string rarity, Fix cost)
+    {
+        if (string.IsNullOrWhiteSpace(id))
+            throw new ArgumentException("Hero item id is required.", nameof(id));
+        Id = id;
+        Slot = slot;
+        AttackBonus = Math.Max(0, attackBonus);
+        DefenseBonus = Math.Max(0, defenseBonus);
+        HealthBonus = Math.Max(0, healthBonus);
+        LevelRequirement = Math.Max(1, levelRequirement);
+        Rarity = string.IsNullOrWhiteSpace(rarity) ? "common" : rarity;
+        Cost = cost;
+    }
+
     public string Id { get; }
 
     public HeroItemSlot Slot { get; }
@@ -307,7 +325,7 @@ public readonly struct HeroRecipeDefinition
     /// Inputs are indexed by resource and copied with negative amounts raised to zero. The caller's
     /// array is therefore not shared.
     /// </summary>
-    public HeroRecipeDefinition(string itemId, int[] inputs, int durationTicks, int requiredBuildingLevel, int requiredEra, string requiredTechId)
+    public HeroRecipeDefinition(string itemId, int[] inputs, int durationTicks, int requiredBuildingLevel, int requiredEra, string requiredTechId = "")
     {
         if (string.IsNullOrWhiteSpace(itemId))
             throw new ArgumentException("Hero recipe item id is required.", nameof(itemId));

@@ -6,5 +6,7 @@ namespace RiseOfAges.SimCore;
 public enum SimTradeCaravanStage
 {
     ToCity = 0,
-    ToNation = 1
+    ToNation = 1,
+    ReturningPayment = 2,
+    ReturningGoods = 3
 }

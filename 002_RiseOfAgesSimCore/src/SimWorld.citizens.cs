@@ -23,6 +23,7 @@ public enum SimCitizenCohort
 public enum SimBuildingStatus
 {
     Working = 0,
+    Ok = Working,
     Understaffed = 1,
     NoWorkers = 2,
     NoInput = 3,

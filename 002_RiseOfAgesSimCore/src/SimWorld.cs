@@ -10,7 +10,7 @@ public sealed partial class SimWorld
     /// and the town hall must exist before the hero, starting stock and courtiers, which all attach
     /// to it.
     /// </summary>
-    public static SimWorld CreateStoneAgeSeed(EraOneBalance balance, ulong seed, EraOneBalance[] eraCatalog)
+    public static SimWorld CreateStoneAgeSeed(EraOneBalance balance, ulong seed, EraOneBalance[]? eraCatalog = null)
     {
         var world = new SimWorld(balance, seed, eraCatalog);
         world.GenerateTradeArtery();
