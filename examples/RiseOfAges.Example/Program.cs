@@ -59,3 +59,27 @@ Console.WriteLine($"second declaration allowed: {allowed} {reason}");
 // Battle: the deterministic sample battle of the fallback catalog.
 var battle = BattleDeterminismChecks.ResolveSampleBattle(units, BattleDeterminismChecks.BattleReplaySeed);
 Console.WriteLine($"battle: {battle.Winner} in {battle.Stages.Length} stages, hash {battle.Hash:X8}, replay hash {BattleDeterminismChecks.RunSampleBattleReplay(units):X8}");
+
+// Simulation: a seeded stone-age world with the stone-age command script (roads, a hut, a well,
+// storage, forager, woodcutter, market), advanced 600 ticks.
+var world = SimWorld.CreateStoneAgeSeed(EraOneBalance.CreateFallback(), SimDeterminismChecks.StoneAgeReplaySeed);
+SimDeterminismChecks.EnqueueStoneAgeCommandScript(world);
+world.AdvanceTicks(600);
+Console.WriteLine($"world: {world.BuildSummary()}");
+Console.WriteLine($"commands applied {world.AppliedCommandCount}, rejected {world.RejectedCommandCount}; buildings {world.Buildings.Count}, road tiles {world.RoadTiles.Count}, hut at (5,-5) again: {world.GetBuildingPlacementFailure(BuildingKind.Hut, new Int2(5, -5))}");
+
+// Snapshot: captured, encoded, decoded and restored into a second world with the same hash.
+var bytes = SimWorldSnapshotCodec.Serialize(world.CaptureSnapshot());
+var copy = SimWorld.CreateStoneAgeSeed(EraOneBalance.CreateFallback(), 1);
+copy.Restore(SimWorldSnapshotCodec.Deserialize(bytes));
+Console.WriteLine($"snapshot: {bytes.Length} bytes, hash {world.ComputeHash():X8}, restored hash {copy.ComputeHash():X8}");
+
+// Balance data: the client's era catalog and the production graph of each era (run from the
+// repository root, as the README says).
+var balanceRoot = Path.Combine("003_RiseOfAgesUnity", "Assets", "RiseOfAges", "Balance");
+var catalog = BalanceCsvLoader.LoadEraCatalog(balanceRoot);
+foreach (var era in catalog)
+{
+    var graph = ProductionGraphValidator.Validate(BalanceCsvLoader.LoadProductionGraph(era.EraIndex, balanceRoot));
+    Console.WriteLine($"era {era.EraIndex}: production graph valid {graph.IsValid}, errors {graph.Errors.Length}, warnings {graph.Warnings.Length}");
+}
