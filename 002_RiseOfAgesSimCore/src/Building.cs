@@ -45,6 +45,49 @@ public enum ResourceId
     Data,
     AiCore,
     Spacecraft,
+    // Resources the client lists that no recipe makes yet; they hold inventory slots like the rest.
+    Fish,
+    Honey,
+    Furs,
+    Leather,
+    Rope,
+    Bricks,
+    Pitch,
+    Gold,
+    Salt,
+    Concrete,
+    Glass,
+    Gasoline,
+    Chemicals,
+    Aluminium,
+    Components,
+    Wire,
+    Weapons,
+    Ore,
+    Coke,
+    BuildPlan,
+    FoodAle,
+    Bandages,
+    // Client names of the resources above (README, "Client names in SimCore"). They come last,
+    // so no member after them is numbered from an alias.
+    AiCores = AiCore,
+    Clothing = Cloth,
+    CookingFuel = Wood,
+    DataPackets = Data,
+    ElectricPower = Electricity,
+    Food = Bread,
+    FoodBread = Bread,
+    Grain = Wheat,
+    Instruments = Appliances,
+    Linen = Cloth,
+    Machinery = Machines,
+    MechanicalParts = MachineParts,
+    Planks = Wood,
+    Plastic = Plastics,
+    PlasticGoods = Plastics,
+    SpaceModule = Spacecraft,
+    SpaceModules = Spacecraft,
+    StoneGoods = Stone,
 }
 
 public static class ResourceIds
@@ -52,7 +95,7 @@ public static class ResourceIds
     /// <summary>
     /// Number of simulated resource ids.
     /// </summary>
-    public static int Count => 34;
+    public static int Count => 56;
 
     /// <summary>
     /// Size of the era-one legacy inventory layout.
@@ -123,6 +166,28 @@ public static class ResourceIds
             ResourceId.Data => "data",
             ResourceId.AiCore => "ai_core",
             ResourceId.Spacecraft => "spacecraft",
+            ResourceId.Fish => "fish",
+            ResourceId.Honey => "honey",
+            ResourceId.Furs => "furs",
+            ResourceId.Leather => "leather",
+            ResourceId.Rope => "rope",
+            ResourceId.Bricks => "bricks",
+            ResourceId.Pitch => "pitch",
+            ResourceId.Gold => "gold",
+            ResourceId.Salt => "salt",
+            ResourceId.Concrete => "concrete",
+            ResourceId.Glass => "glass",
+            ResourceId.Gasoline => "gasoline",
+            ResourceId.Chemicals => "chemicals",
+            ResourceId.Aluminium => "aluminium",
+            ResourceId.Components => "components",
+            ResourceId.Wire => "wire",
+            ResourceId.Weapons => "weapons",
+            ResourceId.Ore => "ore",
+            ResourceId.Coke => "coke",
+            ResourceId.BuildPlan => "build_plan",
+            ResourceId.FoodAle => "food_ale",
+            ResourceId.Bandages => "bandages",
             _ => throw new ArgumentOutOfRangeException(nameof(resource), resource, "Resource id has no CSV mapping."),
         };
     }
@@ -170,6 +235,28 @@ public static class ResourceIds
             case "data": resource = ResourceId.Data; return true;
             case "ai_core": resource = ResourceId.AiCore; return true;
             case "spacecraft": resource = ResourceId.Spacecraft; return true;
+            case "fish": resource = ResourceId.Fish; return true;
+            case "honey": resource = ResourceId.Honey; return true;
+            case "furs": resource = ResourceId.Furs; return true;
+            case "leather": resource = ResourceId.Leather; return true;
+            case "rope": resource = ResourceId.Rope; return true;
+            case "bricks": resource = ResourceId.Bricks; return true;
+            case "pitch": resource = ResourceId.Pitch; return true;
+            case "gold": resource = ResourceId.Gold; return true;
+            case "salt": resource = ResourceId.Salt; return true;
+            case "concrete": resource = ResourceId.Concrete; return true;
+            case "glass": resource = ResourceId.Glass; return true;
+            case "gasoline": resource = ResourceId.Gasoline; return true;
+            case "chemicals": resource = ResourceId.Chemicals; return true;
+            case "aluminium": resource = ResourceId.Aluminium; return true;
+            case "components": resource = ResourceId.Components; return true;
+            case "wire": resource = ResourceId.Wire; return true;
+            case "weapons": resource = ResourceId.Weapons; return true;
+            case "ore": resource = ResourceId.Ore; return true;
+            case "coke": resource = ResourceId.Coke; return true;
+            case "build_plan": resource = ResourceId.BuildPlan; return true;
+            case "food_ale": resource = ResourceId.FoodAle; return true;
+            case "bandages": resource = ResourceId.Bandages; return true;
             // On failure the out value is Water, so callers must check the return value before
             // using it.
             default: resource = ResourceId.Water; return false;

@@ -10,7 +10,10 @@ public enum SimEarthEventKind
     Vote = 2,
     Tax = 3,
     Sanction = 4,
-    TerritoryWar = 5
+    TerritoryWar = 5,
+    Territory = Land,
+    Embargo = Sanction,
+    War = TerritoryWar
 }
 
 public enum SimEarthProposalKind
@@ -21,7 +24,11 @@ public enum SimEarthProposalKind
     LiftEmbargo = 3,
     CountryTax = 4,
     Subsidy = 5,
-    Impeachment = 6
+    Impeachment = 6,
+    War = DeclareWar,
+    Peace = MakePeace,
+    NegotiatePeace = MakePeace,
+    Impeach = Impeachment
 }
 
 public enum SimEarthWarStatus

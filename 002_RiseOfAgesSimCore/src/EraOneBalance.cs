@@ -13,10 +13,10 @@ namespace RiseOfAges.SimCore
         private const int TicksPerMinute = 60;
         /// <summary>
         /// Size of every per-building array. Each BuildingKind value is used directly as an index,
-        /// so a new kind with a value of 41 or more throws IndexOutOfRangeException in every getter
-        /// and setter.
+        /// so the size follows the highest value: kinds that no era configures stay locked instead
+        /// of throwing IndexOutOfRangeException in the getters and setters.
         /// </summary>
-        private const int BuildingKindCount = 41;
+        private static readonly int BuildingKindCount = (int)Enum.GetValues<BuildingKind>().Max() + 1;
         /// <summary>
         /// Length of the home-level table. Index 0 is a placeholder and SetHomeLevel accepts only 1
         /// through 8, so at most eight real levels exist.

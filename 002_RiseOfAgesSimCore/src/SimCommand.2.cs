@@ -89,7 +89,8 @@ public enum TradeDirection
 public enum SimAidMissionKind
 {
     AllyDefendsPlayer = 0,
-    PlayerDefendsNeighbor = 1
+    PlayerDefendsNeighbor = 1,
+    Food = AllyDefendsPlayer
 }
 
 public enum SimAidMissionStage
@@ -97,5 +98,6 @@ public enum SimAidMissionStage
     TravelingOut = 0,
     ReadyForBattle = 1,
     Returning = 2,
-    Complete = 3
+    Complete = 3,
+    AtNeighbor = ReadyForBattle
 }

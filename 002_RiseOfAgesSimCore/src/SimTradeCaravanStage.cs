@@ -7,6 +7,9 @@ public enum SimTradeCaravanStage
 {
     ToCity = 0,
     ToNation = 1,
-    ReturningPayment = 2,
-    ReturningGoods = 3
+    // Both return legs run from the artery back to town; Direction tells them apart.
+    ReturningPayment = ToCity,
+    ReturningGoods = ToCity,
+    Departing = ToNation,
+    ArteryToTown = ToCity
 }

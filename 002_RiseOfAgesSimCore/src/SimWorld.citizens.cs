@@ -29,7 +29,23 @@ public enum SimBuildingStatus
     NoInput = 3,
     OutputFull = 4,
     NoRoad = 5,
-    NoWater = 6
+    NoWater = 6,
+    // Client names of the statuses above (README, "Client names in SimCore").
+    Active = Working,
+    Operational = Working,
+    Running = Working,
+    Slowed = Understaffed,
+    UnderstaffedSlow = Understaffed,
+    NeedsStaff = NoWorkers,
+    NoWorker = NoWorkers,
+    WaitingWorkers = NoWorkers,
+    InputMissing = NoInput,
+    StockMissing = NoInput,
+    WaitingInput = NoInput,
+    WaitingStorage = OutputFull,
+    RoadMissing = NoRoad,
+    WaitingRoad = NoRoad,
+    WaterMissing = NoWater
 }
 
 public enum ProductionTier

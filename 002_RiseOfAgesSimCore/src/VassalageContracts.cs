@@ -18,5 +18,7 @@ public enum SimVassalageStatus
     Free = 0,
     Vassal = 1,
     Suzerain = 2,
-    CapitalMigrating = 3
+    CapitalMigrating = 3,
+    InSubjugation = Vassal,
+    Relocating = CapitalMigrating
 }

@@ -9,7 +9,10 @@ public enum WorldHeroMissionStage
     Exploring = 1,
     Returning = 2,
     Complete = 3,
-    Recalled = 4
+    Recalled = 4,
+    TravelingToTarget = TravelingOut,
+    Scouting = Exploring,
+    Completed = Complete
 }
 
 /// <summary>

@@ -5,7 +5,10 @@ public enum WorldRelationStatus
     Neutral = 0,
     Allied = 1,
     Embargo = 2,
-    War = 3
+    War = 3,
+    Alliance = Allied,
+    Ally = Allied,
+    Hostile = War
 }
 
 /// <summary>
@@ -17,5 +20,11 @@ public enum WorldDiplomacyAction
     FormAlliance = 2,
     Embargo = 3,
     DeclareWar = 4,
-    MakePeace = 5
+    MakePeace = 5,
+    Improve = ImproveRelations,
+    ImproveRelation = ImproveRelations,
+    Alliance = FormAlliance,
+    SignAlliance = FormAlliance,
+    War = DeclareWar,
+    Peace = MakePeace
 }

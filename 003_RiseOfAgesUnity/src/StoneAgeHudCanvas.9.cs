@@ -197,7 +197,8 @@ namespace RiseOfAges.Unity
             Industry,
             Civic,
             Logistics,
-            Military
+            Military,
+            Houses = Housing
         }
 
         private enum PlacementMode

@@ -108,6 +108,12 @@ namespace RiseOfAges.Unity
         FallenTree,
         DecorHay,
         DecorCart,
-        DecorLamp
+        DecorLamp,
+        DecorCampfire,
+        Frame,
+        // Other names of the slots above; they come last so no slot is numbered from an alias.
+        WorkerPawn = Worker,
+        Grass = GrassDetailA,
+        Stone = Rock
     }
 }
