@@ -81,7 +81,7 @@ namespace RiseOfAges.Unity
             CreateTradeArteryRoadsideProps(tradeArteryRoot, world, prefabCatalog);
 
             Int2 connectionTile = default;
-            if (world.TryGetTradeArteryConnectionTile(ref connectionTile))
+            if (world.TryGetTradeArteryConnectionTile(out connectionTile))
             {
                 Cube(
                     "TradeArteryConnectionMarker",

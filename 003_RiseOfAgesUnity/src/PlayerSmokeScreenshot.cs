@@ -1452,7 +1452,7 @@ namespace RiseOfAges.Unity
 
                 case "sprint17_expedition":
                     PrepareSprint17MilitaryWorld(bootstrap, world);
-                    QueueAndApply(bootstrap, world, SimCommand.LaunchExpedition("forest_clans", "clubman"));
+                    QueueAndApply(bootstrap, world, SimCommand.LaunchExpedition("forest_clans", "clubman", 1));
                     hud = GetHud(bootstrap);
                     SelectFirstBuilding(hud, world, BuildingKind.Barracks, BuildingKind.TownHall);
                     hud.ShowSmokeMessage($"Sprint17 expedition launched. Active expeditions {world.Expeditions.Count}.");
@@ -1539,7 +1539,7 @@ namespace RiseOfAges.Unity
                     // A barracks is ensured before training, so the train command has a building
                     // to act on.
                     EnsureBarracksNow(bootstrap, world);
-                    QueueAndApply(bootstrap, world, SimCommand.TrainUnit("clubman"));
+                    QueueAndApply(bootstrap, world, SimCommand.TrainUnit("clubman", 1));
                     hud = GetHud(bootstrap);
                     SelectFirstBuilding(hud, world, BuildingKind.Barracks, BuildingKind.TownHall);
                     hud.ShowSmokeMessage($"Sprint 18: тренировка началась. Рекрутов доступно {world.GetAvailableRecruitCount()}, задач обучения {world.UnitTrainingJobs.Count}, гарнизон {world.GarrisonTotal}.");

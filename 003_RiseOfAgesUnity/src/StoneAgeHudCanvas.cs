@@ -492,7 +492,7 @@ namespace RiseOfAges.Unity
             }
         }
 
-        public void ForceTutorialStepForSmokeProof(string id, bool stuck)
+        public void ForceTutorialStepForSmokeProof(string id, bool showImmediateHint)
         {
             if (_tutorial == null || _tutorial.steps == null)
             {
@@ -509,10 +509,10 @@ namespace RiseOfAges.Unity
                     // tick 1000 the start becomes 1000 - 300 - 1 = 699, so 301 ticks have elapsed.
                     // Mathf.Max keeps the offset at least 2 ticks when the threshold is zero or
                     // negative.
-                    _tutorialStepStartTick = stuck
+                    _tutorialStepStartTick = showImmediateHint
                         ? currentTick - Mathf.Max(1, _tutorial.steps[index].stuckAfterTicks) - 1
                         : currentTick;
-                    _tutorialStuck = stuck;
+                    _tutorialStuck = showImmediateHint;
                     // Reset so the tutorial build highlights are recomputed for the forced step.
                     _lastTutorialBuildRefreshIndex = -1;
                     if (_bootstrap != null && _bootstrap.World != null)
