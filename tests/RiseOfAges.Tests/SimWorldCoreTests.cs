@@ -48,9 +48,9 @@ public class SimWorldCoreTests
         world.AdvanceTicks(1);
         var roadsBefore = world.RoadTiles.Count;
 
-        Assert.Equal("Blocked: overlaps Hut #2.", world.GetBuildingPlacementFailure(BuildingKind.Well, new Int2(5, -5)));
+        Assert.Equal($"Blocked: overlaps {BuildingKind.Hut} #2.", world.GetBuildingPlacementFailure(BuildingKind.Well, new Int2(5, -5)));
         Assert.Equal("Blocked: footprint crosses road at (2,-6).", world.GetBuildingPlacementFailure(BuildingKind.Hut, new Int2(3, -5)));
-        Assert.Equal("Blocked: leave 1 tile gap from Hut #2.", world.GetBuildingPlacementFailure(BuildingKind.Well, new Int2(6, -5)));
+        Assert.Equal($"Blocked: leave 1 tile gap from {BuildingKind.Hut} #2.", world.GetBuildingPlacementFailure(BuildingKind.Well, new Int2(6, -5)));
         Assert.Equal("Blocked: footprint crosses road at (28,10).", world.GetBuildingPlacementFailure(BuildingKind.Well, new Int2(28, 10)));
         Assert.Equal("Roads use the road tool.", world.GetBuildingPlacementFailure(BuildingKind.Road, new Int2(9, 9)));
         world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.Well, new Int2(5, -5)));
