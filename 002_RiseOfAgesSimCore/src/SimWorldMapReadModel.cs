@@ -1,21 +1,25 @@
 namespace RiseOfAges.SimCore;
 
 /// <summary>
-/// What the world map panel shows. Hero missions are handed out as their immutable records, as
-/// the panel only counts them. Null arrays become empty ones so readers can loop without checks.
+/// What the world map panel shows: nodes, routes, the sites a hero can be sent to (the panel's
+/// DrawWorldPoi cards) and hero missions, handed out as their immutable records as the panel only
+/// counts them. Null arrays become empty ones so readers can loop without checks.
 /// </summary>
 public sealed class SimWorldMapReadModel
 {
-    public SimWorldMapReadModel(SimWorldNodeReadModel[] nodes, SimWorldRouteReadModel[] routes, SimWorldHeroMissionSnapshot[] heroMissions)
+    public SimWorldMapReadModel(SimWorldNodeReadModel[] nodes, SimWorldRouteReadModel[] routes, SimWorldPoiReadModel[] pois, SimWorldHeroMissionSnapshot[] heroMissions)
     {
         Nodes = nodes ?? Array.Empty<SimWorldNodeReadModel>();
         Routes = routes ?? Array.Empty<SimWorldRouteReadModel>();
+        Pois = pois ?? Array.Empty<SimWorldPoiReadModel>();
         HeroMissions = heroMissions ?? Array.Empty<SimWorldHeroMissionSnapshot>();
     }
 
     public SimWorldNodeReadModel[] Nodes { get; }
 
     public SimWorldRouteReadModel[] Routes { get; }
+
+    public SimWorldPoiReadModel[] Pois { get; }
 
     public SimWorldHeroMissionSnapshot[] HeroMissions { get; }
 }
