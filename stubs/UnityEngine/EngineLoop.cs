@@ -111,6 +111,19 @@ namespace UnityEngine
         public static bool QuitRequested { get; private set; }
         public static int ExitCode { get; private set; }
 
+        /// <summary>
+        /// Loads "the scene": one root object carrying the given components, which all exist before the
+        /// first Awake; then each gets Awake and OnEnable in the order given.
+        /// </summary>
+        public static GameObject LoadScene(string rootName, params Type[] components)
+        {
+            var root = new GameObject(rootName);
+            root.SetActive(false);
+            foreach (Type type in components) root.AddComponent(type);
+            root.SetActive(true);
+            return root;
+        }
+
         /// <summary>Calls the static [RuntimeInitializeOnLoadMethod] methods of the assembly, private ones included.</summary>
         public static void RunInitializeMethods(Assembly assembly)
         {

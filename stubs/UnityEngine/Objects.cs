@@ -203,7 +203,12 @@ namespace UnityEngine
                 return (T)(Component)replacement;
             }
 
-            var component = (T)Activator.CreateInstance(typeof(T), true);
+            return (T)AddComponent(typeof(T));
+        }
+
+        internal Component AddComponent(Type type)
+        {
+            var component = (Component)Activator.CreateInstance(type, true);
             Attach(component);
             return component;
         }
