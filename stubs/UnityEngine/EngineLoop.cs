@@ -162,7 +162,7 @@ namespace UnityEngine
             FlushDestroyed();
         }
 
-        /// <summary>Destroys every object and starts time, input, quit state and Random afresh.</summary>
+        /// <summary>Destroys every object and starts time, input, screen size, quit state and Random afresh.</summary>
         public static void Reset()
         {
             foreach (GameObject go in Objects.ToArray())
@@ -179,6 +179,7 @@ namespace UnityEngine
             ExitCode = 0;
             Time.Reset();
             Input.Reset();
+            Screen.SetResolution(Screen.DefaultWidth, Screen.DefaultHeight, false);
             Random.Seed(0);
         }
 
@@ -211,7 +212,14 @@ namespace UnityEngine
                 {
                     if (label.enabled && label.text != null && label.text.Contains(labelPart, StringComparison.Ordinal))
                     {
-                        button.onClick.Invoke();
+                        try
+                        {
+                            button.onClick.Invoke();
+                        }
+                        catch (Exception e)
+                        {
+                            Debug.LogError($"Click on {go.name} failed: {e}");
+                        }
                         return true;
                     }
                 }

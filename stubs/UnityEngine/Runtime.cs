@@ -158,8 +158,10 @@ namespace UnityEngine
     /// <summary>The player window: 1920×1080 until the host or the client calls SetResolution.</summary>
     public static class Screen
     {
-        public static int width { get; private set; } = 1920;
-        public static int height { get; private set; } = 1080;
+        internal const int DefaultWidth = 1920, DefaultHeight = 1080;
+
+        public static int width { get; private set; } = DefaultWidth;
+        public static int height { get; private set; } = DefaultHeight;
         public static bool fullScreen { get; set; }
         public static FullScreenMode fullScreenMode { get; set; }
         public static int sleepTimeout { get; set; }
@@ -217,7 +219,7 @@ namespace UnityEngine
 
     /// <summary>
     /// JSON of the fields the engine serializes: public ones and [SerializeField] private ones, never
-    /// properties or [NonSerialized] fields.
+    /// properties, readonly or [NonSerialized] fields.
     /// </summary>
     public static class JsonUtility
     {
@@ -238,7 +240,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (field.IsDefined(typeof(NonSerializedAttribute)) || (!field.IsPublic && !field.IsDefined(typeof(SerializeField)))) continue;
+                    if (field.IsInitOnly || field.IsDefined(typeof(NonSerializedAttribute)) || (!field.IsPublic && !field.IsDefined(typeof(SerializeField)))) continue;
                     JsonPropertyInfo property = info.CreateJsonPropertyInfo(field.FieldType, field.Name);
                     property.Get = field.GetValue;
                     property.Set = field.SetValue;
