@@ -91,12 +91,24 @@ public sealed partial class SimWorld
         }
     }
 
+    /// <summary>
+    /// Every standing hut at its level's capacity plus the town hall's courtier seats: the advisor
+    /// compares it with all citizens, and courtiers are citizens too.
+    /// </summary>
     public int HousingCapacity
     {
         get
         {
-            // PENDING(issue 6)
-            return 0;
+            var capacity = TownHallCourtierCapacity;
+            for (var index = 0; index < _buildings.Count; index++)
+            {
+                if (IsStandingHome(_buildings[index]))
+                {
+                    capacity = checked(capacity + GetHomeCapacity(_buildings[index]));
+                }
+            }
+
+            return capacity;
         }
     }
 
@@ -125,10 +137,63 @@ public sealed partial class SimWorld
         }
     }
 
+    /// <summary>
+    /// Says honestly why a hut is not filling or growing, in the order the player has to fix it:
+    /// road, base fill, settlers from the artery, the needs of its level, then those of the next.
+    /// Empty for other kinds and for a full hut at the top level.
+    /// </summary>
     public string GetHomeCapacityWaitText(int buildingId)
     {
-        // PENDING(issue 6)
-        return string.Empty;
+        var home = FindByIdOrNull(buildingId);
+        if (home == null || home.Kind != BuildingKind.Hut)
+        {
+            return string.Empty;
+        }
+
+        if (home.IsRuined || home.IsBurning)
+        {
+            return home.IsRuined ? "Дом разрушен: жильцы ушли." : "Дом горит: заселение остановлено.";
+        }
+
+        if (!IsBuildingRoadConnected(home))
+        {
+            return "Нет дороги: переселенцы не дойдут до дома.";
+        }
+
+        var residents = CountCitizensInHome(home.Id);
+        var capacity = GetHomeCapacity(home);
+        var foodTypes = CountStoredFoodTypes();
+        var missing = GetMissingHomeNeeds(home, _balance.GetHomeLevel(home.Level).Needs, foodTypes);
+        if (residents < GetHomeBaseCapacity(home))
+        {
+            var interval = Math.Max(1, _balance.BaseFillIntervalTicks);
+            return $"Заселение {residents}/{capacity}: следующий житель через {interval - (Tick % interval)} тик.";
+        }
+
+        if (residents < capacity && missing.Length == 0)
+        {
+            return _balance.IsImmigrationBlockedByTradeArtery(IsTradeArteryConnected())
+                ? $"Заселение {residents}/{capacity}: город не подключён к тракту, переселенцы идут мимо."
+                : $"Заселение {residents}/{capacity}: ждём переселенцев с тракта.";
+        }
+
+        if (residents < capacity)
+        {
+            var text = $"Дом ждёт: для {capacity} мест нужны {missing}.";
+            return home.Level > 1
+                ? text + $" Без них через {Math.Max(0, GetHomeDegradeGraceTicks(home) - home.NeedsFailedTicks)} тик. дом опустится до ур.{home.Level - 1}."
+                : text;
+        }
+
+        if (home.Level >= _balance.MaxHomeLevel)
+        {
+            return string.Empty;
+        }
+
+        var nextMissing = GetMissingHomeNeeds(home, _balance.GetHomeLevel(home.Level + 1).Needs, foodTypes);
+        return nextMissing.Length > 0 || missing.Length > 0
+            ? $"Для роста до ур.{home.Level + 1} нужны: {(nextMissing.Length > 0 ? nextMissing : missing)}."
+            : $"Дом растёт: ур.{home.Level + 1} через {Math.Max(0, _balance.HomeUpgradeStableTicks - home.NeedsSatisfiedTicks)} тик.";
     }
 
     /// <summary>
@@ -145,41 +210,829 @@ public sealed partial class SimWorld
         return _balance.GetHomeLevel(building.Level + 1).Capacity - _balance.GetHomeLevel(building.Level).Capacity;
     }
 
+    /// <summary>
+    /// Recruits are working-age citizens with no job who do not live at court: courtiers are never
+    /// drafted, and a recruit leaves the population when training starts.
+    /// </summary>
     public int GetAvailableRecruitCount()
     {
-        // PENDING(issue 6)
-        return 0;
+        var townHallId = FindOptional(BuildingKind.TownHall)?.Id ?? 0;
+        var count = 0;
+        for (var index = 0; index < _citizens.Count; index++)
+        {
+            if (IsAvailableRecruit(_citizens[index], townHallId))
+            {
+                count++;
+            }
+        }
+
+        return count;
     }
 
+    /// <summary>
+    /// Runs after production, so goods made this tick can feed the town. Homes are judged first so
+    /// the citizens see this tick's home levels; money moves once a minute, and births, local
+    /// settlers and artery immigrants come on their own balance intervals.
+    /// </summary>
     private void TickCitizens()
     {
-        // PENDING(issue 6)
+        FillCourtierSeats();
+        var foodTypes = CountStoredFoodTypes();
+        for (var index = 0; index < _buildings.Count; index++)
+        {
+            if (IsStandingHome(_buildings[index]))
+            {
+                TickHome(_buildings[index], foodTypes);
+            }
+        }
+
+        TickCitizenLives();
+        if (_balance.ToolsIntervalTicks > 0 && Tick % _balance.ToolsIntervalTicks == 0)
+        {
+            ConsumeHomeGoods();
+        }
+
+        if (Tick % TicksPerMinute == 0)
+        {
+            FeedCitizens();
+            PayWagesTaxesAndRent();
+            EndEconomyMinute();
+        }
+
+        if (_balance.BirthCheckIntervalTicks > 0 && Tick % _balance.BirthCheckIntervalTicks == 0)
+        {
+            TryBirths();
+        }
+
+        if (_balance.BaseFillIntervalTicks > 0 && Tick % _balance.BaseFillIntervalTicks == 0)
+        {
+            FillHomesToBaseCapacity();
+        }
+
+        TryImmigration();
     }
 
+    /// <summary>
+    /// The rate is a share of income, kept between nothing and all of it.
+    /// </summary>
     private bool ApplySetTaxRate(SimCommand command)
     {
-        // PENDING(issue 6)
-        return false;
+        _incomeTaxRate = Fix.Max(Fix.Zero, Fix.Min(Fix.One, command.TaxRate));
+        return true;
     }
 
+    /// <summary>
+    /// A standing hut takes newcomers up to the base capacity whatever its needs; the rest of its
+    /// level's capacity opens only while that level's needs are met.
+    /// </summary>
     private bool HasImmigrationCapacity(SimBuilding home)
     {
-        // PENDING(issue 6)
-        return false;
+        if (!IsStandingHome(home))
+        {
+            return false;
+        }
+
+        var room = GetMissingHomeNeeds(home, _balance.GetHomeLevel(home.Level).Needs, CountStoredFoodTypes()).Length == 0
+            ? GetHomeCapacity(home)
+            : GetHomeBaseCapacity(home);
+        return CountCitizensInHome(home.Id) < room;
     }
 
+    /// <summary>
+    /// The stores must hold the newcomer's meal on top of the meals of everyone already waiting to
+    /// eat, so growth never takes food from the hungry.
+    /// </summary>
     private bool HasFoodForGrowth()
     {
-        // PENDING(issue 6)
+        var meal = Fix.One;
+        var mealHunger = GetMealHunger();
+        for (var index = 0; index < _citizens.Count; index++)
+        {
+            if (_citizens[index].Hunger >= mealHunger)
+            {
+                meal += GetMealShare(_citizens[index]);
+            }
+        }
+
+        var stored = 0;
+        for (var index = 0; index < FoodResources.Length; index++)
+        {
+            stored = checked(stored + CountStoredGoods(FoodResources[index]));
+        }
+
+        return Fix.FromInt(stored) >= meal;
+    }
+
+    /// <summary>
+    /// The open workplace production would staff next: High priority first, then the balance's
+    /// worker priority (lower first), then the older building. Only road-connected, unharmed
+    /// buildings count, since workers cannot reach the others.
+    /// </summary>
+    private bool TryFindVacancy(out int workBuildingId, out string professionId)
+    {
+        SimBuilding? best = null;
+        for (var index = 0; index < _buildings.Count; index++)
+        {
+            var building = _buildings[index];
+            if (building.WorkerSlots <= 0 || building.IsBurning || building.IsRuined
+                || CountAssignedWorkers(building.Id) >= building.WorkerSlots || !IsBuildingRoadConnected(building))
+            {
+                continue;
+            }
+
+            if (best == null || building.Priority > best.Priority
+                || (building.Priority == best.Priority && _balance.GetWorkerPriority(building.Kind) < _balance.GetWorkerPriority(best.Kind)))
+            {
+                best = building;
+            }
+        }
+
+        workBuildingId = best?.Id ?? 0;
+        professionId = best == null ? string.Empty : GetWorkplaceProfessionId(best.Kind);
+        return best != null;
+    }
+
+    /// <summary>
+    /// The foods households eat, in the order ties are broken when choosing what to take.
+    /// </summary>
+    private static readonly ResourceId[] FoodResources = { ResourceId.Bread, ResourceId.Berries, ResourceId.Meat };
+
+    /// <summary>
+    /// The hunger at which SimCitizen.AddHunger stops counting up.
+    /// </summary>
+    private static readonly Fix CitizenMaxHunger = Fix.FromInt(10);
+
+    private static bool IsStandingHome(SimBuilding building)
+    {
+        return building.Kind == BuildingKind.Hut && !building.IsBurning && !building.IsRuined;
+    }
+
+    private int GetHomeCapacity(SimBuilding home)
+    {
+        return _balance.GetHomeLevel(home.Level).Capacity;
+    }
+
+    /// <summary>
+    /// The part of a hut's capacity that local settlers fill without any needs met.
+    /// </summary>
+    private int GetHomeBaseCapacity(SimBuilding home)
+    {
+        return Math.Min(_balance.BaseHomeCapacity, GetHomeCapacity(home));
+    }
+
+    /// <summary>
+    /// A level without its own grace is held as long as it takes to earn one.
+    /// </summary>
+    private int GetHomeDegradeGraceTicks(SimBuilding home)
+    {
+        var grace = _balance.GetHomeLevel(home.Level).DegradeGraceTicks;
+        return Math.Max(1, grace > 0 ? grace : _balance.HomeUpgradeStableTicks);
+    }
+
+    private int CountStoredFoodTypes()
+    {
+        var types = 0;
+        for (var index = 0; index < FoodResources.Length; index++)
+        {
+            if (CountStoredGoods(FoodResources[index]) > 0)
+            {
+                types++;
+            }
+        }
+
+        return types;
+    }
+
+    /// <summary>
+    /// Lists, as the player reads them, the needs of one level that the hut lacks; empty when all
+    /// are met. Water and services count by coverage, food, tools and goods by the town's stock.
+    /// </summary>
+    private string GetMissingHomeNeeds(SimBuilding home, HomeNeedSet needs, int foodTypes)
+    {
+        var missing = string.Empty;
+        var requiredFoodTypes = Math.Max(needs.FoodTypes, needs.FoodAny ? 1 : 0);
+        if (needs.Water && !IsWaterCovered(home))
+        {
+            AppendNeed(ref missing, "вода");
+        }
+
+        if (foodTypes < requiredFoodTypes)
+        {
+            AppendNeed(ref missing, requiredFoodTypes > 1 ? $"{requiredFoodTypes} вида еды" : "еда");
+        }
+
+        if (needs.MarketAccess && !IsHomeServiceCovered(home, BuildingKind.Market))
+        {
+            AppendNeed(ref missing, "рынок");
+        }
+
+        if (needs.Tools && CountStoredGoods(ResourceId.Tools) <= 0)
+        {
+            AppendNeed(ref missing, "инструменты");
+        }
+
+        if (needs.HealerCoverage && !IsHomeServiceCovered(home, BuildingKind.HealerHut))
+        {
+            AppendNeed(ref missing, "лекарь");
+        }
+
+        if (needs.FirewatchCoverage && !IsHomeServiceCovered(home, BuildingKind.FirewatchPost))
+        {
+            AppendNeed(ref missing, "пожарный пост");
+        }
+
+        for (var index = 0; needs.HasGoods && index < ResourceIds.Count; index++)
+        {
+            var demand = needs.GetGoodDemand((ResourceId)index);
+            if (demand > 0 && CountStoredGoods((ResourceId)index) < demand)
+            {
+                AppendNeed(ref missing, ResourceIds.ToCsvId((ResourceId)index));
+            }
+        }
+
+        return missing;
+    }
+
+    private static void AppendNeed(ref string missing, string need)
+    {
+        missing = missing.Length == 0 ? need : missing + ", " + need;
+    }
+
+    /// <summary>
+    /// Service coverage is the same circle as a well's: an unharmed building of the kind within
+    /// its service radius of the hut.
+    /// </summary>
+    private bool IsHomeServiceCovered(SimBuilding home, BuildingKind serviceKind)
+    {
+        var radius = _balance.GetServiceRadius(serviceKind);
+        for (var index = 0; index < _buildings.Count; index++)
+        {
+            var service = _buildings[index];
+            if (service.Kind == serviceKind && !service.IsBurning && !service.IsRuined
+                && DistanceSquared(service.Position, home.Position) <= radius * radius)
+            {
+                return true;
+            }
+        }
+
         return false;
     }
 
-    private bool TryFindVacancy(out int workBuildingId, out string professionId)
+    private bool IsAvailableRecruit(SimCitizen citizen, int townHallId)
     {
-        // PENDING(issue 6)
-        workBuildingId = 0;
-        professionId = string.Empty;
+        return citizen.WorkBuildingId == 0
+            && citizen.HomeBuildingId != townHallId
+            && citizen.GetCohort(_balance) == SimCitizenCohort.Worker;
+    }
+
+    /// <summary>
+    /// The profession each workplace hires, as the buildings table names it; wages are looked up
+    /// by this id.
+    /// </summary>
+    private static string GetWorkplaceProfessionId(BuildingKind kind)
+    {
+        return kind switch
+        {
+            BuildingKind.TownHall => "courtier",
+            BuildingKind.Storage => "carrier",
+            BuildingKind.ForagerCamp => "gatherer",
+            BuildingKind.Field or BuildingKind.FlaxField => "farmer",
+            BuildingKind.Mill => "miller",
+            BuildingKind.Bakery => "baker",
+            BuildingKind.Market => "vendor",
+            BuildingKind.Well => "water_carrier",
+            BuildingKind.FirewatchPost => "firewatcher",
+            BuildingKind.HealerHut => "healer",
+            BuildingKind.Toolmaker => "toolmaker",
+            BuildingKind.StonePit => "stonecutter",
+            BuildingKind.Woodcutter => "woodcutter",
+            BuildingKind.BronzeSmelter => "smelter",
+            BuildingKind.CopperMine or BuildingKind.TinMine or BuildingKind.ClayPit or BuildingKind.IronMine
+                or BuildingKind.CoalMine or BuildingKind.SiliconMine => "miner",
+            BuildingKind.PotteryWorkshop => "potter",
+            BuildingKind.SteelForge => "forger",
+            BuildingKind.Weaver => "weaver",
+            BuildingKind.Barracks => "drillmaster",
+            BuildingKind.HeroBase => "quartermaster",
+            BuildingKind.OilWell => "oil_worker",
+            BuildingKind.Refinery => "refinery_worker",
+            BuildingKind.PowerPlant or BuildingKind.ElectronicsFactory => "electrician",
+            BuildingKind.ChipFab => "chip_tech",
+            BuildingKind.DataCenter or BuildingKind.AiCore => "data_engineer",
+            _ => "engineer"
+        };
+    }
+
+    /// <summary>
+    /// Children and elders eat the balance's dependent share of a working adult's meal.
+    /// </summary>
+    private Fix GetMealShare(SimCitizen citizen)
+    {
+        return citizen.GetCohort(_balance) == SimCitizenCohort.Worker ? Fix.One : _balance.DependentFoodShare;
+    }
+
+    /// <summary>
+    /// Courtiers are appointed, not settlers: empty seats (a larger hall, a courtier who died) are
+    /// filled at once and count as neither births nor immigration.
+    /// </summary>
+    private void FillCourtierSeats()
+    {
+        var townHall = FindOptional(BuildingKind.TownHall);
+        if (townHall == null || townHall.IsRuined)
+        {
+            return;
+        }
+
+        for (var seats = GetTownHallCourtierCapacity(townHall) - CountCitizensInHome(townHall.Id); seats > 0; seats--)
+        {
+            AddCitizen(townHall, 0, "courtier", Fix.Zero, _balance.StartingCitizenMoney, CreateWorkerAgeTicks());
+        }
+    }
+
+    /// <summary>
+    /// A hut grows a level once the next level's needs (with its own) have held for the stable
+    /// span, and drops one when its own needs have failed for the level's grace; residents above
+    /// the lower capacity move away. The status tells the card what the hut is waiting for.
+    /// </summary>
+    private void TickHome(SimBuilding home, int foodTypes)
+    {
+        var roadConnected = IsBuildingRoadConnected(home);
+        var needs = _balance.GetHomeLevel(home.Level).Needs;
+        var missing = GetMissingHomeNeeds(home, needs, foodTypes);
+        home.SetStatus(!roadConnected ? SimBuildingStatus.NoRoad
+            : needs.Water && !IsWaterCovered(home) ? SimBuildingStatus.NoWater
+            : missing.Length > 0 ? SimBuildingStatus.NoInput
+            : SimBuildingStatus.Working);
+        var failed = missing.Length > 0 ? checked(home.NeedsFailedTicks + 1) : 0;
+        var nextReady = missing.Length == 0 && roadConnected && home.Level < _balance.MaxHomeLevel
+            && GetMissingHomeNeeds(home, _balance.GetHomeLevel(home.Level + 1).Needs, foodTypes).Length == 0;
+        var satisfied = nextReady ? checked(home.NeedsSatisfiedTicks + 1) : 0;
+        if (satisfied >= Math.Max(1, _balance.HomeUpgradeStableTicks))
+        {
+            home.Upgrade();
+            satisfied = 0;
+        }
+        else if (home.Level > 1 && failed >= GetHomeDegradeGraceTicks(home))
+        {
+            home.SetLevel(home.Level - 1);
+            failed = 0;
+            var excess = CountCitizensInHome(home.Id) - GetHomeCapacity(home);
+            for (var index = _citizens.Count - 1; index >= 0 && excess > 0; index--)
+            {
+                if (_citizens[index].HomeBuildingId == home.Id)
+                {
+                    RemoveCitizenAt(index);
+                    _emigrationCount++;
+                    excess--;
+                }
+            }
+        }
+
+        home.SetNeedCounters(satisfied, failed);
+    }
+
+    /// <summary>
+    /// One tick of every life: age and cohort, thirst and sickness, then whether the citizen
+    /// leaves (home lost, or unhappy past the grace; courtiers never leave) or dies.
+    /// </summary>
+    private void TickCitizenLives()
+    {
+        var index = 0;
+        while (index < _citizens.Count)
+        {
+            var citizen = _citizens[index];
+            var home = FindByIdOrNull(citizen.HomeBuildingId);
+            var courtier = home != null && home.Kind == BuildingKind.TownHall;
+            citizen.AdvanceAge();
+            UpdateCohortWork(citizen);
+            // The hall keeps its own water; a hut drinks from a well whose circle covers it.
+            citizen.AdvanceNeedCounters(_balance, courtier || (home != null && IsWaterCovered(home)));
+            UpdateSickness(citizen, home);
+            if (home == null || home.IsRuined
+                || (!courtier && citizen.UnhappyTicks > 0 && citizen.UnhappyTicks >= _balance.EmigrationGraceTicks))
+            {
+                RemoveCitizenAt(index);
+                _emigrationCount++;
+            }
+            else if (IsDying(citizen))
+            {
+                RemoveCitizenAt(index);
+                _deathCount++;
+            }
+            else
+            {
+                index++;
+            }
+        }
+    }
+
+    /// <summary>
+    /// A child who comes of age looks for work; an elder retires from any job.
+    /// </summary>
+    private void UpdateCohortWork(SimCitizen citizen)
+    {
+        var cohort = citizen.GetCohort(_balance);
+        if (cohort == SimCitizenCohort.Worker && citizen.ProfessionId == "child")
+        {
+            citizen.AssignWork(0, "unemployed", Fix.Zero);
+        }
+        else if (cohort == SimCitizenCohort.Elder && citizen.ProfessionId != "retired")
+        {
+            citizen.AssignWork(0, "retired", Fix.Zero);
+        }
+    }
+
+    /// <summary>
+    /// Thirst past its grace, or a home left without a healer past its sickness limit, makes a
+    /// citizen sick; a healer in reach cures one who is no longer parched.
+    /// </summary>
+    private void UpdateSickness(SimCitizen citizen, SimBuilding? home)
+    {
+        var parched = citizen.ThirstTicks > 0 && citizen.ThirstTicks >= _balance.ThirstGraceTicks;
+        if (!citizen.IsSick && (parched || (home != null && home.SicknessRiskLimitTicks > 0 && home.SicknessRiskTicks >= home.SicknessRiskLimitTicks)))
+        {
+            citizen.MakeSick();
+        }
+        else if (citizen.IsSick && !parched && home != null && IsHomeServiceCovered(home, BuildingKind.HealerHut))
+        {
+            citizen.Heal();
+        }
+    }
+
+    /// <summary>
+    /// Death comes at the lifespan, after starving or being sick past their graces, or by the
+    /// elders' yearly chance, which rises from the base to the maximum across old age and is
+    /// rolled once a minute.
+    /// </summary>
+    private bool IsDying(SimCitizen citizen)
+    {
+        if (citizen.AgeTicks >= _balance.MaxLifespanTicks
+            || (citizen.MaxHungerTicks > 0 && citizen.MaxHungerTicks >= _balance.HungerGraceTicks)
+            || (citizen.IsSick && citizen.SicknessTicks > 0 && citizen.SicknessTicks >= _balance.SicknessGraceTicks))
+        {
+            return true;
+        }
+
+        if (Tick % TicksPerMinute != 0 || citizen.GetCohort(_balance) != SimCitizenCohort.Elder)
+        {
+            return false;
+        }
+
+        var span = Math.Max(1, _balance.MaxLifespanTicks - _balance.ElderAgeTicks);
+        var yearsIn = Math.Min(span, citizen.AgeTicks - _balance.ElderAgeTicks);
+        var rateRaw = _balance.ElderDeathBasePerYear.Raw
+            + checked((_balance.ElderDeathMaxPerYear.Raw - _balance.ElderDeathBasePerYear.Raw) * yearsIn / span);
+        var roll = _prng.NextInt(0, (int)Math.Min(int.MaxValue, checked((long)Math.Max(1, _balance.YearTicks) * Fix.One.Raw)));
+        return roll < checked(rateRaw * TicksPerMinute);
+    }
+
+    /// <summary>
+    /// Once the stable span, a hut that needs tools or goods uses one set of them from the stores.
+    /// </summary>
+    private void ConsumeHomeGoods()
+    {
+        for (var index = 0; index < _buildings.Count; index++)
+        {
+            var home = _buildings[index];
+            if (!IsStandingHome(home) || CountCitizensInHome(home.Id) == 0)
+            {
+                continue;
+            }
+
+            var needs = _balance.GetHomeLevel(home.Level).Needs;
+            if (needs.Tools && TryTakeStoredGoods(ResourceId.Tools, 1))
+            {
+                _economy.RecordConsumed(ResourceId.Tools, 1);
+            }
+
+            for (var resource = 0; needs.HasGoods && resource < ResourceIds.Count; resource++)
+            {
+                var demand = needs.GetGoodDemand((ResourceId)resource);
+                if (demand > 0 && TryTakeStoredGoods((ResourceId)resource, demand))
+                {
+                    _economy.RecordConsumed((ResourceId)resource, demand);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// Hunger reaches the cap over the hunger grace, and a citizen eats once a food interval's
+    /// worth has built up. Meals come from the stores, most plentiful food first, and are bought
+    /// at the market's local price while a market stands. When food runs short the next round
+    /// starts with the first citizen left hungry, so the same people do not always go without.
+    /// </summary>
+    private void FeedCitizens()
+    {
+        var step = GetHungerPerMinute();
+        var mealHunger = GetMealHunger();
+        var start = 0;
+        for (var index = 0; index < _citizens.Count; index++)
+        {
+            _citizens[index].AddHunger(step);
+            if (_citizens[index].Id < _nextCitizenToServe)
+            {
+                start = index + 1;
+            }
+        }
+
+        var market = HasStandingBuilding(BuildingKind.Market);
+        var eaten = Fix.Zero;
+        var taken = 0;
+        var food = FoodResources[0];
+        for (var offset = 0; offset < _citizens.Count; offset++)
+        {
+            var citizen = _citizens[(start + offset) % _citizens.Count];
+            if (citizen.Hunger < mealHunger)
+            {
+                continue;
+            }
+
+            var share = GetMealShare(citizen);
+            var needed = -(-(eaten + share)).FloorToInt();
+            if (taken < needed && !TryTakeFood(out food))
+            {
+                _nextCitizenToServe = citizen.Id;
+                return;
+            }
+
+            taken = Math.Max(taken, needed);
+            eaten += share;
+            citizen.Feed();
+            var price = _economy.GetLocalPrice(food, _balance) * share;
+            if (market && price > Fix.Zero && citizen.TrySpendCoins(price))
+            {
+                AddCoins(price);
+                _economy.RecordMarketIncome(price);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Hunger climbs from nothing to the cap over the hunger grace.
+    /// </summary>
+    private Fix GetHungerPerMinute()
+    {
+        return Fix.FromRatio(CitizenMaxHunger.FloorToInt() * TicksPerMinute, Math.Max(TicksPerMinute, _balance.HungerGraceTicks));
+    }
+
+    /// <summary>
+    /// The hunger one food interval builds up, at which a citizen sits down to eat.
+    /// </summary>
+    private Fix GetMealHunger()
+    {
+        return Fix.Min(CitizenMaxHunger, GetHungerPerMinute() * Fix.FromInt(Math.Max(1, _balance.FoodIntervalTicks / TicksPerMinute)));
+    }
+
+    private bool TryTakeFood(out ResourceId food)
+    {
+        food = FoodResources[0];
+        var best = 0;
+        for (var index = 0; index < FoodResources.Length; index++)
+        {
+            var stored = CountStoredGoods(FoodResources[index]);
+            if (stored > best)
+            {
+                best = stored;
+                food = FoodResources[index];
+            }
+        }
+
+        if (best == 0 || !TryTakeStoredGoods(food, 1))
+        {
+            return false;
+        }
+
+        _economy.RecordConsumed(food, 1);
+        return true;
+    }
+
+    private bool HasStandingBuilding(BuildingKind kind)
+    {
+        for (var index = 0; index < _buildings.Count; index++)
+        {
+            if (_buildings[index].Kind == kind && !_buildings[index].IsBurning && !_buildings[index].IsRuined)
+            {
+                return true;
+            }
+        }
+
         return false;
+    }
+
+    /// <summary>
+    /// The treasury pays each job's wage while it can, the income tax goes back at the current
+    /// rate, and every hut resident pays rent from their purse. A rate above the era's own makes
+    /// wage earners unhappier each minute, one below it happier.
+    /// </summary>
+    private void PayWagesTaxesAndRent()
+    {
+        var townHallId = FindOptional(BuildingKind.TownHall)?.Id ?? 0;
+        var taxMood = _balance.IncomeTaxRate - _incomeTaxRate;
+        var rent = _balance.RentPerResidentMinute;
+        for (var index = 0; index < _citizens.Count; index++)
+        {
+            var citizen = _citizens[index];
+            var wage = citizen.WagePerMinute;
+            if (citizen.WorkBuildingId != 0 && wage > Fix.Zero && TrySpendCoins(wage))
+            {
+                citizen.ReceiveCoins(wage);
+                _economy.RecordWagesPaid(wage);
+                var tax = wage * _incomeTaxRate;
+                if (tax > Fix.Zero && citizen.TrySpendCoins(tax))
+                {
+                    AddCoins(tax);
+                    _economy.RecordTaxIncome(tax);
+                }
+
+                citizen.AdjustHappiness(taxMood);
+            }
+
+            if (citizen.HomeBuildingId != townHallId && rent > Fix.Zero && citizen.TrySpendCoins(rent))
+            {
+                AddCoins(rent);
+                _economy.RecordRentIncome(rent);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Courtiers serve the hall, so only working-age citizens outside it without a job count as
+    /// unemployed.
+    /// </summary>
+    private void EndEconomyMinute()
+    {
+        var stored = new int[ResourceIds.Count];
+        for (var index = 0; index < stored.Length; index++)
+        {
+            stored[index] = CountStoredGoods((ResourceId)index);
+        }
+
+        var townHallId = FindOptional(BuildingKind.TownHall)?.Id ?? 0;
+        var citizenMoney = Fix.Zero;
+        var workers = 0;
+        var unemployed = 0;
+        for (var index = 0; index < _citizens.Count; index++)
+        {
+            var citizen = _citizens[index];
+            citizenMoney += citizen.Coins;
+            if (citizen.GetCohort(_balance) == SimCitizenCohort.Worker)
+            {
+                workers++;
+                if (IsAvailableRecruit(citizen, townHallId))
+                {
+                    unemployed++;
+                }
+            }
+        }
+
+        _economy.EndMinute(_balance, TreasuryCoins, citizenMoney, stored, workers, unemployed);
+    }
+
+    /// <summary>
+    /// Births need a fed and content town (average hunger and happiness gates); then each hut with
+    /// room and two working-age residents has the balance's one-in-N chance of a child.
+    /// </summary>
+    private void TryBirths()
+    {
+        if (_citizens.Count == 0)
+        {
+            return;
+        }
+
+        var hunger = Fix.Zero;
+        var happiness = Fix.Zero;
+        for (var index = 0; index < _citizens.Count; index++)
+        {
+            hunger += _citizens[index].Hunger;
+            happiness += _citizens[index].Happiness;
+        }
+
+        var count = Fix.FromInt(_citizens.Count);
+        if (hunger / count > _balance.BirthMaxAverageHunger || happiness / count < _balance.BirthMinHappiness)
+        {
+            return;
+        }
+
+        for (var index = 0; index < _buildings.Count; index++)
+        {
+            var home = _buildings[index];
+            if (HasImmigrationCapacity(home) && CountWorkingAgeResidents(home.Id) >= 2
+                && _prng.NextInt(0, Math.Max(1, _balance.BirthChanceOneIn)) == 0)
+            {
+                AddCitizen(home, 0, "child", Fix.Zero, Fix.Zero, 0);
+                _birthCount++;
+            }
+        }
+    }
+
+    private int CountWorkingAgeResidents(int homeId)
+    {
+        var count = 0;
+        for (var index = 0; index < _citizens.Count; index++)
+        {
+            if (_citizens[index].HomeBuildingId == homeId && _citizens[index].GetCohort(_balance) == SimCitizenCohort.Worker)
+            {
+                count++;
+            }
+        }
+
+        return count;
+    }
+
+    /// <summary>
+    /// Settlers from the countryside walk in by road, one per hut each fill interval, up to the
+    /// base capacity; they need no artery, which is why an unconnected village still fills.
+    /// </summary>
+    private void FillHomesToBaseCapacity()
+    {
+        for (var index = 0; index < _buildings.Count; index++)
+        {
+            var home = _buildings[index];
+            if (IsStandingHome(home) && IsBuildingRoadConnected(home) && CountCitizensInHome(home.Id) < GetHomeBaseCapacity(home))
+            {
+                AddSettler(home);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Immigrants come along the artery at the balance's interval: an unconnected town gets the
+    /// unconnected multiplier of that rate (none while the artery is required and the multiplier
+    /// is zero), and quality growth (food, water and jobs on top of room) multiplies it by the
+    /// happiness multiplier. Each one moves into the first reachable hut with room, a watered one
+    /// first.
+    /// </summary>
+    private void TryImmigration()
+    {
+        var interval = _balance.GetImmigrationIntervalTicks();
+        var connected = IsTradeArteryConnected();
+        if (interval == int.MaxValue || _balance.IsImmigrationBlockedByTradeArtery(connected))
+        {
+            return;
+        }
+
+        var rate = _balance.ImmigrationRequiresTradeArtery && !connected ? _balance.UnconnectedImmigrationMultiplier : Fix.One;
+        var plainInterval = ScaleInterval(interval, rate);
+        var qualityInterval = ScaleInterval(interval, rate * Fix.Max(Fix.One, _balance.ImmigrationHappinessMultiplier));
+        if (Tick % plainInterval != 0 && Tick % qualityInterval != 0)
+        {
+            return;
+        }
+
+        var status = GetPopulationGrowthStatus();
+        if (!status.CanGrow || (Tick % plainInterval != 0 && !status.QualityGrowthReady))
+        {
+            return;
+        }
+
+        SimBuilding? target = null;
+        for (var index = 0; index < _buildings.Count; index++)
+        {
+            var home = _buildings[index];
+            if (HasImmigrationCapacity(home) && IsBuildingRoadConnected(home) && (target == null || IsWaterCovered(home)))
+            {
+                target = home;
+                if (IsWaterCovered(home))
+                {
+                    break;
+                }
+            }
+        }
+
+        if (target != null)
+        {
+            AddSettler(target);
+        }
+    }
+
+    private static int ScaleInterval(int interval, Fix rate)
+    {
+        if (rate <= Fix.Zero)
+        {
+            return int.MaxValue;
+        }
+
+        return (int)Math.Max(1, Math.Min(int.MaxValue, checked((long)interval * Fix.One.Raw) / rate.Raw));
+    }
+
+    private void AddSettler(SimBuilding home)
+    {
+        AddCitizen(home, 0, "unemployed", Fix.Zero, _balance.StartingCitizenMoney, CreateWorkerAgeTicks());
+        _immigrationCount++;
+    }
+
+    /// <summary>
+    /// A citizen who leaves or dies takes any possession of their body with them.
+    /// </summary>
+    private void RemoveCitizenAt(int index)
+    {
+        if (_possession.BodyKind == PossessionBodyKind.Citizen && _possession.BodyId == _citizens[index].Id)
+        {
+            _possession.Release();
+        }
+
+        _citizens.RemoveAt(index);
     }
 
     /// <summary>
