@@ -695,9 +695,9 @@ public sealed partial class SimWorld
         }
 
         var span = Math.Max(1, _balance.MaxLifespanTicks - _balance.ElderAgeTicks);
-        var yearsIn = Math.Min(span, citizen.AgeTicks - _balance.ElderAgeTicks);
+        var ticksIntoOldAge = Math.Min(span, citizen.AgeTicks - _balance.ElderAgeTicks);
         var rateRaw = _balance.ElderDeathBasePerYear.Raw
-            + checked((_balance.ElderDeathMaxPerYear.Raw - _balance.ElderDeathBasePerYear.Raw) * yearsIn / span);
+            + checked((_balance.ElderDeathMaxPerYear.Raw - _balance.ElderDeathBasePerYear.Raw) * ticksIntoOldAge / span);
         var roll = _prng.NextInt(0, (int)Math.Min(int.MaxValue, checked((long)Math.Max(1, _balance.YearTicks) * Fix.One.Raw)));
         return roll < checked(rateRaw * TicksPerMinute);
     }
