@@ -64,6 +64,16 @@ public enum ProductionTier
 /// </summary>
 public sealed partial class SimWorld
 {
+    /// <summary>
+    /// The foods households eat, in the order ties are broken when choosing what to take.
+    /// </summary>
+    private static readonly ResourceId[] FoodResources = { ResourceId.Bread, ResourceId.Berries, ResourceId.Meat };
+
+    /// <summary>
+    /// The hunger at which SimCitizen.AddHunger stops counting up.
+    /// </summary>
+    private static readonly Fix CitizenMaxHunger = Fix.FromInt(10);
+
     private readonly List<SimCitizen> _citizens = new List<SimCitizen>();
     private readonly SimEconomyState _economy = new SimEconomyState();
     private int _nextCitizenId = 1;
@@ -367,16 +377,6 @@ public sealed partial class SimWorld
         professionId = best == null ? string.Empty : GetWorkplaceProfessionId(best.Kind);
         return best != null;
     }
-
-    /// <summary>
-    /// The foods households eat, in the order ties are broken when choosing what to take.
-    /// </summary>
-    private static readonly ResourceId[] FoodResources = { ResourceId.Bread, ResourceId.Berries, ResourceId.Meat };
-
-    /// <summary>
-    /// The hunger at which SimCitizen.AddHunger stops counting up.
-    /// </summary>
-    private static readonly Fix CitizenMaxHunger = Fix.FromInt(10);
 
     private static bool IsStandingHome(SimBuilding building)
     {
