@@ -188,7 +188,7 @@ public sealed partial class SimWorld
 
         var residents = CountCitizensInHome(home.Id);
         var capacity = GetHomeCapacity(home);
-        var foodTypes = CountStoredFoodTypes();
+        var foodTypes = CountFoodTypes();
         var missing = GetMissingHomeNeeds(home, _balance.GetHomeLevel(home.Level).Needs, foodTypes);
         if (residents < GetHomeBaseCapacity(home))
         {
@@ -237,8 +237,8 @@ public sealed partial class SimWorld
     }
 
     /// <summary>
-    /// Recruits are working-age citizens with no job who do not live at court: courtiers are never
-    /// drafted, and a recruit leaves the population when training starts.
+    /// Recruits are healthy working-age citizens with no job who do not live at court: courtiers
+    /// are never drafted, and a recruit leaves the population when training starts.
     /// </summary>
     public int GetAvailableRecruitCount()
     {
@@ -263,7 +263,7 @@ public sealed partial class SimWorld
     private void TickCitizens()
     {
         FillCourtierSeats();
-        var foodTypes = CountStoredFoodTypes();
+        var foodTypes = CountFoodTypes();
         for (var index = 0; index < _buildings.Count; index++)
         {
             if (IsStandingHome(_buildings[index]))
@@ -318,7 +318,7 @@ public sealed partial class SimWorld
             return false;
         }
 
-        var room = GetMissingHomeNeeds(home, _balance.GetHomeLevel(home.Level).Needs, CountStoredFoodTypes()).Length == 0
+        var room = GetMissingHomeNeeds(home, _balance.GetHomeLevel(home.Level).Needs, CountFoodTypes()).Length == 0
             ? GetHomeCapacity(home)
             : GetHomeBaseCapacity(home);
         return CountCitizensInHome(home.Id) < room;
@@ -343,7 +343,7 @@ public sealed partial class SimWorld
         var stored = 0;
         for (var index = 0; index < FoodResources.Length; index++)
         {
-            stored = checked(stored + CountStoredGoods(FoodResources[index]));
+            stored = checked(stored + CountTownFood(FoodResources[index]));
         }
 
         return Fix.FromInt(stored) >= meal;
@@ -405,12 +405,35 @@ public sealed partial class SimWorld
         return Math.Max(1, grace > 0 ? grace : _balance.HomeUpgradeStableTicks);
     }
 
-    private int CountStoredFoodTypes()
+    /// <summary>
+    /// Households eat from the stores and from the stalls of every standing market, where carriers
+    /// bring the food.
+    /// </summary>
+    private int CountTownFood(ResourceId food)
+    {
+        var total = CountStoredGoods(food);
+        for (var index = 0; index < _buildings.Count; index++)
+        {
+            if (IsStandingMarket(_buildings[index]))
+            {
+                total = checked(total + _buildings[index].Get(food));
+            }
+        }
+
+        return total;
+    }
+
+    private static bool IsStandingMarket(SimBuilding building)
+    {
+        return building.Kind == BuildingKind.Market && !building.IsBurning && !building.IsRuined;
+    }
+
+    private int CountFoodTypes()
     {
         var types = 0;
         for (var index = 0; index < FoodResources.Length; index++)
         {
-            if (CountStoredGoods(FoodResources[index]) > 0)
+            if (CountTownFood(FoodResources[index]) > 0)
             {
                 types++;
             }
@@ -497,6 +520,7 @@ public sealed partial class SimWorld
     private bool IsAvailableRecruit(SimCitizen citizen, int townHallId)
     {
         return citizen.WorkBuildingId == 0
+            && !citizen.IsSick
             && citizen.HomeBuildingId != townHallId
             && citizen.GetCohort(_balance) == SimCitizenCohort.Worker;
     }
@@ -623,7 +647,7 @@ public sealed partial class SimWorld
             UpdateCohortWork(citizen);
             // The hall keeps its own water; a hut drinks from a well whose circle covers it.
             citizen.AdvanceNeedCounters(_balance, courtier || (home != null && IsWaterCovered(home)));
-            UpdateSickness(citizen, home);
+            UpdateSickness(citizen);
             if (home == null || home.IsRuined
                 || (!courtier && citizen.UnhappyTicks > 0 && citizen.UnhappyTicks >= _balance.EmigrationGraceTicks))
             {
@@ -659,19 +683,14 @@ public sealed partial class SimWorld
     }
 
     /// <summary>
-    /// Thirst past its grace, or a home left without a healer past its sickness limit, makes a
-    /// citizen sick; a healer in reach cures one who is no longer parched.
+    /// Thirst past its grace makes a citizen sick; an unserved building's occupants fall sick and
+    /// are cured through production's risk counters and healer walkers.
     /// </summary>
-    private void UpdateSickness(SimCitizen citizen, SimBuilding? home)
+    private void UpdateSickness(SimCitizen citizen)
     {
-        var parched = citizen.ThirstTicks > 0 && citizen.ThirstTicks >= _balance.ThirstGraceTicks;
-        if (!citizen.IsSick && (parched || (home != null && home.SicknessRiskLimitTicks > 0 && home.SicknessRiskTicks >= home.SicknessRiskLimitTicks)))
+        if (!citizen.IsSick && citizen.ThirstTicks > 0 && citizen.ThirstTicks >= _balance.ThirstGraceTicks)
         {
             citizen.MakeSick();
-        }
-        else if (citizen.IsSick && !parched && home != null && IsHomeServiceCovered(home, BuildingKind.HealerHut))
-        {
-            citizen.Heal();
         }
     }
 
@@ -734,9 +753,9 @@ public sealed partial class SimWorld
 
     /// <summary>
     /// Hunger reaches the cap over the hunger grace, and a citizen eats once a food interval's
-    /// worth has built up. Meals come from the stores, most plentiful food first, and are bought
-    /// at the market's local price while a market stands. When food runs short the next round
-    /// starts with the first citizen left hungry, so the same people do not always go without.
+    /// worth has built up, most plentiful food first. A meal from a market stall is bought at the
+    /// local price (market income); one from the stores is a ration. When food runs short the next
+    /// round starts with the first citizen left hungry, so the same people do not always go without.
     /// </summary>
     private void FeedCitizens()
     {
@@ -752,10 +771,10 @@ public sealed partial class SimWorld
             }
         }
 
-        var market = HasStandingBuilding(BuildingKind.Market);
         var eaten = Fix.Zero;
         var taken = 0;
         var food = FoodResources[0];
+        var bought = false;
         for (var offset = 0; offset < _citizens.Count; offset++)
         {
             var citizen = _citizens[(start + offset) % _citizens.Count];
@@ -766,7 +785,7 @@ public sealed partial class SimWorld
 
             var share = GetMealShare(citizen);
             var needed = -(-(eaten + share)).FloorToInt();
-            if (taken < needed && !TryTakeFood(out food))
+            if (taken < needed && !TryTakeFood(out food, out bought))
             {
                 _nextCitizenToServe = citizen.Id;
                 return;
@@ -776,7 +795,7 @@ public sealed partial class SimWorld
             eaten += share;
             citizen.Feed();
             var price = _economy.GetLocalPrice(food, _balance) * share;
-            if (market && price > Fix.Zero && citizen.TrySpendCoins(price))
+            if (bought && price > Fix.Zero && citizen.TrySpendCoins(price))
             {
                 AddCoins(price);
                 _economy.RecordMarketIncome(price);
@@ -800,40 +819,42 @@ public sealed partial class SimWorld
         return Fix.Min(CitizenMaxHunger, GetHungerPerMinute() * Fix.FromInt(Math.Max(1, _balance.FoodIntervalTicks / TicksPerMinute)));
     }
 
-    private bool TryTakeFood(out ResourceId food)
+    /// <summary>
+    /// Takes one unit of the most plentiful food, from a market stall first (a purchase), else
+    /// from the stores (a ration).
+    /// </summary>
+    private bool TryTakeFood(out ResourceId food, out bool bought)
     {
         food = FoodResources[0];
+        bought = false;
         var best = 0;
         for (var index = 0; index < FoodResources.Length; index++)
         {
-            var stored = CountStoredGoods(FoodResources[index]);
-            if (stored > best)
+            var available = CountTownFood(FoodResources[index]);
+            if (available > best)
             {
-                best = stored;
+                best = available;
                 food = FoodResources[index];
             }
         }
 
-        if (best == 0 || !TryTakeStoredGoods(food, 1))
+        if (best == 0)
+        {
+            return false;
+        }
+
+        for (var index = 0; index < _buildings.Count && !bought; index++)
+        {
+            bought = IsStandingMarket(_buildings[index]) && _buildings[index].TryConsume(food, 1);
+        }
+
+        if (!bought && !TryTakeStoredGoods(food, 1))
         {
             return false;
         }
 
         _economy.RecordConsumed(food, 1);
         return true;
-    }
-
-    private bool HasStandingBuilding(BuildingKind kind)
-    {
-        for (var index = 0; index < _buildings.Count; index++)
-        {
-            if (_buildings[index].Kind == kind && !_buildings[index].IsBurning && !_buildings[index].IsRuined)
-            {
-                return true;
-            }
-        }
-
-        return false;
     }
 
     /// <summary>
