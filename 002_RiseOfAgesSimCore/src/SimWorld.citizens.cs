@@ -858,9 +858,11 @@ public sealed partial class SimWorld
     }
 
     /// <summary>
-    /// The treasury pays each job's wage while it can, the income tax goes back at the current
-    /// rate, and every hut resident pays rent from their purse. A rate above the era's own makes
-    /// wage earners unhappier each minute, one below it happier.
+    /// Each job's wage is earned from the workplace's output, not drawn from the treasury (which
+    /// only shows income; new money is what the price level weighs against the goods); the income
+    /// tax on it goes to the treasury at the current rate, and every hut resident pays rent from
+    /// their purse. A rate above the era's own makes wage earners unhappier each minute, one below
+    /// it happier.
     /// </summary>
     private void PayWagesTaxesAndRent()
     {
@@ -871,7 +873,7 @@ public sealed partial class SimWorld
         {
             var citizen = _citizens[index];
             var wage = citizen.WagePerMinute;
-            if (citizen.WorkBuildingId != 0 && wage > Fix.Zero && TrySpendCoins(wage))
+            if (citizen.WorkBuildingId != 0 && wage > Fix.Zero)
             {
                 citizen.ReceiveCoins(wage);
                 _economy.RecordWagesPaid(wage);

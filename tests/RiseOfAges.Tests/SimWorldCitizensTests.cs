@@ -91,7 +91,7 @@ public class SimWorldCitizensTests
     }
 
     /// <summary>
-    /// Runs to the next minute boundary, checks the treasury moved by exactly what the employed
+    /// Runs to the next minute boundary, checks the treasury gained exactly what the employed
     /// citizens and the hut's residents owed then (settlers arriving that tick pay from the next
     /// minute), and returns those amounts.
     /// </summary>
@@ -111,7 +111,7 @@ public class SimWorldCitizensTests
 
         var rent = EraOneBalance.CreateFallback().RentPerResidentMinute * Fix.FromInt(residents);
         var income = tax + rent + world.Economy.MarketIncomePerMinute;
-        Assert.Equal(treasury - wages + income, world.TreasuryCoins);
+        Assert.Equal(treasury + income, world.TreasuryCoins);
         return (wages, tax, rent, income);
     }
 
