@@ -350,9 +350,8 @@ public sealed partial class SimWorld
     }
 
     /// <summary>
-    /// The open workplace production would staff next: High priority first, then the balance's
-    /// worker priority (lower first), then the older building. Only road-connected, unharmed
-    /// buildings count, since workers cannot reach the others.
+    /// The open workplace production staffs next, in its own rank order, that still has a free
+    /// slot.
     /// </summary>
     private bool TryFindVacancy(out int workBuildingId, out string professionId)
     {
@@ -360,21 +359,15 @@ public sealed partial class SimWorld
         for (var index = 0; index < _buildings.Count; index++)
         {
             var building = _buildings[index];
-            if (building.WorkerSlots <= 0 || building.IsBurning || building.IsRuined
-                || CountAssignedWorkers(building.Id) >= building.WorkerSlots || !IsBuildingRoadConnected(building))
-            {
-                continue;
-            }
-
-            if (best == null || building.Priority > best.Priority
-                || (building.Priority == best.Priority && _balance.GetWorkerPriority(building.Kind) < _balance.GetWorkerPriority(best.Kind)))
+            if (IsOpenWorkplace(building) && CountAssignedWorkers(building.Id) < building.WorkerSlots
+                && (best == null || CompareWorkplaces(building, best) < 0))
             {
                 best = building;
             }
         }
 
         workBuildingId = best?.Id ?? 0;
-        professionId = best == null ? string.Empty : GetWorkplaceProfessionId(best.Kind);
+        professionId = best == null ? string.Empty : GetWorkplaceProfession(best.Kind);
         return best != null;
     }
 
@@ -460,7 +453,7 @@ public sealed partial class SimWorld
             AppendNeed(ref missing, requiredFoodTypes > 1 ? $"{requiredFoodTypes} вида еды" : "еда");
         }
 
-        if (needs.MarketAccess && !IsHomeServiceCovered(home, BuildingKind.Market))
+        if (needs.MarketAccess && !IsServiceCovered(home, BuildingKind.Market))
         {
             AppendNeed(ref missing, "рынок");
         }
@@ -470,12 +463,12 @@ public sealed partial class SimWorld
             AppendNeed(ref missing, "инструменты");
         }
 
-        if (needs.HealerCoverage && !IsHomeServiceCovered(home, BuildingKind.HealerHut))
+        if (needs.HealerCoverage && !IsServiceCovered(home, BuildingKind.HealerHut))
         {
             AppendNeed(ref missing, "лекарь");
         }
 
-        if (needs.FirewatchCoverage && !IsHomeServiceCovered(home, BuildingKind.FirewatchPost))
+        if (needs.FirewatchCoverage && !IsServiceCovered(home, BuildingKind.FirewatchPost))
         {
             AppendNeed(ref missing, "пожарный пост");
         }
@@ -497,70 +490,12 @@ public sealed partial class SimWorld
         missing = missing.Length == 0 ? need : missing + ", " + need;
     }
 
-    /// <summary>
-    /// Service coverage is the same circle as a well's: an unharmed building of the kind within
-    /// its service radius of the hut.
-    /// </summary>
-    private bool IsHomeServiceCovered(SimBuilding home, BuildingKind serviceKind)
-    {
-        var radius = _balance.GetServiceRadius(serviceKind);
-        for (var index = 0; index < _buildings.Count; index++)
-        {
-            var service = _buildings[index];
-            if (service.Kind == serviceKind && !service.IsBurning && !service.IsRuined
-                && DistanceSquared(service.Position, home.Position) <= radius * radius)
-            {
-                return true;
-            }
-        }
-
-        return false;
-    }
-
     private bool IsAvailableRecruit(SimCitizen citizen, int townHallId)
     {
         return citizen.WorkBuildingId == 0
             && !citizen.IsSick
             && citizen.HomeBuildingId != townHallId
             && citizen.GetCohort(_balance) == SimCitizenCohort.Worker;
-    }
-
-    /// <summary>
-    /// The profession each workplace hires, as the buildings table names it; wages are looked up
-    /// by this id.
-    /// </summary>
-    private static string GetWorkplaceProfessionId(BuildingKind kind)
-    {
-        return kind switch
-        {
-            BuildingKind.TownHall => "courtier",
-            BuildingKind.Storage => "carrier",
-            BuildingKind.ForagerCamp => "gatherer",
-            BuildingKind.Field or BuildingKind.FlaxField => "farmer",
-            BuildingKind.Mill => "miller",
-            BuildingKind.Bakery => "baker",
-            BuildingKind.Market => "vendor",
-            BuildingKind.Well => "water_carrier",
-            BuildingKind.FirewatchPost => "firewatcher",
-            BuildingKind.HealerHut => "healer",
-            BuildingKind.Toolmaker => "toolmaker",
-            BuildingKind.StonePit => "stonecutter",
-            BuildingKind.Woodcutter => "woodcutter",
-            BuildingKind.BronzeSmelter => "smelter",
-            BuildingKind.CopperMine or BuildingKind.TinMine or BuildingKind.ClayPit or BuildingKind.IronMine
-                or BuildingKind.CoalMine or BuildingKind.SiliconMine => "miner",
-            BuildingKind.PotteryWorkshop => "potter",
-            BuildingKind.SteelForge => "forger",
-            BuildingKind.Weaver => "weaver",
-            BuildingKind.Barracks => "drillmaster",
-            BuildingKind.HeroBase => "quartermaster",
-            BuildingKind.OilWell => "oil_worker",
-            BuildingKind.Refinery => "refinery_worker",
-            BuildingKind.PowerPlant or BuildingKind.ElectronicsFactory => "electrician",
-            BuildingKind.ChipFab => "chip_tech",
-            BuildingKind.DataCenter or BuildingKind.AiCore => "data_engineer",
-            _ => "engineer"
-        };
     }
 
     /// <summary>
