@@ -16,6 +16,8 @@ public class SimWorldTradeTests
             SimDeterminismChecks.EnqueueTradeArteryConnector(world, 1);
         }
 
+        // No income tax from the working courtiers, so the treasury moves by trade alone.
+        world.EnqueueCommand(SimCommand.SetTaxRate(Fix.Zero, 1));
         world.AdvanceTicks(1);
         return world;
     }
