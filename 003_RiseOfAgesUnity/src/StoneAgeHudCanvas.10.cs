@@ -44,7 +44,10 @@ namespace RiseOfAges.Unity
 
         private void RefreshHud(SimWorld world, bool force)
         {
-            // PENDING(issue 17): every panel refreshed from the world.
+            // PENDING(issue 17): the top bar, build panel, card, alarms and tutorial refreshed
+            // from the world. The city and world panels refresh in their own pieces.
+            RefreshCityPanels(world, force);
+            RefreshWorldPanels(world, force);
         }
 
         private List<HudAlarm> BuildAlarms(SimWorld world)

@@ -1,3 +1,4 @@
+using RiseOfAges.SimCore;
 using UnityEngine;
 
 namespace RiseOfAges.Unity
@@ -27,6 +28,14 @@ namespace RiseOfAges.Unity
         private void CreateVictoryPanel()
         {
             // PENDING(issue 18): the victory overlay and its dismiss button.
+        }
+
+        /// <summary>
+        /// Called from RefreshHud, so the city panels follow the world with the rest of the HUD.
+        /// </summary>
+        private void RefreshCityPanels(SimWorld world, bool force)
+        {
+            // PENDING(issue 18): economy, trade, era, singularity and victory panels.
         }
 
         public void ShowPrestigePanelForSmokeProof()

@@ -15,6 +15,14 @@ namespace RiseOfAges.Unity
             // PENDING(issue 19): the possessed body's actions and release.
         }
 
+        /// <summary>
+        /// Called from RefreshHud, so the world panels follow the world with the rest of the HUD.
+        /// </summary>
+        private void RefreshWorldPanels(SimWorld world, bool force)
+        {
+            // PENDING(issue 19): world map, possession, alliance and Earth panels.
+        }
+
         private void HandleEarthGlobeShortcuts(SimWorld world)
         {
             // PENDING(issue 19): the globe's keys for layer, zoom and pan.
