@@ -108,6 +108,8 @@ namespace UnityEngine
 
         /// <summary>Simulated seconds per frame.</summary>
         public static float FrameStep { get; set; } = 1f / 60f;
+        /// <summary>The player's -nographics: no graphics device, so a screen capture has no frame.</summary>
+        public static bool NoGraphics { get; set; }
         public static bool QuitRequested { get; private set; }
         public static int ExitCode { get; private set; }
 
@@ -177,6 +179,7 @@ namespace UnityEngine
             PendingGuiClick = null;
             QuitRequested = false;
             ExitCode = 0;
+            NoGraphics = false;
             Time.Reset();
             Input.Reset();
             Screen.SetResolution(Screen.DefaultWidth, Screen.DefaultHeight, false);

@@ -119,9 +119,10 @@ namespace UnityEngine
 
     public static class ScreenCapture
     {
-        /// <summary>With no renderer the frame is blank: opaque black at the screen's size.</summary>
+        /// <summary>With no renderer the frame is blank: opaque black at the screen's size; null without a graphics device.</summary>
         public static Texture2D CaptureScreenshotAsTexture()
         {
+            if (EngineLoop.NoGraphics) return null;
             var texture = new Texture2D(Screen.width, Screen.height);
             texture.Fill(Color.black);
             return texture;
