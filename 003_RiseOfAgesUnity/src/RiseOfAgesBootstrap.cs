@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using RiseOfAges.Server;
 using RiseOfAges.SimCore;
 using UnityEngine;
@@ -17,13 +19,30 @@ namespace RiseOfAges.Unity
         /// </summary>
         [SerializeField] private BuildingPrefabCatalog prefabCatalog;
 
-        // PENDING(issue 16): the era catalog loaded from Assets/RiseOfAges/Balance, kept so a new
-        // game starts from the same catalog.
+        /// <summary>
+        /// Relative to the player's working directory, the client project's root, as the smoke
+        /// runner's own catalog loads expect.
+        /// </summary>
+        private const string BalanceRoot = "Assets/RiseOfAges/Balance";
+        private const string SaveFileName = "riseofages-save.bytes";
+
+        /// <summary>
+        /// The simulation counts 60 ticks to a minute, so a tick is one second of game time: speed 1
+        /// advances one tick per second of frame time, speeds 2 and 3 two and three.
+        /// </summary>
+        private const float TickInterval = 1f;
+
+        /// <summary>
+        /// The era catalog loaded from Assets/RiseOfAges/Balance, kept so a new game and a loaded
+        /// save start from the same catalog.
+        /// </summary>
         private EraOneBalance[] _eraCatalog;
 
         private SimWorld _world;
         private bool _paused;
         private int _simSpeed = 1;
+        private float _tickClock;
+        private int _viewSignature;
 
         /// <summary>
         /// Null until the world is created; every caller checks for that.
@@ -64,6 +83,39 @@ namespace RiseOfAges.Unity
             _simSpeed = Mathf.Clamp(speed, 1, 3);
         }
 
+        /// <summary>
+        /// The world exists once Awake has run: the HUD and the smoke runner look it up from their
+        /// first frames on.
+        /// </summary>
+        private void Awake()
+        {
+            _eraCatalog = LoadEraCatalog();
+            CreateNewGame();
+        }
+
+        /// <summary>
+        /// Ticks come only from the world's own clock here; the view follows each step the clock
+        /// makes. Code that changes the world directly rebuilds the view itself.
+        /// </summary>
+        private void Update()
+        {
+            if (_world == null || _paused)
+            {
+                return;
+            }
+
+            _tickClock += Time.deltaTime;
+            int intervals = Mathf.FloorToInt(_tickClock / TickInterval);
+            if (intervals == 0)
+            {
+                return;
+            }
+
+            _tickClock -= intervals * TickInterval;
+            _world.AdvanceTicks(intervals * _simSpeed);
+            SyncCityView();
+        }
+
         public void EnqueueCommand(SimCommand command)
         {
             // PENDING(issue 20): record the command in the authority session as well.
@@ -75,25 +127,50 @@ namespace RiseOfAges.Unity
 
         public void RebuildCityView()
         {
-            // PENDING(issue 16): CityBlockoutFactory.Build(transform, World, PrefabCatalog).
+            CityBlockoutFactory.Build(transform, _world, prefabCatalog);
+            _viewSignature = ComputeViewSignature(_world);
         }
 
         public void CreateNewGame()
         {
-            // PENDING(issue 16): a fresh world from the era catalog, then the view rebuilt.
+            StartWorld(CreateSeedWorld());
         }
 
+        /// <summary>
+        /// Returns the file written, which the menu shows.
+        /// </summary>
         public string SaveGame()
         {
-            // PENDING(issue 16): the world's snapshot written under Application.persistentDataPath.
-            return string.Empty;
+            string path = SavePath;
+            File.WriteAllBytes(path, SimWorldSnapshotCodec.Serialize(_world.CaptureSnapshot()));
+            return path;
         }
 
         public bool TryLoadGame(out string message)
         {
-            // PENDING(issue 16): the saved snapshot restored into a world.
-            message = string.Empty;
-            return false;
+            string path = SavePath;
+            if (!File.Exists(path))
+            {
+                message = "Сохранение не найдено: " + path;
+                return false;
+            }
+
+            // The snapshot replaces the whole state, the chance included, so the seed of the world
+            // it is restored into does not matter.
+            SimWorld world = CreateSeedWorld();
+            try
+            {
+                world.Restore(SimWorldSnapshotCodec.Deserialize(File.ReadAllBytes(path)));
+            }
+            catch (Exception e) when (e is IOException || e is InvalidDataException || e is ArgumentException)
+            {
+                message = "Сохранение не загружено: " + e.Message;
+                return false;
+            }
+
+            StartWorld(world);
+            message = $"Игра загружена: тик {world.Tick}, зданий {world.Buildings.Count}.";
+            return true;
         }
 
         public string SaveAuthoritySession()
@@ -113,6 +190,81 @@ namespace RiseOfAges.Unity
         {
             // PENDING(issue 20): the recorded session replayed on a fresh world and compared.
             return new AuthorityVerificationResult(AuthorityVerificationStatus.MalformedLog, 0, 0U, 0U);
+        }
+
+        private static string SavePath => Path.Combine(Application.persistentDataPath, SaveFileName);
+
+        /// <summary>
+        /// Without the balance folder the game still starts, on the built-in era 1 alone.
+        /// </summary>
+        private static EraOneBalance[] LoadEraCatalog()
+        {
+            try
+            {
+                return BalanceCsvLoader.LoadEraCatalog(BalanceRoot);
+            }
+            catch (DirectoryNotFoundException)
+            {
+                Debug.LogWarning("RiseOfAges balance not found under " + Path.GetFullPath(BalanceRoot) + "; starting on the built-in era 1.");
+                return new[] { EraOneBalance.CreateFallback() };
+            }
+        }
+
+        /// <summary>
+        /// The loader fills the catalog from era_1 upwards, so its first entry is the Stone Age.
+        /// </summary>
+        private SimWorld CreateSeedWorld()
+        {
+            return SimWorld.CreateStoneAgeSeed(_eraCatalog[0], SimDeterminismChecks.StoneAgeReplaySeed, _eraCatalog);
+        }
+
+        /// <summary>
+        /// Every world the player gets, new or loaded, starts here.
+        /// </summary>
+        private void StartWorld(SimWorld world)
+        {
+            // Issue 20: the authority session that records this world's commands starts here.
+            _world = world;
+            _tickClock = 0f;
+            RebuildCityView();
+        }
+
+        /// <summary>
+        /// The factory builds buildings, roads and hero camps only in Build, while its Sync members
+        /// move what lives on them; so a step that adds, removes or upgrades one of these, or
+        /// changes the era, rebuilds the view, and any other step only syncs it.
+        /// </summary>
+        private void SyncCityView()
+        {
+            if (ComputeViewSignature(_world) != _viewSignature)
+            {
+                RebuildCityView();
+                return;
+            }
+
+            Transform root = transform;
+            CityBlockoutFactory.SyncSocialWorld(root, _world, prefabCatalog);
+            CityBlockoutFactory.SyncBuildingStatuses(root, _world);
+            CityBlockoutFactory.SyncWorksiteWorkers(root, _world, prefabCatalog);
+            CityBlockoutFactory.SyncCitizenCommuters(root, _world, prefabCatalog);
+            CityBlockoutFactory.SyncWorkerRoutes(root, _world, prefabCatalog);
+            CityBlockoutFactory.SyncHero(root, _world, prefabCatalog);
+            CityBlockoutFactory.SyncWorldFog(root, _world);
+        }
+
+        private static int ComputeViewSignature(SimWorld world)
+        {
+            unchecked
+            {
+                int signature = world.CurrentEraIndex * 31 + world.RoadTiles.Count;
+                signature = signature * 31 + world.GetHeroCampReadModels().Length;
+                foreach (SimBuilding building in world.Buildings)
+                {
+                    signature = (signature * 31 + building.Id) * 31 + building.Level;
+                }
+
+                return signature;
+            }
         }
     }
 }
