@@ -394,7 +394,7 @@ public sealed partial class SimWorld
         _allianceClanRank = command.Count;
         _alliancePrestige = command.Position.X;
         _alliancePlayerContribution = command.Position.Y;
-        AddAllianceEvent(SimAllianceEventKind.Season, "Сезон " + _allianceSeasonName,
+        AddAllianceEvent(SimAllianceEventKind.Season, _allianceSeasonName,
             $"место #{_allianceClanRank}, вклад {_alliancePlayerContribution}, престиж {_alliancePrestige}");
         return true;
     }
