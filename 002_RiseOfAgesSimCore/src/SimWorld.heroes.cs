@@ -609,8 +609,7 @@ public sealed partial class SimWorld
     }
 
     /// <summary>
-    /// The citizen takes a free place at the building under the profession its co-workers there
-    /// already have, or keeps its own.
+    /// The citizen takes a free place at the building under the profession that workplace hires.
     /// </summary>
     private bool ApplyControlledWorkShift(SimCommand command)
     {
@@ -626,17 +625,7 @@ public sealed partial class SimWorld
             return false;
         }
 
-        var profession = citizen.ProfessionId;
-        for (var index = 0; index < _citizens.Count; index++)
-        {
-            if (_citizens[index].WorkBuildingId == building.Id && _citizens[index].Id != citizen.Id)
-            {
-                profession = _citizens[index].ProfessionId;
-                break;
-            }
-        }
-
-        AssignCitizenWork(citizen.Id, building.Id, profession);
+        AssignCitizenWork(citizen.Id, building.Id, GetWorkplaceProfession(building.Kind));
         _possession.WorkAt(building.Id);
         return true;
     }
@@ -1000,6 +989,11 @@ public sealed partial class SimWorld
     private static int GetHeroTravelTicks(Int2 from, Int2 to)
     {
         return checked((Math.Abs(to.X - from.X) + Math.Abs(to.Y - from.Y)) * HeroTicksPerTile);
+    }
+
+    private bool IsPossessedCitizen(int citizenId)
+    {
+        return _possession.BodyKind == PossessionBodyKind.Citizen && _possession.BodyId == citizenId;
     }
 
     /// <summary>

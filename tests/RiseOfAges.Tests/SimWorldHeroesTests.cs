@@ -223,10 +223,15 @@ public class SimWorldHeroesTests
         Apply(world, SimCommand.PlaceBuilding(BuildingKind.Storage, new Int2(-6, 5)));
         var townHall = world.Buildings[0];
         var storage = world.Buildings.Single(b => b.Kind == BuildingKind.Storage);
-        var citizen = world.Citizens[0];
+        // A larger storehouse draws a worker up the ranks and leaves a slot that no free worker
+        // fills, for the body's manual shift; the body is someone working elsewhere.
+        Apply(world, SimCommand.UpgradeBuilding(storage.Id));
+        var workplace = world.Buildings.First(b => b.WorkerSlots > world.Citizens.Count(c => c.WorkBuildingId == b.Id));
+        var citizen = world.Citizens.Last(c => c.WorkBuildingId != 0 && c.WorkBuildingId != workplace.Id);
+        var body = world.Buildings.Single(b => b.Id == citizen.WorkBuildingId);
         Apply(world, SimCommand.PossessCitizen(citizen.Id), SimCommand.MoveControlled(new Int2(3, 2)));
-        Assert.Equal(townHall.Position, world.Possession.Position);
-        world.AdvanceTicks(30);
+        Assert.Equal(body.Position, world.Possession.Position);
+        world.AdvanceTicks(world.Possession.MoveStartTick + world.Possession.MoveDurationTicks - world.Tick);
         Assert.Equal(new Int2(3, 2), world.Possession.Position);
         Assert.Equal(PossessionActionKind.None, world.Possession.ActionKind);
 
@@ -237,11 +242,13 @@ public class SimWorldHeroesTests
         Assert.Equal((ResourceId.Wood, 1), (world.Possession.HeldResource, world.Possession.HeldAmount));
         Assert.Equal(hallWood - 1, townHall.Get(ResourceId.Wood));
 
-        Apply(world, SimCommand.ControlledDeliver(storage.Id), SimCommand.ControlledConsume(), SimCommand.ControlledWorkShift(storage.Id));
+        Apply(world, SimCommand.ControlledDeliver(storage.Id), SimCommand.ControlledConsume(), SimCommand.ControlledWorkShift(workplace.Id));
         Assert.False(world.Possession.HasHeldCargo);
         Assert.Equal(1, storage.Get(ResourceId.Wood));
         Assert.Equal(Fix.Zero, citizen.Hunger);
-        Assert.Equal(storage.Id, citizen.WorkBuildingId);
+        // The workplace the body left takes a worker back up the ranks, but not the possessed body.
+        world.AdvanceTicks(1);
+        Assert.Equal(workplace.Id, citizen.WorkBuildingId);
         Assert.Equal(PossessionActionKind.Working, world.Possession.ActionKind);
     }
 
