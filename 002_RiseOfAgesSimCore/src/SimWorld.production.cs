@@ -311,7 +311,8 @@ public sealed partial class SimWorld
 
     /// <summary>
     /// The newest worker of the lowest-ranked staffed workplace moves up; workplaces of the same
-    /// rank keep their people, so a direct assignment between equals stays put.
+    /// rank keep their people, so a direct assignment between equals stays put, and a possessed
+    /// citizen stays on the shift the player gave it.
     /// </summary>
     private SimCitizen? TakeWorkerBelow(int rank, List<SimBuilding> workplaces, int[] counts)
     {
@@ -324,7 +325,7 @@ public sealed partial class SimWorld
 
             for (var index = _citizens.Count - 1; index >= 0; index--)
             {
-                if (_citizens[index].WorkBuildingId == workplaces[lower].Id)
+                if (_citizens[index].WorkBuildingId == workplaces[lower].Id && !IsPossessedCitizen(_citizens[index].Id))
                 {
                     counts[lower]--;
                     return _citizens[index];
