@@ -180,7 +180,7 @@ public sealed partial class SimWorld
             return checked(node.Strength * GetWorldUnitPower(GetWorldNodeUnit(node.EraIndex)));
         }
 
-        var member = FindAllianceMemberForWorld(nodeId);
+        var member = FindAllianceMember(nodeId);
         return member == null ? 0 : member.PowerRating;
     }
 
@@ -237,8 +237,8 @@ public sealed partial class SimWorld
                 var position = new Int2(24 + (14 * (index / 3)), 17 - (17 * (index % 3)));
                 _worldNodes.Add(new SimWorldNodeSnapshot(
                     nation.NationId, definition.DisplayName, position, nation.EraIndex, GetWorldNodeBaseStrength(nation.NationId),
-                    TradeNationStartRelation, WorldRelationStatus.Neutral, GetWorldPrimaryResource(definition.SurplusResources),
-                    GetWorldPrimaryResource(definition.DemandResources), nation.Development.FloorToInt()));
+                    TradeNationStartRelation, WorldRelationStatus.Neutral, GetPrimaryTradeResource(definition.SurplusResources),
+                    GetPrimaryTradeResource(definition.DemandResources), nation.Development.FloorToInt()));
             }
         }
 
@@ -261,7 +261,7 @@ public sealed partial class SimWorld
         for (var index = 0; index < _worldNodes.Count; index++)
         {
             var node = _worldNodes[index];
-            var nation = FindWorldTradeNation(node.Id);
+            var nation = FindTradeNation(node.Id);
             var era = nation == null ? node.EraIndex : nation.EraIndex;
             var development = nation == null ? checked(node.Development + 1) : nation.Development.FloorToInt();
             var target = checked(GetWorldNodeBaseStrength(node.Id) + (development * era / WorldNodeDevelopmentPerStrength));
@@ -568,7 +568,7 @@ public sealed partial class SimWorld
     private bool ApplySendHeroToWorld(SimCommand command)
     {
         EnsureWorldMap();
-        var hero = FindWorldMissionHero(command.BuildingId);
+        var hero = FindHero(command.BuildingId);
         if (!_heroRpgActive || hero == null || hero.IsRecovering(Tick) || IsHeroAwayInWorld(hero.Id)
             || (_possession.IsActive && _possession.BodyKind == PossessionBodyKind.Hero && _possession.BodyId == hero.Id))
         {
@@ -615,8 +615,8 @@ public sealed partial class SimWorld
             }
 
             var back = Math.Max(1, Math.Min(Tick, mission.ArrivalTick) - mission.StartTick);
-            var hero = FindWorldMissionHero(mission.HeroId);
-            hero?.MoveTo(GetHeroWorldHome(hero), Tick, back);
+            var hero = FindHero(mission.HeroId);
+            hero?.MoveTo(GetHeroHome(hero), Tick, back);
             _worldHeroMissions[index] = CopyHeroMission(mission, WorldHeroMissionStage.Recalled, checked(Tick + back), false, 0, mission.RewardResource, 0, string.Empty, 0);
             return true;
         }
@@ -663,7 +663,7 @@ public sealed partial class SimWorld
     /// </summary>
     private SimWorldHeroMissionSnapshot ResolveHeroWorldMission(SimWorldHeroMissionSnapshot mission)
     {
-        var hero = FindWorldMissionHero(mission.HeroId);
+        var hero = FindHero(mission.HeroId);
         var poiIndex = mission.TargetIsPoi ? FindWorldPoiIndex(mission.TargetId) : -1;
         var nodeIndex = mission.TargetIsPoi ? -1 : FindWorldNodeIndex(mission.TargetId);
         TryFindWorldNode(mission.TargetId, out var node);
@@ -673,7 +673,7 @@ public sealed partial class SimWorld
         }
 
         var position = poiIndex >= 0 ? _worldPois[poiIndex].Position : node!.Position;
-        var home = GetHeroWorldHome(hero);
+        var home = GetHeroHome(hero);
         var back = GetHeroWorldTravelTicks(position, home);
         hero.MoveTo(home, Tick, back);
         if (poiIndex < 0)
@@ -733,7 +733,7 @@ public sealed partial class SimWorld
     /// </summary>
     private void CompleteHeroWorldMission(SimWorldHeroMissionSnapshot mission)
     {
-        var hero = FindWorldMissionHero(mission.HeroId);
+        var hero = FindHero(mission.HeroId);
         if (mission.Success)
         {
             AddCoins(Fix.FromInt(mission.LootCoins));
@@ -753,7 +753,7 @@ public sealed partial class SimWorld
         var poiIndex = mission.TargetIsPoi ? FindWorldPoiIndex(mission.TargetId) : -1;
         if (!mission.Success && poiIndex >= 0)
         {
-            hero.RespawnAt(GetHeroWorldHome(hero), checked(Tick + (_worldPois[poiIndex].Difficulty * TicksPerMinute)));
+            hero.RespawnAt(GetHeroHome(hero), checked(Tick + (_worldPois[poiIndex].Difficulty * TicksPerMinute)));
         }
     }
 
@@ -817,7 +817,7 @@ public sealed partial class SimWorld
                 {
                     ResolveNeighborDefence(mission);
                 }
-                else if (FindAllianceMemberForWorld(mission.NodeId) == null)
+                else if (FindAllianceMember(mission.NodeId) == null)
                 {
                     mission.BeginReturn(Tick, mission.ArrivalTick - mission.StartTick, mission.Count, false, 0);
                 }
@@ -972,7 +972,7 @@ public sealed partial class SimWorld
     private bool TryFindWorldNode(string nodeId, out SimWorldNodeSnapshot node)
     {
         var index = FindWorldNodeIndex(nodeId);
-        var member = index < 0 ? FindAllianceMemberForWorld(nodeId) : null;
+        var member = index < 0 ? FindAllianceMember(nodeId) : null;
         node = index >= 0 ? _worldNodes[index] : member != null ? CreateAllianceMemberNode(member) : null!;
         return node != null;
     }
@@ -1016,45 +1016,6 @@ public sealed partial class SimWorld
         return -1;
     }
 
-    private SimAllianceMemberState? FindAllianceMemberForWorld(string nodeId)
-    {
-        for (var index = 0; index < _allianceMembers.Count; index++)
-        {
-            if (string.Equals(_allianceMembers[index].NodeId, nodeId, StringComparison.Ordinal))
-            {
-                return _allianceMembers[index];
-            }
-        }
-
-        return null;
-    }
-
-    private SimTradeNationState? FindWorldTradeNation(string nodeId)
-    {
-        for (var index = 0; index < _tradeNations.Count; index++)
-        {
-            if (string.Equals(_tradeNations[index].NationId, nodeId, StringComparison.Ordinal))
-            {
-                return _tradeNations[index];
-            }
-        }
-
-        return null;
-    }
-
-    private SimHero? FindWorldMissionHero(int heroId)
-    {
-        for (var index = 0; index < _heroes.Count; index++)
-        {
-            if (_heroes[index].Id == heroId)
-            {
-                return _heroes[index];
-            }
-        }
-
-        return null;
-    }
-
     /// <summary>
     /// A member's army is sized so that it rates as its server reported.
     /// </summary>
@@ -1071,7 +1032,7 @@ public sealed partial class SimWorld
     /// </summary>
     private SimWorldNodeReadModel CreateWorldNodeReadModel(SimWorldNodeSnapshot node)
     {
-        var nation = FindWorldTradeNation(node.Id);
+        var nation = FindTradeNation(node.Id);
         return nation == null
             ? new SimWorldNodeReadModel(
                 node.Id, node.DisplayName, node.Status, node.Relation, node.Strength, node.PrimaryExport, node.PrimaryImport, Fix.Zero, Fix.Zero, Fix.Zero,
@@ -1131,32 +1092,6 @@ public sealed partial class SimWorld
 
     private static int GetHeroWorldTravelTicks(Int2 from, Int2 to) =>
         Math.Max(1, checked((Math.Abs(to.X - from.X) + Math.Abs(to.Y - from.Y)) * HeroWorldTicksPerTile));
-
-    /// <summary>
-    /// Heroes come back to their station, else to the hero base, else to the town hall.
-    /// </summary>
-    private Int2 GetHeroWorldHome(SimHero hero)
-    {
-        if (hero.HasStation)
-        {
-            return hero.StationPosition;
-        }
-
-        var building = FindOptional(BuildingKind.HeroBase);
-        building = building == null || building.IsRuined ? FindOptional(BuildingKind.TownHall) : building;
-        return building == null ? hero.Position : building.Position;
-    }
-
-    private static ResourceId GetWorldPrimaryResource(int[] profile)
-    {
-        var best = 0;
-        for (var index = 1; index < profile.Length; index++)
-        {
-            best = profile[index] > profile[best] ? index : best;
-        }
-
-        return (ResourceId)best;
-    }
 
     private static SimWorldNodeSnapshot CopyWorldNode(SimWorldNodeSnapshot node, int eraIndex, int strength, int relation, WorldRelationStatus status, int development) =>
         new SimWorldNodeSnapshot(
