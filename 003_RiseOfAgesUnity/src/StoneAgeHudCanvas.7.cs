@@ -1074,6 +1074,8 @@ namespace RiseOfAges.Unity
                 case BuildingKind.Watchtower:
                 case BuildingKind.TrainingYard:
                 case BuildingKind.WatchPost:
+                case BuildingKind.Wall:
+                case BuildingKind.HeroBase:
                     return BuildCategory.Military;
                 default:
                     return BuildCategory.Industry;

@@ -117,7 +117,12 @@ namespace RiseOfAges.Unity
             BuildingKind.Mill, BuildingKind.Bakery, BuildingKind.Campfire, BuildingKind.Granary, BuildingKind.Campsite, BuildingKind.HuntingLodge, BuildingKind.Farm, BuildingKind.FishingNet, BuildingKind.TrappingLodge,
             BuildingKind.Loom, BuildingKind.LeatherShop, BuildingKind.School, BuildingKind.Hospital, BuildingKind.ClothingShop, BuildingKind.HideoutOffice, BuildingKind.Blacksmith, BuildingKind.Shipyard, BuildingKind.Marketplace,
             BuildingKind.Quarry, BuildingKind.LogCamp, BuildingKind.Kiln, BuildingKind.Sawmill, BuildingKind.BeeCreek, BuildingKind.BerryPatch, BuildingKind.Stable, BuildingKind.DeerPasture, BuildingKind.Gather, BuildingKind.Fish, BuildingKind.Craft, BuildingKind.HutHouse, BuildingKind.Digsite,
-            BuildingKind.CoalPit, BuildingKind.OilDerrick
+            BuildingKind.CoalPit, BuildingKind.OilDerrick,
+            // The kinds the era balance unlocks that the names above do not cover.
+            BuildingKind.Well, BuildingKind.FirewatchPost, BuildingKind.Toolmaker, BuildingKind.Barracks, BuildingKind.Wall, BuildingKind.WatchTower, BuildingKind.HeroBase,
+            BuildingKind.CopperMine, BuildingKind.TinMine, BuildingKind.BronzeSmelter, BuildingKind.ClayPit, BuildingKind.PotteryWorkshop, BuildingKind.IronMine, BuildingKind.SteelForge, BuildingKind.FlaxField,
+            BuildingKind.PartsWorkshop, BuildingKind.MachineFactory, BuildingKind.ApplianceWorkshop, BuildingKind.Refinery, BuildingKind.PowerPlant, BuildingKind.ElectronicsFactory,
+            BuildingKind.SiliconMine, BuildingKind.ChipFab, BuildingKind.DataCenter, BuildingKind.AiCore, BuildingKind.Spaceport
         };
         /// <summary>
         /// These are plain string ids with no compile-time check against unit data, so spelling
