@@ -561,28 +561,13 @@ namespace RiseOfAges.Unity
         /// Reads StreamingAssets/RiseOfAges/tutorial.json. A step's condition is one of
         /// "build:Kind" (such a building stands), "road:Kind" / "water:Kind" (one of them has a
         /// road / water), "population:N" or "stock:Resource:N"; its target is "build:Kind",
-        /// "tool:road" or "overlay:road". A missing or broken file gives an empty tutorial.
+        /// "tool:road" or "overlay:road". Without the file the tutorial is empty.
         /// </summary>
         private TutorialDatabase LoadTutorialDatabase()
         {
             string path = Path.Combine(Application.streamingAssetsPath, "RiseOfAges", TutorialDatabaseFileName);
-            try
-            {
-                if (File.Exists(path))
-                {
-                    TutorialDatabase database = JsonUtility.FromJson<TutorialDatabase>(File.ReadAllText(path));
-                    if (database != null && database.steps != null)
-                    {
-                        return database;
-                    }
-                }
-            }
-            catch (Exception exception)
-            {
-                Debug.LogWarning("Обучение не загружено: " + exception.Message);
-            }
-
-            return new TutorialDatabase();
+            TutorialDatabase database = File.Exists(path) ? JsonUtility.FromJson<TutorialDatabase>(File.ReadAllText(path)) : null;
+            return database != null && database.steps != null ? database : new TutorialDatabase();
         }
 
         private void AdvanceTutorial(SimWorld world)
