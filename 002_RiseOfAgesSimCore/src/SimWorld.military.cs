@@ -25,6 +25,12 @@ public sealed partial class SimWorld
     private int _lastRaidKilledCitizens;
     private int _lastRaidDamagedBuildings;
 
+    /// <summary>
+    /// The catalogs list the raiders' own troop among the units; a catalog without it sends its
+    /// last unit.
+    /// </summary>
+    private const string RaiderUnitId = "raider";
+
     public IReadOnlyList<SimBattleEvent> BattleEvents => _battleEvents;
 
     public IReadOnlyList<SimUnitTrainingJob> UnitTrainingJobs => _unitTrainingJobs;
@@ -67,27 +73,278 @@ public sealed partial class SimWorld
         return index >= 0 && index < _garrisonCounts.Length ? _garrisonCounts[index] : 0;
     }
 
+    /// <summary>
+    /// Troops come with the era: a unit is open once the current era's catalog lists it and the
+    /// barracks that train it are unlocked in that era.
+    /// </summary>
     public bool IsBattleUnitAvailable(string unitId)
     {
-        // PENDING(issue 7)
-        return false;
+        return _balance.BattleUnits.IndexOf(unitId) >= 0 && _balance.IsBuildingUnlocked(BuildingKind.Barracks);
     }
 
+    /// <summary>
+    /// A barracks trains only while it stands, reaches the town by road and has a trainer, that
+    /// is at least one worker assigned to it.
+    /// </summary>
     private bool HasAvailableBarracks()
     {
-        // PENDING(issue 7)
+        for (var index = 0; index < _buildings.Count; index++)
+        {
+            var building = _buildings[index];
+            if (building.Kind == BuildingKind.Barracks && !building.IsBurning && !building.IsRuined
+                && IsBuildingRoadConnected(building) && CountAssignedWorkers(building.Id) > 0)
+            {
+                return true;
+            }
+        }
+
         return false;
     }
 
+    /// <summary>
+    /// Finished batches join the garrison, then a due raid strikes. Training first lets troops
+    /// that finish on the raid tick defend.
+    /// </summary>
     private void TickMilitary()
     {
-        // PENDING(issue 7)
+        for (var index = 0; index < _unitTrainingJobs.Count; index++)
+        {
+            var job = _unitTrainingJobs[index];
+            if (job.IsComplete(Tick))
+            {
+                AddGarrisonUnits(job.UnitId, job.Count);
+                _unitTrainingJobs.RemoveAt(index);
+                index--;
+            }
+        }
+
+        if (Tick < _nextRaidTick)
+        {
+            return;
+        }
+
+        ResolveRaid();
+        _nextRaidTick = _balance.RaidIntervalTicks <= 0
+            ? int.MaxValue
+            : checked(Tick + Math.Max(1, _balance.RaidIntervalTicks + _prng.NextInt(-_balance.RaidJitterTicks, _balance.RaidJitterTicks + 1)));
     }
 
+    /// <summary>
+    /// The recruits leave the population when training starts, so a batch in training is never
+    /// counted as free adults again; coins and the unit's goods are paid up front.
+    /// </summary>
     private bool ApplyTrainUnit(SimCommand command)
     {
-        // PENDING(issue 7)
-        return false;
+        if (GetTrainUnitFailure(command.UnitId, command.Count).Length != 0)
+        {
+            return false;
+        }
+
+        _balance.BattleUnits.TryGet(command.UnitId, out var unit);
+        var recruits = new List<int>();
+        for (var index = 0; index < _citizens.Count && recruits.Count < command.Count; index++)
+        {
+            if (IsFreeRecruit(_citizens[index]))
+            {
+                recruits.Add(index);
+            }
+        }
+
+        if (recruits.Count < command.Count || !TrySpendCoins(unit.Cost * Fix.FromInt(command.Count)))
+        {
+            return false;
+        }
+
+        var storage = FindOptional(BuildingKind.Storage)!;
+        var inputs = unit.CopyResourceCost();
+        for (var index = 0; index < inputs.Length; index++)
+        {
+            storage.TryConsume((ResourceId)index, checked(inputs[index] * command.Count));
+        }
+
+        for (var index = recruits.Count - 1; index >= 0; index--)
+        {
+            RemoveCitizenAt(recruits[index]);
+        }
+
+        _unitTrainingJobs.Add(new SimUnitTrainingJob(_nextTrainingJobId, command.UnitId, command.Count, Tick, unit.TrainingTicks));
+        _nextTrainingJobId++;
+        return true;
+    }
+
+    /// <summary>
+    /// Citizens-side rule the recruit count rests on: an adult of working age with no job who does
+    /// not live in the town hall as a courtier.
+    /// </summary>
+    private bool IsFreeRecruit(SimCitizen citizen)
+    {
+        var townHall = FindOptional(BuildingKind.TownHall);
+        return citizen.WorkBuildingId == 0
+            && citizen.GetCohort(_balance) == SimCitizenCohort.Worker
+            && (townHall == null || citizen.HomeBuildingId != townHall.Id);
+    }
+
+    private void RemoveCitizenAt(int index)
+    {
+        if (_possession.BodyKind == PossessionBodyKind.Citizen && _possession.BodyId == _citizens[index].Id)
+        {
+            _possession.Release();
+        }
+
+        _citizens.RemoveAt(index);
+    }
+
+    /// <summary>
+    /// Raiders come in numbers that grow with the treasury. Standing walls and towers strike first,
+    /// each holding off as many raiders as its build cost would pay for (at least one, times its
+    /// level); the rest fight the whole garrison. If the raiders win, the survivors carry off goods,
+    /// kill citizens and set buildings on fire.
+    /// </summary>
+    private void ResolveRaid()
+    {
+        var units = _balance.BattleUnits;
+        var raiderIndex = units.IndexOf(RaiderUnitId);
+        var raider = units.GetAt(raiderIndex >= 0 ? raiderIndex : units.Count - 1);
+        var attackerStart = checked(_balance.RaidBaseUnitCount + Math.Max(0, (TreasuryCoins / Fix.FromInt(_balance.RaidWealthDivisor)).FloorToInt()));
+        if (attackerStart <= 0)
+        {
+            return;
+        }
+
+        var fortificationLosses = 0;
+        for (var index = 0; index < _buildings.Count; index++)
+        {
+            var building = _buildings[index];
+            if ((building.Kind == BuildingKind.Wall || building.Kind == BuildingKind.WatchTower) && !building.IsBurning && !building.IsRuined)
+            {
+                var held = raider.Cost > Fix.Zero ? (GetBuildCost(building.Kind) / raider.Cost).FloorToInt() : 0;
+                fortificationLosses = checked(fortificationLosses + Math.Max(1, held) * building.Level);
+            }
+        }
+
+        fortificationLosses = Math.Min(fortificationLosses, attackerStart);
+        var defenders = new List<BattleArmyStack>();
+        for (var index = 0; index < _garrisonCounts.Length && index < units.Count; index++)
+        {
+            if (_garrisonCounts[index] > 0)
+            {
+                defenders.Add(new BattleArmyStack(units.GetAt(index).Id, _garrisonCounts[index]));
+            }
+        }
+
+        var defenderStart = GarrisonTotal;
+        var result = BattleResolver.Resolve(
+            units, new[] { new BattleArmyStack(raider.Id, attackerStart - fortificationLosses) }, defenders.ToArray(), _prng.NextUInt64());
+        _garrisonCounts = (int[])result.DefenderRemaining.Clone();
+        var attackersLeft = result.AttackerRemaining[units.IndexOf(raider.Id)];
+        var winner = attackersLeft == 0 ? BattleWinner.Defender : result.Winner;
+        var looted = 0;
+        var killed = 0;
+        var damaged = 0;
+        if (winner == BattleWinner.Attacker)
+        {
+            looted = LootStoredGoods(checked(_balance.RaidResourceLoot * attackersLeft));
+            for (; killed < _balance.RaidCitizenLoss && _citizens.Count > 0; killed++)
+            {
+                RemoveCitizenAt(_prng.NextInt(0, _citizens.Count));
+                _deathCount++;
+            }
+
+            damaged = SetRaidFires(_balance.RaidBuildingDamage);
+        }
+
+        _raidCount++;
+        _lastRaidTick = Tick;
+        _lastRaidHash = result.Hash;
+        _lastRaidWinner = winner;
+        _lastRaidAttackerLosses = attackerStart - attackersLeft;
+        _lastRaidDefenderLosses = defenderStart - GarrisonTotal;
+        _lastRaidLootedResources = looted;
+        _lastRaidKilledCitizens = killed;
+        _lastRaidDamagedBuildings = damaged;
+        AddBattleEvent(
+            SimBattleEventKind.Raid, string.Empty, winner, result.Hash, attackerStart, defenderStart, _lastRaidAttackerLosses,
+            _lastRaidDefenderLosses, 0, looted, killed, damaged, fortificationLosses, string.Empty, 0, false, 0, result.Stages);
+    }
+
+    /// <summary>
+    /// Raiders grab the most plentiful goods first (the lower resource id on a tie) until they
+    /// carry the amount or the storages are empty.
+    /// </summary>
+    private int LootStoredGoods(int amount)
+    {
+        var looted = 0;
+        while (looted < amount)
+        {
+            var richest = ResourceId.Wood;
+            var richestCount = 0;
+            for (var index = 0; index < ResourceIds.Count; index++)
+            {
+                var count = CountStoredGoods((ResourceId)index);
+                if (count > richestCount)
+                {
+                    richest = (ResourceId)index;
+                    richestCount = count;
+                }
+            }
+
+            if (richestCount == 0)
+            {
+                break;
+            }
+
+            var take = Math.Min(richestCount, amount - looted);
+            TryTakeStoredGoods(richest, take);
+            looted = checked(looted + take);
+        }
+
+        return looted;
+    }
+
+    /// <summary>
+    /// Fires are set on buildings drawn by chance among those still standing; the town hall is
+    /// spared, so the city always keeps its heart.
+    /// </summary>
+    private int SetRaidFires(int count)
+    {
+        var damaged = 0;
+        var candidates = new List<SimBuilding>();
+        for (var index = 0; index < _buildings.Count; index++)
+        {
+            var building = _buildings[index];
+            if (building.Kind != BuildingKind.TownHall && !building.IsBurning && !building.IsRuined)
+            {
+                candidates.Add(building);
+            }
+        }
+
+        for (; damaged < count && candidates.Count > 0; damaged++)
+        {
+            var pick = _prng.NextInt(0, candidates.Count);
+            candidates[pick].StartBurning();
+            candidates.RemoveAt(pick);
+        }
+
+        return damaged;
+    }
+
+    /// <summary>
+    /// A new era brings a new catalog whose indices may differ; troops keep their unit id. Units
+    /// the new catalog lacks cannot be stationed and are lost.
+    /// </summary>
+    private void RemapGarrisonCounts(BattleUnitCatalog previousUnits)
+    {
+        var counts = new int[_balance.BattleUnits.Count];
+        for (var index = 0; index < _garrisonCounts.Length && index < previousUnits.Count; index++)
+        {
+            var newIndex = _balance.BattleUnits.IndexOf(previousUnits.GetAt(index).Id);
+            if (newIndex >= 0)
+            {
+                counts[newIndex] = checked(counts[newIndex] + _garrisonCounts[index]);
+            }
+        }
+
+        _garrisonCounts = counts;
     }
 
     /// <summary>
