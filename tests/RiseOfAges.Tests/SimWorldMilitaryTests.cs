@@ -107,7 +107,7 @@ public class SimWorldMilitaryTests
         }
 
         open.AdvanceTicks(open.NextRaidTick - 1);
-        var goods = Enum.GetValues<ResourceId>().Sum(resource => open.Get(resource));
+        var goods = Enumerable.Range(0, ResourceIds.Count).Sum(index => open.Get((ResourceId)index));
         var citizens = open.Citizens.Count;
         open.AdvanceTicks(1);
         fortified.AdvanceTicks(open.Tick);
@@ -117,7 +117,7 @@ public class SimWorldMilitaryTests
         Assert.Equal(new[] { "approach", "clash", "pursuit" }, raid.Stages.Select(s => s.StageId));
         Assert.Equal((1, open.Tick, BattleWinner.Attacker), (open.RaidCount, open.LastRaidTick, open.LastRaidWinner));
         Assert.True(open.LastRaidLootedResources > 0);
-        Assert.Equal(goods - open.LastRaidLootedResources, Enum.GetValues<ResourceId>().Sum(resource => open.Get(resource)));
+        Assert.Equal(goods - open.LastRaidLootedResources, Enumerable.Range(0, ResourceIds.Count).Sum(index => open.Get((ResourceId)index)));
         Assert.Equal((balance.RaidCitizenLoss, citizens - balance.RaidCitizenLoss), (open.LastRaidKilledCitizens, open.Citizens.Count));
         Assert.Equal(balance.RaidBuildingDamage, open.Buildings.Count(b => b.IsBurning));
         Assert.Equal(open.LastRaidDamagedBuildings, raid.DamagedBuildings);
