@@ -141,10 +141,11 @@ public sealed partial class SimWorld
         }
 
         _balance.BattleUnits.TryGet(command.UnitId, out var unit);
+        var townHallId = FindOptional(BuildingKind.TownHall)?.Id ?? 0;
         var recruits = new List<int>();
         for (var index = 0; index < _citizens.Count && recruits.Count < command.Count; index++)
         {
-            if (IsFreeRecruit(_citizens[index]))
+            if (IsAvailableRecruit(_citizens[index], townHallId))
             {
                 recruits.Add(index);
             }
@@ -170,28 +171,6 @@ public sealed partial class SimWorld
         _unitTrainingJobs.Add(new SimUnitTrainingJob(_nextTrainingJobId, command.UnitId, command.Count, Tick, unit.TrainingTicks));
         _nextTrainingJobId++;
         return true;
-    }
-
-    /// <summary>
-    /// Citizens-side rule the recruit count rests on: an adult of working age with no job who does
-    /// not live in the town hall as a courtier.
-    /// </summary>
-    private bool IsFreeRecruit(SimCitizen citizen)
-    {
-        var townHall = FindOptional(BuildingKind.TownHall);
-        return citizen.WorkBuildingId == 0
-            && citizen.GetCohort(_balance) == SimCitizenCohort.Worker
-            && (townHall == null || citizen.HomeBuildingId != townHall.Id);
-    }
-
-    private void RemoveCitizenAt(int index)
-    {
-        if (_possession.BodyKind == PossessionBodyKind.Citizen && _possession.BodyId == _citizens[index].Id)
-        {
-            _possession.Release();
-        }
-
-        _citizens.RemoveAt(index);
     }
 
     /// <summary>
