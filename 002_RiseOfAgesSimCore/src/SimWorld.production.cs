@@ -558,7 +558,8 @@ public sealed partial class SimWorld
     /// recipe needs goes to the nearest staffed workplace that uses it, or else to the nearest
     /// store with room (flour, say, has no room in any store and waits for the bakery); then each
     /// input they do not make themselves (and the market's food) comes from the nearest store
-    /// holding it. A building nobody works in is not supplied.
+    /// holding it. A building nobody works in is not supplied. Carriers left over stock the
+    /// staffed storehouses from the town hall (see StockStorehouses).
     /// </summary>
     private void DispatchLogisticsJobs(List<SimBuilding> workplaces, int[] workersById)
     {
@@ -596,6 +597,32 @@ public sealed partial class SimWorld
             {
                 if (WantsDelivery(building, inputs[input].Resource, workersById) && TryCarryInput(building, inputs[input].Resource))
                 {
+                    freeCarriers--;
+                }
+            }
+        }
+
+        StockStorehouses(workplaces, workersById, freeCarriers);
+    }
+
+    /// <summary>
+    /// The town hall holds the starting stock, but the barracks draw their gear from a storehouse
+    /// (GetTrainUnitFailure checks one), so a staffed storehouse takes from the hall whatever it
+    /// has room for; the hall keeps only the rest. Goods never go back, so no load shuttles.
+    /// </summary>
+    private void StockStorehouses(List<SimBuilding> workplaces, int[] workersById, int freeCarriers)
+    {
+        var townHall = FindOptional(BuildingKind.TownHall);
+        for (var index = 0; index < workplaces.Count && freeCarriers > 0 && townHall != null; index++)
+        {
+            var store = workplaces[index];
+            for (var resource = 0; store.Kind == BuildingKind.Storage && workersById[store.Id] > 0 && resource < ResourceIds.Count && freeCarriers > 0; resource++)
+            {
+                var amount = Math.Min(_balance.CarryCapacity, Math.Min(townHall.Get((ResourceId)resource), GetRoomFor(store, (ResourceId)resource)));
+                if (amount > 0)
+                {
+                    townHall.TryConsume((ResourceId)resource, amount);
+                    AddLogisticsJob((ResourceId)resource, amount, townHall, store);
                     freeCarriers--;
                 }
             }
