@@ -9,7 +9,8 @@ public class SimWorldMilitaryTests
     private const string NoBarracks = "Нужны казармы с дорогой и тренером.";
 
     /// <summary>
-    /// Town with roads, a hut, a storage and a barracks whose trainer is a courtier.
+    /// Town with roads, a hut and a storage; training is refused until a barracks stands, and
+    /// production staffs the barracks placed on tick 3 with trainers at once.
     /// </summary>
     private static SimWorld CreateBarracksTown()
     {
@@ -17,50 +18,39 @@ public class SimWorldMilitaryTests
         SimDeterminismChecks.EnqueueStarterRoadGrid(world, 1);
         world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.Hut, new Int2(5, -5), 1, 2));
         world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.Storage, new Int2(-6, 5), 1, 2));
-        Assert.Equal(NoBarracks, world.GetTrainUnitFailure("clubman", 1));
-        world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.Barracks, new Int2(11, 9), 1, 2));
+        world.EnqueueCommand(SimCommand.TrainUnit("clubman", 1, 2));
         world.AdvanceTicks(2);
         Assert.Equal(NoBarracks, world.GetTrainUnitFailure("clubman", 1));
+        Assert.Equal(1, world.RejectedCommandCount);
+        world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.Barracks, new Int2(11, 9), 1, 3));
+        world.AdvanceTicks(1);
+        Assert.Contains(world.Citizens, c => c.ProfessionId == "trainer");
         return world;
     }
 
-    private static void AssignTrainer(SimWorld world)
-    {
-        var barracks = world.Buildings.Single(b => b.Kind == BuildingKind.Barracks);
-        Assert.True(world.AssignCitizenWork(world.Citizens[0].Id, barracks.Id, "trainer"));
-    }
+    private static int TotalWood(SimWorld world) => world.Get(ResourceId.Wood) + world.GetInTransit(ResourceId.Wood);
 
     [Fact]
     public void TrainingTakesRecruitsCoinsAndGoodsAndCompletesIntoTheGarrison()
     {
+        // Settlers fill the hut every 20 ticks; the first takes the last free job, the next are
+        // recruits, and the storehouse's carriers bring it wood from the town hall.
         var world = CreateBarracksTown();
-        // Four courtiers move to the hut without a job, as immigrants would, and the storage gets wood.
-        var snapshot = world.CaptureSnapshot();
-        var hut = world.Buildings.Single(b => b.Kind == BuildingKind.Hut).Id;
-        for (var index = 1; index <= 4; index++)
-        {
-            var c = snapshot.Citizens[index];
-            snapshot.Citizens[index] = new SimCitizenSnapshot(
-                c.Id, hut, 0, "unemployed", 0, c.HungerRaw, c.HappinessRaw, c.CoinsRaw, c.AgeTicks, 0, 0, 0, false, 0);
-        }
-
-        snapshot.Buildings.Single(b => b.Kind == BuildingKind.Storage).Inventory[(int)ResourceId.Wood] = 5;
-        world.Restore(snapshot);
-        AssignTrainer(world);
-        var storage = world.Buildings.Single(b => b.Kind == BuildingKind.Storage);
+        world.AdvanceTicks(80 - world.Tick);
+        Assert.Equal(string.Empty, world.GetTrainUnitFailure("clubman", 3));
+        var recruits = world.GetAvailableRecruitCount();
         var treasury = world.TreasuryCoins;
         var citizens = world.Citizens.Count;
-        Assert.Equal(string.Empty, world.GetTrainUnitFailure("clubman", 3));
+        var wood = TotalWood(world);
 
         world.EnqueueCommand(SimCommand.TrainUnit("clubman", 3));
         world.AdvanceTicks(1);
 
         var job = Assert.Single(world.UnitTrainingJobs);
         Assert.Equal(("clubman", 3, world.Tick + 45), (job.UnitId, job.Count, job.CompletionTick));
-        Assert.Equal(citizens - 3, world.Citizens.Count);
-        Assert.Single(world.Citizens, c => c.HomeBuildingId == hut);
+        Assert.Equal((citizens - 3, recruits - 3), (world.Citizens.Count, world.GetAvailableRecruitCount()));
         Assert.Equal(treasury - Fix.FromInt(36), world.TreasuryCoins);
-        Assert.Equal(2, storage.Get(ResourceId.Wood));
+        Assert.Equal(wood - 3, TotalWood(world));
         Assert.Equal(0, world.GarrisonTotal);
 
         world.AdvanceTicks(45);
@@ -75,12 +65,8 @@ public class SimWorldMilitaryTests
     {
         var world = CreateBarracksTown();
         var treasury = world.TreasuryCoins;
-        world.EnqueueCommand(SimCommand.TrainUnit("clubman", 1));
-        world.AdvanceTicks(1);
-        Assert.Equal(1, world.RejectedCommandCount);
 
-        // With a trainer the barracks work, but courtiers are not recruits.
-        AssignTrainer(world);
+        // The barracks work, but courtiers are not recruits and the hut is still empty.
         Assert.StartsWith("Нет свободных взрослых жителей", world.GetTrainUnitFailure("clubman", 1));
         // Units of later eras are not open yet.
         Assert.False(world.IsBattleUnitAvailable("drone_guard"));
@@ -108,7 +94,7 @@ public class SimWorldMilitaryTests
 
         open.AdvanceTicks(open.NextRaidTick - 1);
         var goods = Enumerable.Range(0, ResourceIds.Count).Sum(index => open.Get((ResourceId)index));
-        var citizens = open.Citizens.Count;
+        var deaths = open.DeathCount;
         open.AdvanceTicks(1);
         fortified.AdvanceTicks(open.Tick);
 
@@ -118,7 +104,9 @@ public class SimWorldMilitaryTests
         Assert.Equal((1, open.Tick, BattleWinner.Attacker), (open.RaidCount, open.LastRaidTick, open.LastRaidWinner));
         Assert.True(open.LastRaidLootedResources > 0);
         Assert.Equal(goods - open.LastRaidLootedResources, Enumerable.Range(0, ResourceIds.Count).Sum(index => open.Get((ResourceId)index)));
-        Assert.Equal((balance.RaidCitizenLoss, citizens - balance.RaidCitizenLoss), (open.LastRaidKilledCitizens, open.Citizens.Count));
+        // The hungry town may lose others on the raid tick too; the raid's own dead are counted.
+        Assert.Equal((balance.RaidCitizenLoss, balance.RaidCitizenLoss), (open.LastRaidKilledCitizens, raid.KilledCitizens));
+        Assert.InRange(open.DeathCount - deaths, balance.RaidCitizenLoss, int.MaxValue);
         Assert.Equal(balance.RaidBuildingDamage, open.Buildings.Count(b => b.IsBurning));
         Assert.Equal(open.LastRaidDamagedBuildings, raid.DamagedBuildings);
         Assert.InRange(open.NextRaidTick, open.Tick + balance.RaidIntervalTicks - balance.RaidJitterTicks, open.Tick + balance.RaidIntervalTicks + balance.RaidJitterTicks);

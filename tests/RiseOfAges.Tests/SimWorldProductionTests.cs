@@ -119,13 +119,17 @@ public class SimWorldProductionTests
         world.AdvanceTicks(1);
         Assert.Single(world.Citizens, c => c.IsSick);
 
-        // The uncovered hut burns at its own limit and is a ruin after its level's burning time;
-        // the woodcutter in the firewatch post's circle and the town hall never burn.
+        // Until the first raid, whose fire may take the post, the woodcutter in the post's circle
+        // gathers no fire risk while the uncovered hut's counter runs.
+        world.AdvanceTicks(world.NextRaidTick - 1 - world.Tick);
+        Assert.Equal((0, world.Tick - 1), (guarded.FireRiskTicks, hut.FireRiskTicks));
+
+        // The hut burns at its own limit and is a ruin after its level's burning time; the town
+        // hall never burns.
         world.AdvanceTicks(2 + hut.FireRiskLimitTicks - world.Tick);
         Assert.True(hut.IsBurning);
         world.AdvanceTicks(balance.GetHomeLevel(1).BurningDurationTicks);
         Assert.True(hut.IsRuined);
-        Assert.Equal(0, guarded.FireRiskTicks);
-        Assert.False(guarded.IsBurning || world.Buildings[0].IsBurning);
+        Assert.False(world.Buildings[0].IsBurning);
     }
 }
