@@ -374,27 +374,21 @@ public sealed partial class SimWorld
 
     /// <summary>
     /// Sets the status the client marks and, on a cycle boundary, runs the recipes. The reasons
-    /// come in the order a player fixes them: road, water, workers, inputs, room for output.
+    /// come in the order a player fixes them: road, workers, inputs, room for output. Homes are
+    /// left to the citizens' tick, which judges their road, water and needs.
     /// A cycle completes when the tick reaches a multiple of its length, the phase the read model
     /// shows; fewer workers than slots stretch the cycle in proportion.
     /// </summary>
     private void RunBuilding(SimBuilding building, int[] workersById)
     {
-        if (building.IsBurning || building.IsRuined)
+        if (building.IsBurning || building.IsRuined || building.Kind == BuildingKind.Hut)
         {
             return;
         }
 
-        var needsRoad = building.WorkerSlots > 0 || building.Kind == BuildingKind.Hut;
-        if (needsRoad && !IsBuildingRoadConnected(building))
+        if (building.WorkerSlots > 0 && !IsBuildingRoadConnected(building))
         {
             building.SetStatus(SimBuildingStatus.NoRoad);
-            return;
-        }
-
-        if (DoesBuildingNeedWater(building) && !IsWaterCovered(building))
-        {
-            building.SetStatus(SimBuildingStatus.NoWater);
             return;
         }
 
