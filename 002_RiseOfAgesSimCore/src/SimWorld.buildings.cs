@@ -132,12 +132,7 @@ public sealed partial class SimWorld
             var citizen = _citizens[index];
             if (citizen.HomeBuildingId == id)
             {
-                if (_possession.BodyKind == PossessionBodyKind.Citizen && _possession.BodyId == citizen.Id)
-                {
-                    _possession.Release();
-                }
-
-                _citizens.RemoveAt(index);
+                RemoveCitizenAt(index);
                 _emigrationCount++;
             }
             else if (citizen.WorkBuildingId == id)
