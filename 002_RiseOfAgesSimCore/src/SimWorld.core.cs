@@ -226,11 +226,15 @@ public sealed partial class SimWorld
         return null;
     }
 
+    /// <summary>
+    /// The first building of the kind in id order that is not a ruin: a ruin serves as nothing
+    /// (training would otherwise keep checking a burnt storehouse while a new one stands).
+    /// </summary>
     private SimBuilding? FindOptional(BuildingKind kind)
     {
         for (var index = 0; index < _buildings.Count; index++)
         {
-            if (_buildings[index].Kind == kind)
+            if (_buildings[index].Kind == kind && !_buildings[index].IsRuined)
             {
                 return _buildings[index];
             }
