@@ -161,6 +161,7 @@ public sealed partial class SimWorld
         for (var index = 0; index < inputs.Length; index++)
         {
             storage.TryConsume((ResourceId)index, checked(inputs[index] * command.Count));
+            _economy.RecordConsumed((ResourceId)index, checked(inputs[index] * command.Count));
         }
 
         for (var index = recruits.Count - 1; index >= 0; index--)
@@ -182,8 +183,7 @@ public sealed partial class SimWorld
     private void ResolveRaid()
     {
         var units = _balance.BattleUnits;
-        var raiderIndex = units.IndexOf(RaiderUnitId);
-        var raider = units.GetAt(raiderIndex >= 0 ? raiderIndex : units.Count - 1);
+        var raider = GetRaiderUnit();
         var attackerStart = checked(_balance.RaidBaseUnitCount + Math.Max(0, (TreasuryCoins / Fix.FromInt(_balance.RaidWealthDivisor)).FloorToInt()));
         if (attackerStart <= 0)
         {
@@ -244,6 +244,16 @@ public sealed partial class SimWorld
         AddBattleEvent(
             SimBattleEventKind.Raid, string.Empty, winner, result.Hash, attackerStart, defenderStart, _lastRaidAttackerLosses,
             _lastRaidDefenderLosses, 0, looted, killed, damaged, fortificationLosses, string.Empty, 0, false, 0, result.Stages);
+    }
+
+    /// <summary>
+    /// The troop that raids the town and ambushes caravans on the artery.
+    /// </summary>
+    private BattleUnitDefinition GetRaiderUnit()
+    {
+        var units = _balance.BattleUnits;
+        var raiderIndex = units.IndexOf(RaiderUnitId);
+        return units.GetAt(raiderIndex >= 0 ? raiderIndex : units.Count - 1);
     }
 
     /// <summary>

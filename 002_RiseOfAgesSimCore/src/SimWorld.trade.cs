@@ -22,12 +22,6 @@ public sealed partial class SimWorld
     private const int CaravanAmbushBasePercent = 10;
     private const int CaravanAmbushMaxPercent = 40;
 
-    /// <summary>
-    /// Bandits fight as the raiders of the unit catalog; a catalog without them sends its first
-    /// unit.
-    /// </summary>
-    private const string CaravanAmbushUnitId = "raider";
-
     public SimTradeReadModel Trade
     {
         get
@@ -306,8 +300,9 @@ public sealed partial class SimWorld
             return true;
         }
 
+        // Bandits fight as the town's raiders.
         var units = _balance.BattleUnits;
-        var banditUnit = units.IndexOf(CaravanAmbushUnitId) >= 0 ? CaravanAmbushUnitId : units.GetAt(0).Id;
+        var banditUnit = GetRaiderUnit().Id;
         var bandits = Math.Max(1, checked(_balance.RaidBaseUnitCount * caravan.Amount) / (2 * FindTradeTransport(route.TransportId).CapacityPerTrip));
         var escortUnit = route.EscortUnitId;
         var escortCount = route.EscortCount;
@@ -439,8 +434,7 @@ public sealed partial class SimWorld
     /// </summary>
     private int GetConnectionDistanceToMarket(Int2 connection)
     {
-        var hub = FindOptional(BuildingKind.Market);
-        hub = hub == null || hub.IsRuined ? FindOptional(BuildingKind.TownHall) : hub;
+        var hub = FindOptional(BuildingKind.Market) ?? FindOptional(BuildingKind.TownHall);
         return hub == null ? 0 : Math.Abs(hub.Position.X - connection.X) + Math.Abs(hub.Position.Y - connection.Y);
     }
 
