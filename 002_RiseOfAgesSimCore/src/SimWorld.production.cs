@@ -501,12 +501,12 @@ public sealed partial class SimWorld
     }
 
     /// <summary>
-    /// The food the market's stalls hold, as its storage caps list them; carriers bring one load
-    /// at a time.
+    /// The market's stalls hold the foods households eat (the citizens' list); carriers bring one
+    /// load at a time.
     /// </summary>
     private static SimResourceAmount[] GetMarketGoods()
     {
-        return new[] { new SimResourceAmount(ResourceId.Bread, 1), new SimResourceAmount(ResourceId.Berries, 1), new SimResourceAmount(ResourceId.Meat, 1) };
+        return Array.ConvertAll(FoodResources, food => new SimResourceAmount(food, 1));
     }
 
     /// <summary>
