@@ -175,7 +175,7 @@ public sealed partial class SimWorld
             var value = price * Fix.FromInt(amount);
             if (route.Direction == TradeDirection.Export)
             {
-                TryTakeStoredGoods(route.Resource, amount);
+                TakeExportGoods(route.Resource, amount);
             }
             else
             {
@@ -201,15 +201,16 @@ public sealed partial class SimWorld
     }
 
     /// <summary>
-    /// How much one cart can carry now: an export is bounded by the city's stock and by what the
-    /// nation's treasury pays at its exchange rate, an import by the nation's stock, the city's free
-    /// storage and the treasury.
+    /// How much one cart can carry now: an export is bounded by the city's stock (the stores and,
+    /// as carts load at the market, the food on its stalls) and by what the nation's treasury pays
+    /// at its exchange rate, an import by the nation's stock, the city's free storage and the
+    /// treasury.
     /// </summary>
     private int GetTradeLoad(SimTradeRoute route, SimTradeNationState nation, int amount, Fix price)
     {
         if (route.Direction == TradeDirection.Export)
         {
-            amount = Math.Min(amount, CountStoredGoods(route.Resource));
+            amount = Math.Min(amount, CountTownFood(route.Resource));
             return price > Fix.Zero ? Math.Min(amount, (nation.Treasury * nation.ExchangeRate / price).FloorToInt()) : amount;
         }
 
@@ -223,6 +224,22 @@ public sealed partial class SimWorld
 
         amount = Math.Min(amount, Math.Min(room, nation.Get(route.Resource)));
         return price > Fix.Zero ? Math.Min(amount, (TreasuryCoins / price).FloorToInt()) : amount;
+    }
+
+    /// <summary>
+    /// The stores give first; the rest comes off the market stalls, where carriers keep the food.
+    /// </summary>
+    private void TakeExportGoods(ResourceId resource, int amount)
+    {
+        var fromStores = Math.Min(amount, CountStoredGoods(resource));
+        TryTakeStoredGoods(resource, fromStores);
+        amount -= fromStores;
+        foreach (var building in _buildings)
+        {
+            var fromStall = IsStandingMarket(building) ? Math.Min(amount, building.Get(resource)) : 0;
+            building.TryConsume(resource, fromStall);
+            amount -= fromStall;
+        }
     }
 
     /// <summary>

@@ -87,6 +87,23 @@ public class SimWorldTradeTests
     }
 
     [Fact]
+    public void ExportsLoadTheFoodThatCarriersBroughtToTheMarketStalls()
+    {
+        var world = CreateTown(true);
+        // The hall's clerks carry all its bread to the new market's stalls by tick 140.
+        world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.Market, new Int2(6, 4), 1));
+        world.AdvanceTicks(140);
+        var market = world.Buildings.Single(b => b.Kind == BuildingKind.Market);
+        var onStalls = market.Get(ResourceId.Bread);
+        Assert.Equal(0, Stored(world, ResourceId.Bread));
+        world.EnqueueCommand(SimCommand.CreateTradeRoute("stone_league", ResourceId.Bread, TradeDirection.Export, 3, 1));
+        world.AdvanceTicks(1);
+
+        var caravan = Assert.Single(world.Trade.Caravans);
+        Assert.Equal((3, onStalls - 3), (caravan.Amount, market.Get(ResourceId.Bread)));
+    }
+
+    [Fact]
     public void RoutesAreRefusedOffTheArteryAndForNationsThatCannotTradeTheResource()
     {
         var unconnected = CreateTown(false);
