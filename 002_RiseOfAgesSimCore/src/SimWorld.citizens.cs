@@ -832,14 +832,15 @@ public sealed partial class SimWorld
 
     /// <summary>
     /// Courtiers serve the hall, so only working-age citizens outside it without a job count as
-    /// unemployed.
+    /// unemployed. The town's stock includes the food on the market stalls, where carriers keep
+    /// most of it, so the local price does not read it as scarce.
     /// </summary>
     private void EndEconomyMinute()
     {
         var stored = new int[ResourceIds.Count];
         for (var index = 0; index < stored.Length; index++)
         {
-            stored[index] = CountStoredGoods((ResourceId)index);
+            stored[index] = CountTownFood((ResourceId)index);
         }
 
         var townHallId = FindOptional(BuildingKind.TownHall)?.Id ?? 0;
