@@ -1,0 +1,177 @@
+using RiseOfAges.SimCore;
+using Xunit;
+
+namespace RiseOfAges.Tests;
+
+public class SimWorldErasTests
+{
+    private const ulong Seed = 42;
+
+    private static readonly string BalanceRoot = Path.Combine(FindSolutionRoot(), "003_RiseOfAgesUnity", "Assets", "RiseOfAges", "Balance");
+
+    [Fact]
+    public void AdvanceEraClimbsTheCatalogWhileTheTransitionHoldsAndStopsAtTheLastEra()
+    {
+        var world = CreateWorldWithHut(LoadCatalogWithEasyTransitions());
+        var progress = world.EraTransitionProgress;
+        Assert.True(progress.IsUnlocked);
+        Assert.Equal((1, 2, 4), (progress.CurrentEraIndex, progress.NextEraIndex, progress.TotalThresholds));
+        Assert.False(world.IsBuildingUnlocked(BuildingKind.CopperMine));
+
+        world.EnqueueCommand(SimCommand.AdvanceEra());
+        world.AdvanceTicks(1);
+        Assert.Equal(2, world.CurrentEraIndex);
+        Assert.True(world.IsBuildingUnlocked(BuildingKind.CopperMine));
+
+        for (var era = 3; era <= 6; era++)
+        {
+            world.EnqueueCommand(SimCommand.AdvanceEra());
+            world.AdvanceTicks(1);
+        }
+
+        Assert.Equal(6, world.CurrentEraIndex);
+        Assert.Equal(0, world.RejectedCommandCount);
+        Assert.True(world.IsBuildingUnlocked(BuildingKind.Spaceport));
+        // The last era has no next one: no thresholds, and a further request is refused.
+        Assert.Equal((6, 0), (world.EraTransitionProgress.NextEraIndex, world.EraTransitionProgress.TotalThresholds));
+        world.EnqueueCommand(SimCommand.AdvanceEra());
+        world.AdvanceTicks(1);
+        Assert.Equal((6, 1), (world.CurrentEraIndex, world.RejectedCommandCount));
+    }
+
+    [Fact]
+    public void AdvanceEraIsRefusedWhileAThresholdFailsOrTheCatalogHasNoNextEra()
+    {
+        var catalog = BalanceCsvLoader.LoadEraCatalog(BalanceRoot);
+        var world = SimWorld.CreateStoneAgeSeed(catalog[0], Seed, catalog);
+        var progress = world.EraTransitionProgress;
+        // No homes yet: every threshold holds but the share of homes at the required level.
+        Assert.Equal((3, 4, 0), (progress.FulfilledThresholds, progress.TotalThresholds, progress.HomeLevelPercent));
+        world.EnqueueCommand(SimCommand.AdvanceEra());
+        world.AdvanceTicks(1);
+        Assert.Equal((1, 1), (world.CurrentEraIndex, world.RejectedCommandCount));
+
+        // Without a catalog the fallback's own transition leads nowhere.
+        var lone = SimWorld.CreateStoneAgeSeed(EraOneBalance.CreateFallback(), Seed);
+        Assert.Equal((1, 0), (lone.EraTransitionProgress.NextEraIndex, lone.EraTransitionProgress.TotalThresholds));
+        lone.EnqueueCommand(SimCommand.AdvanceEra());
+        lone.AdvanceTicks(1);
+        Assert.Equal((1, 1), (lone.CurrentEraIndex, lone.RejectedCommandCount));
+    }
+
+    [Fact]
+    public void TheFirstSpacecraftSetsTheSingularityMilestoneOnceAndTheGameGoesOn()
+    {
+        var world = CreateSingularityWorld();
+        world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.Spaceport, new Int2(12, 12)));
+        world.AdvanceTicks(2);
+        Assert.Equal(0, world.SingularityVictoryTick);
+        Assert.DoesNotContain("MilestoneTick", world.BuildSummary());
+
+        world.Buildings.Single(b => b.Kind == BuildingKind.Spaceport).Add(ResourceId.Spacecraft, 1);
+        world.AdvanceTicks(1);
+        var launchTick = world.Tick;
+        world.AdvanceTicks(5);
+
+        Assert.Equal(launchTick, world.SingularityVictoryTick);
+        Assert.Contains("MilestoneTick " + launchTick, world.BuildSummary());
+        Assert.Equal(launchTick + 5, world.Tick);
+    }
+
+    [Fact]
+    public void CyberUpgradesNeedTheSocialCoreTheirPrerequisiteAndGoodsAndRaisePrestige()
+    {
+        var world = CreateSingularityWorld();
+        world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.AiCore, new Int2(12, 12)));
+        world.AdvanceTicks(1);
+        var aiCore = world.Buildings.Single(b => b.Kind == BuildingKind.AiCore);
+        aiCore.Add(ResourceId.Data, 2);
+        aiCore.Add(ResourceId.Chips, 2);
+        aiCore.Add(ResourceId.AiCore, 2);
+
+        world.EnqueueCommand(SimCommand.BuyCyberUpgrade("eco_autoflow"));
+        world.AdvanceTicks(1);
+        Assert.Equal(1, world.RejectedCommandCount);
+        Assert.False(world.SocialPrestige.Active);
+
+        world.EnqueueCommand(SimCommand.ActivateSocialCore());
+        world.EnqueueCommand(SimCommand.ActivateSocialCore());
+        world.EnqueueCommand(SimCommand.BuyCyberUpgrade("eco_predictive"));
+        world.EnqueueCommand(SimCommand.BuyCyberUpgrade("eco_autoflow"));
+        world.EnqueueCommand(SimCommand.BuyCyberUpgrade("inf_protocol"));
+        // The two goods left of each kind are spent; the third purchase finds nothing to pay with.
+        world.EnqueueCommand(SimCommand.BuyCyberUpgrade("war_implants"));
+        world.AdvanceTicks(1);
+
+        var social = world.SocialPrestige;
+        Assert.Equal(4, world.RejectedCommandCount);
+        Assert.True(social.Active);
+        Assert.Equal(new[] { ("eco_autoflow", 1), ("inf_protocol", 1) }, social.Upgrades.Select(u => (u.Id, u.Level)));
+        Assert.Equal((3, 0, 2, 2), (social.EconomyBonusPercent, social.WarfareBonusPercent, social.InfluenceBonus, social.PrestigeRating));
+        Assert.Equal(world.Citizens.Count * 6, social.PlayerPowerRating);
+        Assert.Equal((0, 0, 0), (aiCore.Get(ResourceId.Data), aiCore.Get(ResourceId.Chips), aiCore.Get(ResourceId.AiCore)));
+    }
+
+    private static SimWorld CreateSingularityWorld()
+    {
+        var world = CreateWorldWithHut(LoadCatalogWithEasyTransitions());
+        for (var era = 2; era <= 6; era++)
+        {
+            world.EnqueueCommand(SimCommand.AdvanceEra());
+            world.AdvanceTicks(1);
+        }
+
+        Assert.Equal(6, world.CurrentEraIndex);
+        return world;
+    }
+
+    private static SimWorld CreateWorldWithHut(EraOneBalance[] catalog)
+    {
+        var world = SimWorld.CreateStoneAgeSeed(catalog[0], Seed, catalog);
+        world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.Hut, new Int2(5, -5)));
+        world.AdvanceTicks(1);
+        return world;
+    }
+
+    /// <summary>
+    /// The shipped catalog with every later transition asking only for the starting town, so a
+    /// test reaches the last era without the growth the other subsystems bring.
+    /// </summary>
+    private static EraOneBalance[] LoadCatalogWithEasyTransitions()
+    {
+        var root = Path.Combine(Path.GetTempPath(), "roa-eras-" + Guid.NewGuid().ToString("N"));
+        try
+        {
+            foreach (var source in Directory.GetFiles(BalanceRoot, "*.csv", SearchOption.AllDirectories))
+            {
+                var target = Path.Combine(root, Path.GetRelativePath(BalanceRoot, source));
+                Directory.CreateDirectory(Path.GetDirectoryName(target)!);
+                File.Copy(source, target);
+            }
+
+            for (var era = 2; era <= 5; era++)
+            {
+                File.WriteAllText(
+                    Path.Combine(root, "era_" + era, "era_progression.csv"),
+                    "from_era,to_era,required_townhall_level,min_population,required_home_level,min_home_level_percent,min_treasury,min_tools\n" + era + "," + (era + 1) + ",1,1,1,50,0,0\n");
+            }
+
+            return BalanceCsvLoader.LoadEraCatalog(root);
+        }
+        finally
+        {
+            Directory.Delete(root, true);
+        }
+    }
+
+    private static string FindSolutionRoot()
+    {
+        var directory = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(directory!.FullName, "RiseOfAges.sln")))
+        {
+            directory = directory.Parent;
+        }
+
+        return directory.FullName;
+    }
+}
