@@ -311,7 +311,8 @@ public sealed partial class SimWorld
 
     /// <summary>
     /// The newest worker of the lowest-ranked staffed workplace moves up; workplaces of the same
-    /// rank keep their people, so a direct assignment between equals stays put.
+    /// rank keep their people, so a direct assignment between equals stays put, and a possessed
+    /// citizen stays on the shift the player gave it.
     /// </summary>
     private SimCitizen? TakeWorkerBelow(int rank, List<SimBuilding> workplaces, int[] counts)
     {
@@ -324,7 +325,7 @@ public sealed partial class SimWorld
 
             for (var index = _citizens.Count - 1; index >= 0; index--)
             {
-                if (_citizens[index].WorkBuildingId == workplaces[lower].Id)
+                if (_citizens[index].WorkBuildingId == workplaces[lower].Id && !IsPossessedCitizen(_citizens[index].Id))
                 {
                     counts[lower]--;
                     return _citizens[index];
@@ -374,27 +375,21 @@ public sealed partial class SimWorld
 
     /// <summary>
     /// Sets the status the client marks and, on a cycle boundary, runs the recipes. The reasons
-    /// come in the order a player fixes them: road, water, workers, inputs, room for output.
+    /// come in the order a player fixes them: road, workers, inputs, room for output. Homes are
+    /// left to the citizens' tick, which judges their road, water and needs.
     /// A cycle completes when the tick reaches a multiple of its length, the phase the read model
     /// shows; fewer workers than slots stretch the cycle in proportion.
     /// </summary>
     private void RunBuilding(SimBuilding building, int[] workersById)
     {
-        if (building.IsBurning || building.IsRuined)
+        if (building.IsBurning || building.IsRuined || building.Kind == BuildingKind.Hut)
         {
             return;
         }
 
-        var needsRoad = building.WorkerSlots > 0 || building.Kind == BuildingKind.Hut;
-        if (needsRoad && !IsBuildingRoadConnected(building))
+        if (building.WorkerSlots > 0 && !IsBuildingRoadConnected(building))
         {
             building.SetStatus(SimBuildingStatus.NoRoad);
-            return;
-        }
-
-        if (DoesBuildingNeedWater(building) && !IsWaterCovered(building))
-        {
-            building.SetStatus(SimBuildingStatus.NoWater);
             return;
         }
 
@@ -507,12 +502,12 @@ public sealed partial class SimWorld
     }
 
     /// <summary>
-    /// The food the market's stalls hold, as its storage caps list them; carriers bring one load
-    /// at a time.
+    /// The market's stalls hold the foods households eat (the citizens' list); carriers bring one
+    /// load at a time.
     /// </summary>
     private static SimResourceAmount[] GetMarketGoods()
     {
-        return new[] { new SimResourceAmount(ResourceId.Bread, 1), new SimResourceAmount(ResourceId.Berries, 1), new SimResourceAmount(ResourceId.Meat, 1) };
+        return Array.ConvertAll(FoodResources, food => new SimResourceAmount(food, 1));
     }
 
     /// <summary>
@@ -558,7 +553,8 @@ public sealed partial class SimWorld
     /// recipe needs goes to the nearest staffed workplace that uses it, or else to the nearest
     /// store with room (flour, say, has no room in any store and waits for the bakery); then each
     /// input they do not make themselves (and the market's food) comes from the nearest store
-    /// holding it. A building nobody works in is not supplied.
+    /// holding it. A building nobody works in is not supplied. Carriers left over stock the
+    /// staffed storehouses from the town hall (see StockStorehouses).
     /// </summary>
     private void DispatchLogisticsJobs(List<SimBuilding> workplaces, int[] workersById)
     {
@@ -596,6 +592,32 @@ public sealed partial class SimWorld
             {
                 if (WantsDelivery(building, inputs[input].Resource, workersById) && TryCarryInput(building, inputs[input].Resource))
                 {
+                    freeCarriers--;
+                }
+            }
+        }
+
+        StockStorehouses(workplaces, workersById, freeCarriers);
+    }
+
+    /// <summary>
+    /// The town hall holds the starting stock, but the barracks draw their gear from a storehouse
+    /// (GetTrainUnitFailure checks one), so a staffed storehouse takes from the hall whatever it
+    /// has room for; the hall keeps only the rest. Goods never go back, so no load shuttles.
+    /// </summary>
+    private void StockStorehouses(List<SimBuilding> workplaces, int[] workersById, int freeCarriers)
+    {
+        var townHall = FindOptional(BuildingKind.TownHall);
+        for (var index = 0; index < workplaces.Count && freeCarriers > 0 && townHall != null; index++)
+        {
+            var store = workplaces[index];
+            for (var resource = 0; store.Kind == BuildingKind.Storage && workersById[store.Id] > 0 && resource < ResourceIds.Count && freeCarriers > 0; resource++)
+            {
+                var amount = Math.Min(_balance.CarryCapacity, Math.Min(townHall.Get((ResourceId)resource), GetRoomFor(store, (ResourceId)resource)));
+                if (amount > 0)
+                {
+                    townHall.TryConsume((ResourceId)resource, amount);
+                    AddLogisticsJob((ResourceId)resource, amount, townHall, store);
                     freeCarriers--;
                 }
             }
