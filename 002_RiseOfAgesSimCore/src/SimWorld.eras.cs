@@ -143,8 +143,9 @@ public sealed partial class SimWorld
             return false;
         }
 
-        RemapGarrisonCounts(_balance.BattleUnits, next.BattleUnits);
+        var previousUnits = _balance.BattleUnits;
         _balance = next;
+        RemapGarrisonCounts(previousUnits);
         for (var index = 0; index < _buildings.Count; index++)
         {
             var building = _buildings[index];
@@ -164,25 +165,6 @@ public sealed partial class SimWorld
         }
 
         return true;
-    }
-
-    /// <summary>
-    /// The military garrison is indexed by the balance's unit table, which a new era may reorder or
-    /// extend. A unit the new table lacks has no slot and leaves the garrison.
-    /// </summary>
-    private void RemapGarrisonCounts(BattleUnitCatalog from, BattleUnitCatalog to)
-    {
-        var counts = new int[to.Count];
-        for (var index = 0; index < _garrisonCounts.Length && index < from.Count; index++)
-        {
-            var target = to.IndexOf(from.GetAt(index).Id);
-            if (target >= 0)
-            {
-                counts[target] = checked(counts[target] + _garrisonCounts[index]);
-            }
-        }
-
-        _garrisonCounts = counts;
     }
 
     /// <summary>
