@@ -79,14 +79,19 @@ public class SimWorldErasTests
     }
 
     [Fact]
-    public void CyberUpgradesNeedTheSocialCoreTheirPrerequisiteAndGoodsAndRaisePrestige()
+    public void CyberUpgradesNeedTheSocialCoreTheirPrerequisiteAndGoodsAndRaisePrestigeAndPower()
     {
         var world = CreateSingularityWorld();
-        world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.AiCore, new Int2(12, 12)));
-        world.AdvanceTicks(1);
+        world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.Storage, new Int2(-6, 5)));
+        world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.Barracks, new Int2(11, 9)));
+        world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.AiCore, new Int2(-12, 16)));
+        world.AdvanceTicks(80 - world.Tick);
+        world.EnqueueCommand(SimCommand.TrainUnit("clubman", 3));
+        world.AdvanceTicks(50);
+        Assert.Equal(3, world.GetGarrisonCount("clubman"));
         var aiCore = world.Buildings.Single(b => b.Kind == BuildingKind.AiCore);
-        aiCore.Add(ResourceId.Data, 2);
-        aiCore.Add(ResourceId.Chips, 2);
+        aiCore.Add(ResourceId.Data, 3);
+        aiCore.Add(ResourceId.Chips, 3);
         aiCore.Add(ResourceId.AiCore, 2);
 
         world.EnqueueCommand(SimCommand.BuyCyberUpgrade("eco_autoflow"));
@@ -99,16 +104,21 @@ public class SimWorldErasTests
         world.EnqueueCommand(SimCommand.BuyCyberUpgrade("eco_predictive"));
         world.EnqueueCommand(SimCommand.BuyCyberUpgrade("eco_autoflow"));
         world.EnqueueCommand(SimCommand.BuyCyberUpgrade("inf_protocol"));
-        // The two goods left of each kind are spent; the third purchase finds nothing to pay with.
+        // Two AI cores pay for two upgrades; the third finds nothing to pay with.
+        world.EnqueueCommand(SimCommand.BuyCyberUpgrade("war_implants"));
+        world.AdvanceTicks(1);
+        Assert.Equal(4, world.RejectedCommandCount);
+        aiCore.Add(ResourceId.AiCore, 1);
         world.EnqueueCommand(SimCommand.BuyCyberUpgrade("war_implants"));
         world.AdvanceTicks(1);
 
         var social = world.SocialPrestige;
         Assert.Equal(4, world.RejectedCommandCount);
         Assert.True(social.Active);
-        Assert.Equal(new[] { ("eco_autoflow", 1), ("inf_protocol", 1) }, social.Upgrades.Select(u => (u.Id, u.Level)));
-        Assert.Equal((3, 0, 2, 2), (social.EconomyBonusPercent, social.WarfareBonusPercent, social.InfluenceBonus, social.PrestigeRating));
-        Assert.Equal(world.Citizens.Count * 6, social.PlayerPowerRating);
+        Assert.Equal(new[] { ("eco_autoflow", 1), ("inf_protocol", 1), ("war_implants", 1) }, social.Upgrades.Select(u => (u.Id, u.Level)));
+        Assert.Equal((3, 3, 2, 2), (social.EconomyBonusPercent, social.WarfareBonusPercent, social.InfluenceBonus, social.PrestigeRating));
+        // Three clubmen (6 + 2 + 10 each) raised by 3 %, and each citizen counts for the sixth era.
+        Assert.Equal((54 * 103 / 100) + (world.Citizens.Count * 6), social.PlayerPowerRating);
         Assert.Equal((0, 0, 0), (aiCore.Get(ResourceId.Data), aiCore.Get(ResourceId.Chips), aiCore.Get(ResourceId.AiCore)));
     }
 
@@ -128,6 +138,7 @@ public class SimWorldErasTests
     private static SimWorld CreateWorldWithHut(EraOneBalance[] catalog)
     {
         var world = SimWorld.CreateStoneAgeSeed(catalog[0], Seed, catalog);
+        SimDeterminismChecks.EnqueueStarterRoadGrid(world, 1);
         world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.Hut, new Int2(5, -5)));
         world.AdvanceTicks(1);
         return world;
