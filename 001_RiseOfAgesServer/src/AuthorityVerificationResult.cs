@@ -32,8 +32,15 @@ namespace RiseOfAges.Server
         /// </summary>
         public override string ToString()
         {
-            // PENDING(issue 20): a Russian message per status, naming the tick and both hashes.
-            return string.Empty;
+            switch (Status)
+            {
+                case AuthorityVerificationStatus.Verified:
+                    return $"Сессия подтверждена: тик {Tick}, хеш {ExpectedHash:X8} совпал.";
+                case AuthorityVerificationStatus.Desync:
+                    return $"Рассинхрон на тике {Tick}: ожидался хеш {ExpectedHash:X8}, реплей дал {ActualHash:X8}.";
+                default:
+                    return "Журнал сессии повреждён: файл обрезан или не читается, реплей невозможен.";
+            }
         }
     }
 }
