@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Security.Cryptography;
 using RiseOfAges.Server;
 using RiseOfAges.SimCore;
 using UnityEngine;
@@ -25,6 +26,21 @@ namespace RiseOfAges.Unity
         /// </summary>
         private const string BalanceRoot = "Assets/RiseOfAges/Balance";
         private const string SaveFileName = "riseofages-save.bytes";
+        private const string AuthoritySessionFileName = "riseofages-authority-session.txt";
+
+        /// <summary>
+        /// A checkpoint a game minute: the authority confirms the world about once a minute of play
+        /// at speed 1.
+        /// </summary>
+        private const int CheckpointInterval = 60;
+
+        /// <summary>
+        /// The world's name for the local city in every server result; the local host signs its
+        /// token for this player.
+        /// </summary>
+        private const string LocalPlayerId = "city";
+        private const string LocalPlayerName = "Город игрока";
+        private const string LocalAllianceName = "Союз города";
 
         /// <summary>
         /// The simulation counts 60 ticks to a minute, so a tick is one second of game time: speed 1
@@ -45,6 +61,28 @@ namespace RiseOfAges.Unity
         private int _viewSignature;
 
         /// <summary>
+        /// The session being recorded for the current world and the local authority's replica of
+        /// it; the replica confirms each checkpoint as it is recorded.
+        /// </summary>
+        private SimAuthoritySession _authoritySession;
+        private SimAuthorityReplica _authority;
+        private int _nextCheckpointTick;
+        private bool _authorityDesynced;
+
+        /// <summary>
+        /// The local online host: the project's own session directory, token service (signed with
+        /// a secret made for this run) and alliance directory, run in this process.
+        /// </summary>
+        private readonly OnlineSessionDirectory _onlineSessions = new OnlineSessionDirectory();
+        private readonly AllianceDirectoryService _alliances = new AllianceDirectoryService(AllianceApi.DefaultMemberLimit);
+        private OnlineTokenService _tokens;
+        private string _onlineSessionCode;
+        private string _onlineToken;
+        private string _allianceSyncSent = string.Empty;
+        private int _allianceReceivedCommands;
+        private bool _allianceLiveConfirmed;
+
+        /// <summary>
         /// Null until the world is created; every caller checks for that.
         /// </summary>
         public SimWorld World => _world;
@@ -55,20 +93,56 @@ namespace RiseOfAges.Unity
 
         public int SimSpeed => _simSpeed;
 
-        // PENDING(issue 20): the file the last authority session was written to.
-        public string LastAuthoritySessionPath => string.Empty;
+        /// <summary>
+        /// The file the session is saved to and replayed from.
+        /// </summary>
+        public string LastAuthoritySessionPath => Path.Combine(Application.persistentDataPath, AuthoritySessionFileName);
 
-        // PENDING(issue 20): the tick of the last checkpoint the authority confirmed.
-        public int LastServerConfirmedTick => 0;
+        /// <summary>
+        /// The smoke runner advances the world directly and reads this in the same frame, so
+        /// reading it first takes and confirms a checkpoint that is due.
+        /// </summary>
+        public int LastServerConfirmedTick
+        {
+            get
+            {
+                KeepAuthority();
+                return Mathf.Max(0, _authority != null ? _authority.ConfirmedTick : 0);
+            }
+        }
 
-        // PENDING(issue 20): true once the first alliance result from the local host is applied.
-        public bool AllianceLiveConfirmed => false;
+        /// <summary>
+        /// True once the world shows the alliance the local host handed it.
+        /// </summary>
+        public bool AllianceLiveConfirmed
+        {
+            get
+            {
+                if (!_allianceLiveConfirmed && _allianceReceivedCommands > 0 && _world != null)
+                {
+                    SimAllianceReadModel alliance = _world.Alliance;
+                    _allianceLiveConfirmed = alliance.Active && _allianceSyncSent.StartsWith(alliance.AllianceId + "|", StringComparison.Ordinal);
+                }
 
-        // PENDING(issue 20): how many Alliance* commands the local host handed to the world.
-        public int AllianceReceivedCommands => 0;
+                return _allianceLiveConfirmed;
+            }
+        }
 
-        // PENDING(issue 20): what the alliance directory holds for this city.
-        public string AllianceStatusText => string.Empty;
+        public int AllianceReceivedCommands => _allianceReceivedCommands;
+
+        public string AllianceStatusText
+        {
+            get
+            {
+                if (!_alliances.TryGetForPlayer(LocalPlayerId, out AllianceRecord alliance))
+                {
+                    return $"сессия {_onlineSessionCode} опубликована, альянсов в каталоге {_alliances.List().Length}; альянс откроется с эпохи {AllianceApi.MinimumEra}, город в эпохе {_world?.CurrentEraIndex}";
+                }
+
+                AllianceMemberProfile member = alliance.FindMember(LocalPlayerId);
+                return $"альянс «{alliance.DisplayName}», код {alliance.InviteCode}, участников {alliance.Members.Count}/{alliance.MemberLimit}, престиж {alliance.Prestige}, чекпойнт тик {member.CheckpointTick} хеш {member.CheckpointHash:X8}";
+            }
+        }
 
         /// <summary>
         /// Only sets a flag: the HUD's Awake may call it before this component's own start.
@@ -113,15 +187,21 @@ namespace RiseOfAges.Unity
 
             _tickClock -= intervals * TickInterval;
             _world.AdvanceTicks(intervals * _simSpeed);
+            KeepAuthority();
             SyncCityView();
         }
 
+        /// <summary>
+        /// A checkpoint due at this tick is taken before the command, as the replay expects; the
+        /// session keeps the command as the world queued it, with its sequence and target tick.
+        /// </summary>
         public void EnqueueCommand(SimCommand command)
         {
-            // PENDING(issue 20): record the command in the authority session as well.
             if (_world != null)
             {
+                KeepAuthority();
                 _world.EnqueueCommand(command);
+                _authoritySession.RecordCommand(_world.Tick, _world.QueuedCommands[_world.QueuedCommands.Count - 1]);
             }
         }
 
@@ -173,23 +253,58 @@ namespace RiseOfAges.Unity
             return true;
         }
 
+        /// <summary>
+        /// Returns the status the menu shows after "Реплей: ".
+        /// </summary>
         public string SaveAuthoritySession()
         {
-            // PENDING(issue 20): the recorded session written to LastAuthoritySessionPath.
-            return string.Empty;
+            KeepAuthority();
+            string path = LastAuthoritySessionPath;
+            File.WriteAllText(path, _authoritySession.Write(_world.Tick));
+            return $"{path} (тик {_world.Tick}, команд {_authoritySession.Commands.Count}, чекпойнтов {_authoritySession.Checkpoints.Count}, сервер подтвердил тик {LastServerConfirmedTick})";
         }
 
+        /// <summary>
+        /// The replayed world replaces the current one only when every checkpoint of the file
+        /// matched; it then starts a session of its own.
+        /// </summary>
         public bool TryReplayLastAuthoritySession(out string message)
         {
-            // PENDING(issue 20): the last saved session replayed into the world.
-            message = string.Empty;
-            return false;
+            if (!File.Exists(LastAuthoritySessionPath))
+            {
+                message = "Реплей не открыт: сессия ещё не сохранена (" + LastAuthoritySessionPath + ").";
+                return false;
+            }
+
+            AuthorityVerificationResult result = ReplaySavedSession(out SimWorld world);
+            if (!result.IsVerified)
+            {
+                message = result.ToString();
+                return false;
+            }
+
+            StartWorld(world);
+            message = $"Реплей воспроизведён до тика {world.Tick}, зданий {world.Buildings.Count}. {result}";
+            return true;
         }
 
         public AuthorityVerificationResult VerifyAuthoritySession()
         {
-            // PENDING(issue 20): the recorded session replayed on a fresh world and compared.
-            return new AuthorityVerificationResult(AuthorityVerificationStatus.MalformedLog, 0, 0U, 0U);
+            return ReplaySavedSession(out _);
+        }
+
+        /// <summary>
+        /// The menu turns the exception into its "Реплей не открыт" message.
+        /// </summary>
+        private AuthorityVerificationResult ReplaySavedSession(out SimWorld world)
+        {
+            string path = LastAuthoritySessionPath;
+            if (!File.Exists(path))
+            {
+                throw new FileNotFoundException("сессия ещё не сохранена: " + path, path);
+            }
+
+            return SimAuthority.Verify(File.ReadAllText(path), _eraCatalog, out world);
         }
 
         private static string SavePath => Path.Combine(Application.persistentDataPath, SaveFileName);
@@ -223,10 +338,121 @@ namespace RiseOfAges.Unity
         /// </summary>
         private void StartWorld(SimWorld world)
         {
-            // Issue 20: the authority session that records this world's commands starts here.
             _world = world;
             _tickClock = 0f;
+            StartAuthoritySession();
             RebuildCityView();
+        }
+
+        /// <summary>
+        /// A world that is not the seeded one (a loaded save, a replay) is kept in the session as
+        /// its start snapshot; the first checkpoint is the start itself.
+        /// </summary>
+        private void StartAuthoritySession()
+        {
+            uint hash = _world.ComputeHash();
+            byte[] start = CreateSeedWorld().ComputeHash() == hash ? null : SimWorldSnapshotCodec.Serialize(_world.CaptureSnapshot());
+            _authoritySession = new SimAuthoritySession(_eraCatalog[0].EraIndex, SimDeterminismChecks.StoneAgeReplaySeed, CheckpointInterval, start);
+            _authoritySession.RecordCheckpoint(_world.Tick, hash);
+            _authority = new SimAuthorityReplica(_authoritySession, _eraCatalog);
+            _nextCheckpointTick = _world.Tick + CheckpointInterval;
+            _authorityDesynced = false;
+            _allianceSyncSent = string.Empty;
+            _allianceLiveConfirmed = false;
+            PublishOnlineWorld(hash);
+            ConfirmCheckpoints();
+        }
+
+        /// <summary>
+        /// Takes a checkpoint once the world has passed the next interval and has the authority
+        /// confirm it.
+        /// </summary>
+        private void KeepAuthority()
+        {
+            if (_world == null || _world.Tick < _nextCheckpointTick)
+            {
+                return;
+            }
+
+            _authoritySession.RecordCheckpoint(_world.Tick, _world.ComputeHash());
+            _nextCheckpointTick = _world.Tick + CheckpointInterval;
+            ConfirmCheckpoints();
+        }
+
+        /// <summary>
+        /// Only a confirmed checkpoint reaches the online host. After a desync (a command that
+        /// bypassed EnqueueCommand) nothing more is confirmed, though the session keeps recording
+        /// the world's hashes; the warning says at which tick.
+        /// </summary>
+        private void ConfirmCheckpoints()
+        {
+            if (_authorityDesynced)
+            {
+                return;
+            }
+
+            int before = _authority.ConfirmedTick;
+            AuthorityVerificationResult result = _authority.ConfirmCheckpoints();
+            if (!result.IsVerified)
+            {
+                _authorityDesynced = true;
+                Debug.LogWarning("RiseOfAges authority: " + result);
+            }
+            else if (result.Tick != before)
+            {
+                PublishOnlineWorld(result.ActualHash);
+                KeepAlliance(result.Tick, result.ActualHash);
+            }
+        }
+
+        /// <summary>
+        /// The session code and token are made once a run; each world republishes its latest
+        /// confirmed hash under them.
+        /// </summary>
+        private void PublishOnlineWorld(uint authorityHash)
+        {
+            if (_tokens == null)
+            {
+                _tokens = new OnlineTokenService(Convert.ToBase64String(RandomNumberGenerator.GetBytes(32)));
+                _onlineSessionCode = "H-" + RandomNumberGenerator.GetHexString(6);
+                _onlineToken = _tokens.IssueToken(LocalPlayerId, LocalPlayerName, OnlineSessionRole.Owner, _onlineSessionCode);
+            }
+
+            _onlineSessions.Publish(_onlineSessionCode, LocalPlayerId, LocalPlayerName, "local", string.Empty, AllianceApi.DefaultMemberLimit, authorityHash);
+        }
+
+        /// <summary>
+        /// From the alliance era on, the city, known to the directory by its token, creates its
+        /// alliance there; it publishes each confirmed checkpoint to it, and what the directory
+        /// then holds reaches the world as a membership sync whenever it changes.
+        /// </summary>
+        private void KeepAlliance(int tick, uint hash)
+        {
+            if (!_tokens.TryValidate(_onlineToken, _onlineSessionCode, out OnlinePlayerToken player, out string reason))
+            {
+                Debug.LogWarning("RiseOfAges online token refused: " + reason);
+                _onlineToken = _tokens.IssueToken(LocalPlayerId, LocalPlayerName, OnlineSessionRole.Owner, _onlineSessionCode);
+                return;
+            }
+
+            // The directory refuses to create an alliance before AllianceApi.MinimumEra.
+            DateTimeOffset now = DateTimeOffset.UtcNow;
+            int era = _world.CurrentEraIndex;
+            if (!_alliances.TryGetForPlayer(player.PlayerId, out AllianceRecord alliance)
+                && !_alliances.TryCreate(player.PlayerId, player.DisplayName, era, LocalAllianceName, now, out alliance, out reason))
+            {
+                return;
+            }
+
+            AllianceMemberProfile member = alliance.FindMember(player.PlayerId);
+            _alliances.PublishCheckpoint(player.PlayerId, player.DisplayName, era, _world.SocialPrestige.PlayerPowerRating, member.PrimaryExport, member.PrimaryImport, hash, tick, true, now, out _);
+            string sync = $"{alliance.Id}|{member.Role}|{alliance.MemberLimit}|{alliance.Prestige}|{alliance.DisplayName}";
+            if (sync != _allianceSyncSent)
+            {
+                _allianceSyncSent = sync;
+                _allianceReceivedCommands++;
+                EnqueueCommand(SimCommand.AllianceMembershipSync(alliance.Id, alliance.DisplayName, member.Role, alliance.MemberLimit, alliance.Prestige));
+            }
         }
 
         /// <summary>
