@@ -242,9 +242,12 @@ public class SimWorldHeroesTests
         Assert.Equal((ResourceId.Wood, 1), (world.Possession.HeldResource, world.Possession.HeldAmount));
         Assert.Equal(hallWood - 1, townHall.Get(ResourceId.Wood));
 
+        // The storehouse's carriers move wood in the same ticks, so the delivery shows as the town's
+        // wood coming back whole rather than as the storehouse's own count.
+        var townWood = world.Get(ResourceId.Wood) + world.GetInTransit(ResourceId.Wood);
         Apply(world, SimCommand.ControlledDeliver(storage.Id), SimCommand.ControlledConsume(), SimCommand.ControlledWorkShift(workplace.Id));
         Assert.False(world.Possession.HasHeldCargo);
-        Assert.Equal(1, storage.Get(ResourceId.Wood));
+        Assert.Equal(townWood + 1, world.Get(ResourceId.Wood) + world.GetInTransit(ResourceId.Wood));
         Assert.Equal(Fix.Zero, citizen.Hunger);
         // The workplace the body left takes a worker back up the ranks, but not the possessed body.
         world.AdvanceTicks(1);
