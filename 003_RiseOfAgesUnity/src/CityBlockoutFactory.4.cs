@@ -626,7 +626,7 @@ namespace RiseOfAges.Unity
 
         private static void Wall(Transform root, SimBuilding building, BlockoutMaterials materials)
         {
-            var wall = new GameObject($"Wall_{building.Id:00}");
+            var wall = new GameObject($"{building.Kind}_{building.Id:00}");
             wall.transform.SetParent(root, false);
             wall.transform.position = ToWorld(building.Position);
 

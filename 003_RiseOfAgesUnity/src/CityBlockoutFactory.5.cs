@@ -8,7 +8,7 @@ namespace RiseOfAges.Unity
     {
         private static void WatchTower(Transform root, SimBuilding building, BlockoutMaterials materials)
         {
-            var go = new GameObject(string.Format("WatchTower_{0:00}", building.Id));
+            var go = new GameObject(string.Format("{0}_{1:00}", building.Kind, building.Id));
             go.transform.SetParent(root, false);
             // The world position is assigned after parenting with worldPositionStays false. The
             // building therefore lands exactly at ToWorld(building.Position) wherever root sits,
@@ -106,7 +106,7 @@ namespace RiseOfAges.Unity
 
         private static void StonePit(Transform root, SimBuilding building, BlockoutMaterials materials)
         {
-            var go = new GameObject(string.Format("StonePit_{0:00}", building.Id));
+            var go = new GameObject(string.Format("{0}_{1:00}", building.Kind, building.Id));
             go.transform.SetParent(root, false);
             go.transform.position = ToWorld(building.Position);
             // The ground slab casts no shadow, so a thin plate at ground level does not darken the
@@ -125,7 +125,7 @@ namespace RiseOfAges.Unity
 
         private static void Toolmaker(Transform root, SimBuilding building, BlockoutMaterials materials)
         {
-            var go = new GameObject(string.Format("Toolmaker_{0:00}", building.Id));
+            var go = new GameObject(string.Format("{0}_{1:00}", building.Kind, building.Id));
             go.transform.SetParent(root, false);
             go.transform.position = ToWorld(building.Position);
             Cube("Bench", new Vector3(0f, 0.5f, 0f), new Vector3(2.2f, 0.45f, 1.35f), materials.Wood, go.transform);
@@ -145,7 +145,7 @@ namespace RiseOfAges.Unity
 
         private static void BronzeSmelter(Transform root, SimBuilding building, BlockoutMaterials materials)
         {
-            var go = new GameObject(string.Format("BronzeSmelter_{0:00}", building.Id));
+            var go = new GameObject(string.Format("{0}_{1:00}", building.Kind, building.Id));
             go.transform.SetParent(root, false);
             go.transform.position = ToWorld(building.Position);
             Cube("StoneBase", new Vector3(0f, 0.35f, 0f), new Vector3(2.4f, 0.7f, 2f), materials.Stone, go.transform);
@@ -167,7 +167,7 @@ namespace RiseOfAges.Unity
 
         private static void PotteryWorkshop(Transform root, SimBuilding building, BlockoutMaterials materials)
         {
-            var go = new GameObject(string.Format("PotteryWorkshop_{0:00}", building.Id));
+            var go = new GameObject(string.Format("{0}_{1:00}", building.Kind, building.Id));
             go.transform.SetParent(root, false);
             go.transform.position = ToWorld(building.Position);
             // The clay yard is a flat ground plate, and like the pit base it casts no shadow.
@@ -186,7 +186,7 @@ namespace RiseOfAges.Unity
 
         private static void SteelForge(Transform root, SimBuilding building, BlockoutMaterials materials)
         {
-            var go = new GameObject(string.Format("SteelForge_{0:00}", building.Id));
+            var go = new GameObject(string.Format("{0}_{1:00}", building.Kind, building.Id));
             go.transform.SetParent(root, false);
             go.transform.position = ToWorld(building.Position);
             Cube("StoneFloor", new Vector3(0f, 0.08f, 0f), new Vector3(3.4f, 0.16f, 2.8f), materials.Stone, go.transform);
@@ -208,7 +208,7 @@ namespace RiseOfAges.Unity
 
         private static void PartsWorkshop(Transform root, SimBuilding building, BlockoutMaterials materials)
         {
-            var go = new GameObject(string.Format("PartsWorkshop_{0:00}", building.Id));
+            var go = new GameObject(string.Format("{0}_{1:00}", building.Kind, building.Id));
             go.transform.SetParent(root, false);
             go.transform.position = ToWorld(building.Position);
             Cube("StoneFloor", new Vector3(0f, 0.08f, 0f), new Vector3(3.4f, 0.16f, 2.8f), materials.Stone, go.transform);
@@ -233,7 +233,7 @@ namespace RiseOfAges.Unity
 
         private static void MachineFactory(Transform root, SimBuilding building, BlockoutMaterials materials)
         {
-            var go = new GameObject(string.Format("MachineFactory_{0:00}", building.Id));
+            var go = new GameObject(string.Format("{0}_{1:00}", building.Kind, building.Id));
             go.transform.SetParent(root, false);
             go.transform.position = ToWorld(building.Position);
             Cube("FactoryFloor", new Vector3(0f, 0.08f, 0f), new Vector3(4.8f, 0.16f, 3.3f), materials.Stone, go.transform);

@@ -9,10 +9,10 @@ namespace RiseOfAges.Unity
     {
         private static void ApplianceWorkshop(Transform root, SimBuilding building, BlockoutMaterials materials)
         {
-            // The name pads the id to at least two digits: id 7 gives "ApplianceWorkshop_07", id
-            // 123 gives "ApplianceWorkshop_123". Two buildings with the same id get the same
-            // object name.
-            var node = new GameObject($"ApplianceWorkshop_{building.Id:00}");
+            // The name is the kind's and pads the id to at least two digits, as
+            // GetBuildingHolderName looks it up: id 7 gives "<kind>_07", id 123 "<kind>_123". Two
+            // buildings with the same id get the same object name.
+            var node = new GameObject($"{building.Kind}_{building.Id:00}");
             // Parent first with worldPositionStays false, then set the world position on the next
             // line. The result is that the node lands exactly at ToWorld however root is placed.
             // If the two steps were swapped, the position would be reinterpreted as local to root
@@ -48,7 +48,7 @@ namespace RiseOfAges.Unity
 
         private static void OilWell(Transform root, SimBuilding building, BlockoutMaterials materials)
         {
-            var node = new GameObject($"OilWell_{building.Id:00}");
+            var node = new GameObject($"{building.Kind}_{building.Id:00}");
             node.transform.SetParent(root, false);
             node.transform.position = ToWorld(building.Position);
             Cube("PumpBase", new Vector3(0, 0.08f, 0), new Vector3(3.4f, 0.16f, 3.2f), materials.Stone, node.transform);
@@ -136,7 +136,7 @@ namespace RiseOfAges.Unity
 
         private static void ElectronicsFactory(Transform root, SimBuilding building, BlockoutMaterials materials)
         {
-            var node = new GameObject($"ElectronicsFactory_{building.Id:00}");
+            var node = new GameObject($"{building.Kind}_{building.Id:00}");
             node.transform.SetParent(root, false);
             node.transform.position = ToWorld(building.Position);
             Cube("CleanPad", new Vector3(0, 0.08f, 0), new Vector3(4.7f, 0.16f, 3.2f), materials.Stone, node.transform);
@@ -181,7 +181,7 @@ namespace RiseOfAges.Unity
 
         private static void ChipFab(Transform root, SimBuilding building, BlockoutMaterials materials)
         {
-            var node = new GameObject($"ChipFab_{building.Id:00}");
+            var node = new GameObject($"{building.Kind}_{building.Id:00}");
             node.transform.SetParent(root, false);
             node.transform.position = ToWorld(building.Position);
             Cube("FabPad", new Vector3(0, 0.08f, 0), new Vector3(4.7f, 0.16f, 3.2f), materials.Stone, node.transform);
@@ -206,7 +206,7 @@ namespace RiseOfAges.Unity
 
         private static void DataCenter(Transform root, SimBuilding building, BlockoutMaterials materials)
         {
-            var node = new GameObject($"DataCenter_{building.Id:00}");
+            var node = new GameObject($"{building.Kind}_{building.Id:00}");
             node.transform.SetParent(root, false);
             node.transform.position = ToWorld(building.Position);
             Cube("DataPad", new Vector3(0, 0.08f, 0), new Vector3(4.8f, 0.16f, 4.2f), materials.Stone, node.transform);

@@ -9,9 +9,9 @@ namespace RiseOfAges.Unity
     {
         private static void AiCore(Transform root, SimBuilding building, BlockoutMaterials materials)
         {
-            // The format ":00" pads the Id to two digits, so Id 7 becomes "AiCore_07". Ids of 100
-            // or more simply print in full.
-            GameObject go = new GameObject($"AiCore_{building.Id:00}");
+            // The format ":00" pads the Id to two digits, so Id 7 becomes "<kind>_07", the name
+            // GetBuildingHolderName looks up. Ids of 100 or more simply print in full.
+            GameObject go = new GameObject($"{building.Kind}_{building.Id:00}");
             go.transform.SetParent(root, false);
             // The position is set after SetParent(root, false), so the world position is assigned
             // directly and does not depend on root's transform.
@@ -42,7 +42,7 @@ namespace RiseOfAges.Unity
 
         private static void Spaceport(Transform root, SimBuilding building, BlockoutMaterials materials)
         {
-            GameObject go = new GameObject($"Spaceport_{building.Id:00}");
+            GameObject go = new GameObject($"{building.Kind}_{building.Id:00}");
             go.transform.SetParent(root, false);
             go.transform.position = ToWorld(building.Position);
 
@@ -69,7 +69,7 @@ namespace RiseOfAges.Unity
 
         private static void FlaxField(Transform root, SimBuilding building, BlockoutMaterials materials)
         {
-            GameObject go = new GameObject($"FlaxField_{building.Id:00}");
+            GameObject go = new GameObject($"{building.Kind}_{building.Id:00}");
             go.transform.SetParent(root, false);
             go.transform.position = ToWorld(building.Position);
 
@@ -90,7 +90,7 @@ namespace RiseOfAges.Unity
 
         private static void CopperMine(Transform root, SimBuilding building, BlockoutMaterials materials)
         {
-            GameObject go = new GameObject($"CopperMine_{building.Id:00}");
+            GameObject go = new GameObject($"{building.Kind}_{building.Id:00}");
             go.transform.SetParent(root, false);
             go.transform.position = ToWorld(building.Position);
 
@@ -155,7 +155,7 @@ namespace RiseOfAges.Unity
 
         private static void Field(Transform root, SimBuilding building, BlockoutMaterials materials, BuildingPrefabCatalog prefabCatalog)
         {
-            GameObject go = new GameObject($"Field_{building.Id:00}");
+            GameObject go = new GameObject($"{building.Kind}_{building.Id:00}");
             go.transform.SetParent(root, false);
             go.transform.position = ToWorld(building.Position);
 
@@ -181,7 +181,7 @@ namespace RiseOfAges.Unity
 
         private static void Market(Transform root, SimBuilding building, BlockoutMaterials materials)
         {
-            GameObject go = new GameObject($"Market_{building.Id:00}");
+            GameObject go = new GameObject($"{building.Kind}_{building.Id:00}");
             go.transform.SetParent(root, false);
             go.transform.position = ToWorld(building.Position);
 
