@@ -115,9 +115,10 @@ namespace RiseOfAges.Unity
             CreateMapEdges(environment, prefabCatalog);
             for (int treeIndex = 0; treeIndex < 30; treeIndex++)
             {
-                // A wood north-west of the town, between the river bank and the fields; a tree
-                // without a catalog prefab is the primitive trunk and crown.
-                Vector3 position = new Vector3(-30f + (treeIndex % 6) * 3.5f + EdgeJitter(treeIndex + 51, 1.6f), 0f, 13f + (treeIndex / 6) * 4.2f + EdgeJitter(treeIndex + 83, 1.8f));
+                // A wood south-west of the town, between the river bank (x -32) and the starter
+                // roads (z -18 and up), where no hero camp stands; a tree without a catalog prefab
+                // is the primitive trunk and crown.
+                Vector3 position = new Vector3(-30.5f + (treeIndex % 6) * 3.3f + EdgeJitter(treeIndex + 51, 1.4f), 0f, -40f + (treeIndex / 6) * 4.2f + EdgeJitter(treeIndex + 83, 1.6f));
                 string name = $"ForestTree_{treeIndex:00}";
                 if (!TryInstantiateForestTree(prefabCatalog, treeIndex, name, position, environment))
                 {
@@ -127,8 +128,8 @@ namespace RiseOfAges.Unity
 
             for (int rockIndex = 0; rockIndex < 6; rockIndex++)
             {
-                // Rocks line the wood's southern edge.
-                Vector3 position = new Vector3(-29f + rockIndex * 4.1f + EdgeJitter(rockIndex + 97, 1.2f), 0.02f, 10.4f + EdgeJitter(rockIndex + 103, 1.4f));
+                // Rocks line the wood's northern edge.
+                Vector3 position = new Vector3(-29f + rockIndex * 4.1f + EdgeJitter(rockIndex + 97, 1.2f), 0.02f, -20.2f + EdgeJitter(rockIndex + 103, 1.4f));
                 Quaternion rotation = Quaternion.Euler(0f, rockIndex * 53f, 0f);
                 if (!TryInstantiateGeneral(prefabCatalog, GetRockSlot(rockIndex), $"ForestRock_{rockIndex:00}", position, rotation, environment))
                 {
@@ -199,7 +200,7 @@ namespace RiseOfAges.Unity
                     Cube($"LootCrate_{lootIndex:00}", new Vector3(-1.2f + lootIndex * 0.5f, 0.24f, -1.05f), new Vector3(0.38f, 0.28f, 0.34f), materials.Wood, holder.transform);
                 }
 
-                // The same two lines as the camp's button on the hero panel.
+                // The same two lines as the camp's button in the hero panel's camp list.
                 Label(camp.IsCleared ? $"{camp.Name}\nзачищен" : $"{camp.Name}\nсложн. {camp.Difficulty}", new Vector3(0f, 2.3f, 0f), holder.transform);
                 RegisterHeroCampView(holder, camp, new Vector3(3.6f, 2.4f, 3.2f));
             }

@@ -54,6 +54,13 @@ public sealed class CityViewTests : IDisposable
         return string.Join("\n", errors.ToString().Split('\n').Where(line => line.StartsWith("Error:")));
     }
 
+    /// <summary>What a click straight above the tile hits first: the HUD opens the card of the building or camp it belongs to.</summary>
+    private static Collider ClickedFromAbove(Int2 tile)
+    {
+        Assert.True(Physics.Raycast(new Ray(CityBlockoutFactory.ToWorld(tile) + Vector3.up * 30f, -Vector3.up), out var hit, 500f, ~0, QueryTriggerInteraction.Collide));
+        return hit.collider;
+    }
+
     [Fact]
     public void BuildDrawsEveryBuildingRoadWalkerAndCampOfTheWorldWithTheIdleMarker()
     {
@@ -65,8 +72,7 @@ public sealed class CityViewTests : IDisposable
         foreach (var building in world.Buildings)
         {
             var holder = root.Find($"{building.Kind}_{building.Id:00}");
-            Assert.NotNull(holder);
-            Assert.Equal(building.Id, holder.GetComponent<CityBuildingView>().BuildingId);
+            Assert.Equal(building.Id, ClickedFromAbove(building.Position).GetComponentInParent<CityBuildingView>().BuildingId);
             Assert.Equal(building.Status != SimBuildingStatus.Working, holder.Find("StatusMarker").gameObject.activeSelf);
         }
 
@@ -93,8 +99,9 @@ public sealed class CityViewTests : IDisposable
         Assert.True(root.Find("Hero/SimHero").gameObject.activeSelf);
 
         var camps = world.GetHeroCampReadModels();
+        Assert.NotEmpty(camps);
         Assert.Equal(camps.Length, root.Find("HeroCamps").childCount);
-        foreach (var camp in camps) Assert.Equal(camp.Id, root.Find($"HeroCamps/HeroCamp_{camp.Id:00}").GetComponent<HeroCampView>().CampId);
+        foreach (var camp in camps) Assert.Equal(camp.Id, ClickedFromAbove(camp.Position).GetComponentInParent<HeroCampView>().CampId);
         Assert.NotNull(root.Find("TradeArtery/TradeArteryTile_000"));
         Assert.NotNull(root.Find("Environment/RiverWaterBase"));
     }
