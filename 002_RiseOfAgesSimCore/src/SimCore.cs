@@ -327,9 +327,9 @@ namespace RiseOfAges.SimCore
             Survivors = Math.Max(0, survivors);
             Success = success;
             RewardAmount = Math.Max(0, rewardAmount);
-            // The return takes at least one tick. This overwrites ReturnTick without rechecking
-            // that it is still after ArrivalTick.
-            ReturnTick = checked(tick + Math.Max(1, travelTicks));
+            // The return takes at least one tick and never ends before ArrivalTick, the order the
+            // constructor keeps, so a restored mission matches the one it was saved from.
+            ReturnTick = Math.Max(ArrivalTick, checked(tick + Math.Max(1, travelTicks)));
             Stage = SimAidMissionStage.Returning;
         }
 
