@@ -22,12 +22,6 @@ public sealed partial class SimWorld
     private const int CaravanAmbushBasePercent = 10;
     private const int CaravanAmbushMaxPercent = 40;
 
-    /// <summary>
-    /// Bandits fight as the raiders of the unit catalog; a catalog without them sends its first
-    /// unit.
-    /// </summary>
-    private const string CaravanAmbushUnitId = "raider";
-
     public SimTradeReadModel Trade
     {
         get
@@ -181,7 +175,7 @@ public sealed partial class SimWorld
             var value = price * Fix.FromInt(amount);
             if (route.Direction == TradeDirection.Export)
             {
-                TryTakeStoredGoods(route.Resource, amount);
+                TakeExportGoods(route.Resource, amount);
             }
             else
             {
@@ -207,15 +201,16 @@ public sealed partial class SimWorld
     }
 
     /// <summary>
-    /// How much one cart can carry now: an export is bounded by the city's stock and by what the
-    /// nation's treasury pays at its exchange rate, an import by the nation's stock, the city's free
-    /// storage and the treasury.
+    /// How much one cart can carry now: an export is bounded by the city's stock (the stores and,
+    /// as carts load at the market, the food on its stalls) and by what the nation's treasury pays
+    /// at its exchange rate, an import by the nation's stock, the city's free storage and the
+    /// treasury.
     /// </summary>
     private int GetTradeLoad(SimTradeRoute route, SimTradeNationState nation, int amount, Fix price)
     {
         if (route.Direction == TradeDirection.Export)
         {
-            amount = Math.Min(amount, CountStoredGoods(route.Resource));
+            amount = Math.Min(amount, CountTownFood(route.Resource));
             return price > Fix.Zero ? Math.Min(amount, (nation.Treasury * nation.ExchangeRate / price).FloorToInt()) : amount;
         }
 
@@ -229,6 +224,22 @@ public sealed partial class SimWorld
 
         amount = Math.Min(amount, Math.Min(room, nation.Get(route.Resource)));
         return price > Fix.Zero ? Math.Min(amount, (TreasuryCoins / price).FloorToInt()) : amount;
+    }
+
+    /// <summary>
+    /// The stores give first; the rest comes off the market stalls, where carriers keep the food.
+    /// </summary>
+    private void TakeExportGoods(ResourceId resource, int amount)
+    {
+        var fromStores = Math.Min(amount, CountStoredGoods(resource));
+        TryTakeStoredGoods(resource, fromStores);
+        amount -= fromStores;
+        foreach (var building in _buildings)
+        {
+            var fromStall = IsStandingMarket(building) ? Math.Min(amount, building.Get(resource)) : 0;
+            building.TryConsume(resource, fromStall);
+            amount -= fromStall;
+        }
     }
 
     /// <summary>
@@ -306,8 +317,9 @@ public sealed partial class SimWorld
             return true;
         }
 
+        // Bandits fight as the town's raiders.
         var units = _balance.BattleUnits;
-        var banditUnit = units.IndexOf(CaravanAmbushUnitId) >= 0 ? CaravanAmbushUnitId : units.GetAt(0).Id;
+        var banditUnit = GetRaiderUnit().Id;
         var bandits = Math.Max(1, checked(_balance.RaidBaseUnitCount * caravan.Amount) / (2 * FindTradeTransport(route.TransportId).CapacityPerTrip));
         var escortUnit = route.EscortUnitId;
         var escortCount = route.EscortCount;
@@ -439,8 +451,7 @@ public sealed partial class SimWorld
     /// </summary>
     private int GetConnectionDistanceToMarket(Int2 connection)
     {
-        var hub = FindOptional(BuildingKind.Market);
-        hub = hub == null || hub.IsRuined ? FindOptional(BuildingKind.TownHall) : hub;
+        var hub = FindOptional(BuildingKind.Market) ?? FindOptional(BuildingKind.TownHall);
         return hub == null ? 0 : Math.Abs(hub.Position.X - connection.X) + Math.Abs(hub.Position.Y - connection.Y);
     }
 
