@@ -154,7 +154,8 @@ namespace RiseOfAges.Unity
                 }
             }
 
-            for (int i = 0; i < trade.Routes.Length; i++)
+            // Newest first, so the route just opened sits at the top.
+            for (int i = trade.Routes.Length - 1; i >= 0; i--)
             {
                 if (trade.Routes[i].Active)
                 {
@@ -287,7 +288,9 @@ namespace RiseOfAges.Unity
                 layout.childForceExpandHeight = false;
                 CreateText("CyberUpgradeLine", row, $"{upgrade.DisplayName} ур.{upgrade.Level} (+{upgrade.Bonus})\nследующий: данные {upgrade.DataCost}, чипы {upgrade.ChipsCost}, ИИ {upgrade.AiCoreCost}", 11, FontStyle.Normal, TextAnchor.MiddleLeft, TextColor);
                 string upgradeId = upgrade.Id;
-                CreateButton("BuyCyberUpgrade" + upgradeId, row, "Купить: " + upgrade.DisplayName, 150f, 38f, delegate { QueueBuyCyberUpgrade(world, upgradeId); }, ButtonActiveColor, 11).interactable = prestige.Active;
+                // The world pays the next level from the goods of every building, as counted here.
+                bool canBuy = prestige.Active && world.Get(ResourceId.Data) >= upgrade.DataCost && world.Get(ResourceId.Chips) >= upgrade.ChipsCost && world.Get(ResourceId.AiCore) >= upgrade.AiCoreCost;
+                CreateButton("BuyCyberUpgrade" + upgradeId, row, "Купить: " + upgrade.DisplayName, 150f, 38f, delegate { QueueBuyCyberUpgrade(world, upgradeId); }, canBuy ? ButtonActiveColor : ButtonDisabledColor, 11).interactable = canBuy;
             }
 
             SimVassalageReadModel vassalage = world.Vassalage;

@@ -1,0 +1,264 @@
+using RiseOfAges.SimCore;
+using RiseOfAges.Unity;
+using UnityEngine;
+using Xunit;
+
+namespace RiseOfAges.Tests;
+
+/// <summary>
+/// The HUD's city panels as the player host joins them (bootstrap and HUD on one scene object, run
+/// from the client project's folder): each job clicked through its button, the world stepped, and
+/// the screen read back.
+/// </summary>
+[Collection(nameof(EngineLoop))]
+public sealed class HudCityPanelsTests : IDisposable
+{
+    private readonly string _workingDirectory = Directory.GetCurrentDirectory();
+    private readonly string _saveDirectory = Path.Combine(Path.GetTempPath(), "roa-citypanels-" + Guid.NewGuid().ToString("N"));
+    private readonly RiseOfAgesBootstrap _bootstrap;
+    private readonly StoneAgeHudCanvas _hud;
+
+    public HudCityPanelsTests()
+    {
+        EngineLoop.Reset();
+        var dir = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!Directory.Exists(Path.Combine(dir.FullName, "003_RiseOfAgesUnity"))) dir = dir.Parent!;
+        Directory.SetCurrentDirectory(Path.Combine(dir.FullName, "003_RiseOfAgesUnity"));
+        Environment.SetEnvironmentVariable("RISE_OF_AGES_PERSISTENT_DATA_PATH", _saveDirectory);
+        GameObject scene = EngineLoop.LoadScene("RiseOfAges", typeof(RiseOfAgesBootstrap), typeof(StoneAgeHudCanvas));
+        _bootstrap = scene.GetComponent<RiseOfAgesBootstrap>();
+        _hud = scene.GetComponent<StoneAgeHudCanvas>();
+        RunFrames(2);
+        // Play starts from the menu; the ticks then come from the tests alone.
+        _hud.CloseMainMenuForSmokeProof();
+        _bootstrap.SetPaused(true);
+    }
+
+    public void Dispose()
+    {
+        EngineLoop.Reset();
+        Directory.SetCurrentDirectory(_workingDirectory);
+        Environment.SetEnvironmentVariable("RISE_OF_AGES_PERSISTENT_DATA_PATH", null);
+        if (Directory.Exists(_saveDirectory)) Directory.Delete(_saveDirectory, true);
+    }
+
+    private SimWorld World => _bootstrap.World;
+
+    private static void RunFrames(int frames)
+    {
+        for (int frame = 0; frame < frames; frame++) EngineLoop.RunFrame();
+    }
+
+    /// <summary>Steps the world, refreshes the HUD and lets the replaced panel rows leave at frame end.</summary>
+    private void Advance(int ticks)
+    {
+        World.AdvanceTicks(ticks);
+        _hud.RefreshNowForSmokeProof();
+        RunFrames(1);
+    }
+
+    private void Click(string label)
+    {
+        Assert.True(EngineLoop.ClickButton(label), "no active button " + label);
+        RunFrames(1);
+    }
+
+    private static bool Shows(string part) => EngineLoop.VisibleTexts().Any(text => text.Contains(part, StringComparison.Ordinal));
+
+    /// <summary>The village script grows a city on the trade artery with a barracks, a garrison and free adults.</summary>
+    private void GrowVillage()
+    {
+        SimDeterminismChecks.EnqueueVillageGrowthScript(World, 50);
+        Advance(1800);
+    }
+
+    /// <summary>
+    /// A late city reached with easy transitions, saved and loaded through the bootstrap as the
+    /// menu's "Загрузить" does: the last era, the social core on with one cyber upgrade and goods
+    /// for the next level.
+    /// </summary>
+    private void LoadLateCity(bool withSpacecraft)
+    {
+        string root = Path.Combine(_saveDirectory, "balance");
+        foreach (string source in Directory.GetFiles("Assets/RiseOfAges/Balance", "*.csv", SearchOption.AllDirectories))
+        {
+            string target = Path.Combine(root, Path.GetRelativePath("Assets/RiseOfAges/Balance", source));
+            Directory.CreateDirectory(Path.GetDirectoryName(target)!);
+            File.Copy(source, target);
+        }
+
+        for (int era = 2; era <= 5; era++)
+        {
+            File.WriteAllText(Path.Combine(root, "era_" + era, "era_progression.csv"), "from_era,to_era,required_townhall_level,min_population,required_home_level,min_home_level_percent,min_treasury,min_tools\n" + era + "," + (era + 1) + ",1,1,1,50,0,0\n");
+        }
+
+        EraOneBalance[] catalog = BalanceCsvLoader.LoadEraCatalog(root);
+        SimWorld city = SimWorld.CreateStoneAgeSeed(catalog[0], SimDeterminismChecks.StoneAgeReplaySeed, catalog);
+        city.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.Hut, new Int2(5, -5)));
+        city.AdvanceTicks(1);
+        for (int era = 2; era <= 6; era++)
+        {
+            city.EnqueueCommand(SimCommand.AdvanceEra());
+            city.AdvanceTicks(1);
+        }
+
+        city.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.Spaceport, new Int2(12, 12)));
+        city.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.AiCore, new Int2(12, 20)));
+        city.EnqueueCommand(SimCommand.ActivateSocialCore());
+        city.AdvanceTicks(1);
+        SimBuilding spaceport = city.Buildings.Single(b => b.Kind == BuildingKind.Spaceport);
+        SimBuilding aiCore = city.Buildings.Single(b => b.Kind == BuildingKind.AiCore);
+        aiCore.Add(ResourceId.Data, 4);
+        aiCore.Add(ResourceId.Chips, 4);
+        spaceport.Add(ResourceId.AiCore, 2);
+        city.EnqueueCommand(SimCommand.BuyCyberUpgrade("eco_autoflow"));
+        city.AdvanceTicks(1);
+        if (withSpacecraft) spaceport.Add(ResourceId.Spacecraft, 1);
+        Directory.CreateDirectory(_saveDirectory);
+        File.WriteAllBytes(Path.Combine(_saveDirectory, "riseofages-save.bytes"), SimWorldSnapshotCodec.Serialize(city.CaptureSnapshot()));
+        Assert.True(_bootstrap.TryLoadGame(out string message), message);
+        _hud.RefreshNowForSmokeProof();
+        RunFrames(1);
+    }
+
+    [Fact]
+    public void EconomyPanelListsResourcesWithTheirRatesAndTheAdvisorsHint()
+    {
+        Advance(60);
+        _hud.ShowEconomyPanelForSmokeProof();
+        RunFrames(1);
+
+        Assert.True(Shows("+/мин") && Shows("Хватит") && Shows("доход/мин"));
+        Assert.True(Shows("дерево"));
+        Assert.True(Shows("Советник"));
+        Assert.True(Shows("Камня почти нет") || Shows("Жильё почти заполнено") || Shows("Контуры спокойные"));
+    }
+
+    [Fact]
+    public void TradePanelBuysARouteEscortsItAndCancelsIt()
+    {
+        GrowVillage();
+        int routes = World.Trade.Routes.Length;
+        int garrison = World.GetGarrisonCount("clubman");
+        Assert.True(garrison > 0);
+        Click("Торговля");
+
+        Click("Купить\n");
+        Advance(1);
+        SimTradeRouteReadModel bought = World.Trade.Routes[^1];
+        Assert.Equal((routes + 1, TradeDirection.Import, 4, true), (World.Trade.Routes.Length, bought.Direction, bought.RequestedVolumePerInterval, bought.Active));
+
+        // The newest route is on top, so its buttons are the first of their label.
+        Click("Охрана");
+        Advance(1);
+        Assert.Equal(("clubman", 1, garrison - 1), (World.Trade.Routes[^1].EscortUnitId, World.Trade.Routes[^1].EscortCount, World.GetGarrisonCount("clubman")));
+        Assert.True(Shows("охрана Дубинщик 1"));
+
+        Click("Отмена");
+        Advance(1);
+        Assert.False(World.Trade.Routes[^1].Active);
+        Assert.Equal(garrison, World.GetGarrisonCount("clubman"));
+        Assert.False(Shows("охрана Дубинщик 1"));
+    }
+
+    [Fact]
+    public void BarracksCardTrainsAUnitAndLaunchesAnExpedition()
+    {
+        GrowVillage();
+        _hud.SelectBuildingForSmokeProof(World.Buildings.First(b => b.Kind == BuildingKind.Barracks).Id);
+        RunFrames(1);
+        int jobs = World.UnitTrainingJobs.Count;
+        int expeditions = World.Expeditions.Count;
+
+        Click("Обучить: Дубинщик");
+        Click("Поход: Дубинщик");
+        Advance(1);
+
+        Assert.Equal(jobs + 1, World.UnitTrainingJobs.Count);
+        Assert.Equal(expeditions + 1, World.Expeditions.Count);
+        Assert.True(Shows("Походы: Дубинщик 1"));
+    }
+
+    [Fact]
+    public void EraAdvanceIsRefusedWithWhatIsMissingThenGrantedOnceAHomeStands()
+    {
+        Assert.True(Shows("Не хватает: дома"));
+        Click("Перейти в эпоху 2");
+        Assert.True(Shows("Переход ждёт хода"));
+        Advance(1);
+        Assert.Equal((1, 1), (World.CurrentEraIndex, World.RejectedCommandCount));
+        // The answer is read by the era panel after the top bar, which shows it a refresh later.
+        RunFrames(10);
+        Assert.True(Shows("Переход в эпоху 2 отклонён: не хватает дома"));
+        Assert.True(Shows("Перейти в эпоху 2"));
+
+        _bootstrap.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.Hut, new Int2(5, -5)));
+        Advance(1);
+        Assert.True(Shows("Все условия выполнены"));
+        Click("Перейти в эпоху 2");
+        Advance(1);
+        Assert.Equal(2, World.CurrentEraIndex);
+        Assert.True(Shows("Эпоха: Бронзовый век"));
+    }
+
+    [Fact]
+    public void PrestigePanelBuysTheNextCyberLevel()
+    {
+        LoadLateCity(false);
+        _hud.ShowPrestigePanelForSmokeProof();
+        RunFrames(1);
+        Assert.True(Shows("Автономная логистика ур.1"));
+
+        Click("Купить: Автономная логистика");
+        Advance(1);
+        Assert.Equal(2, World.SocialPrestige.Upgrades.Single(u => u.Id == "eco_autoflow").Level);
+        Assert.True(Shows("Автономная логистика ур.2"));
+    }
+
+    [Fact]
+    public void HighStakesNeedsASecondConfirmPress()
+    {
+        LoadLateCity(false);
+        Click("Престиж и лига");
+
+        Click("Высокие ставки");
+        Assert.Empty(World.QueuedCommands);
+        Click("Подтвердить");
+        Advance(1);
+        Assert.True(World.Vassalage.HighStakesOptIn);
+        Assert.True(Shows("Высокие ставки включены"));
+    }
+
+    [Fact]
+    public void AVassalRansomsItsFreedomFromThePrestigePanel()
+    {
+        _bootstrap.EnqueueCommand(SimCommand.CaptureWarResult("iron_crown", "city", BattleWinner.Attacker, 0x41CA9E11u, 15, 400));
+        Advance(1);
+        Click("Престиж и лига");
+        Assert.True(Shows("город в подданстве"));
+        Fix treasury = World.TreasuryCoins;
+
+        Click("Выкуп свободы");
+        Advance(1);
+        Assert.Equal(SimVassalageStatus.Free, World.Vassalage.Status);
+        Assert.Equal(treasury - Fix.FromInt(12), World.TreasuryCoins);
+        Assert.True(Shows("Статус: свободный город"));
+    }
+
+    [Fact]
+    public void SingularityMilestonePausesUnderItsOverlayAndPlayGoesOnOnceDismissed()
+    {
+        LoadLateCity(true);
+        _bootstrap.SetPaused(false);
+        Advance(1);
+        Assert.True(World.SingularityVictoryTick > 0);
+        Assert.True(Shows("Сингулярность достигнута"));
+        Assert.True(_bootstrap.IsPaused);
+
+        Click("Продолжить игру");
+        int tick = World.Tick;
+        RunFrames(130);
+        Assert.False(Shows("Сингулярность достигнута"));
+        Assert.Equal(tick + 2, World.Tick);
+    }
+}
