@@ -222,7 +222,8 @@ public sealed class HudCityPanelsTests : IDisposable
         Click("Престиж и лига");
 
         Click("Высокие ставки");
-        Assert.Empty(World.QueuedCommands);
+        Advance(1);
+        Assert.False(World.Vassalage.HighStakesOptIn);
         Click("Подтвердить");
         Advance(1);
         Assert.True(World.Vassalage.HighStakesOptIn);
