@@ -42,13 +42,16 @@ public sealed partial class SimWorld
     public IReadOnlyList<Int2> TradeArteryTiles => _tradeArteryTiles;
 
     /// <summary>
-    /// Storage, slots and caps come from the balance for the given level. The fire limit gets a
-    /// random extra within the balance's jitter, so buildings placed together do not all catch
-    /// fire on the same tick.
+    /// Storage, slots and caps come from the balance for the given level. Only homes carry fire
+    /// and sickness limits (their level table has the burning time, their needs the firewatch and
+    /// healer); a limit of 0 keeps every other building out of the risk. The fire limit gets a
+    /// random extra within the balance's jitter, so homes placed together do not all catch fire on
+    /// the same tick.
     /// </summary>
     private SimBuilding AddBuilding(BuildingKind kind, Int2 position, int level, int workerSlots)
     {
-        var fireJitter = _balance.FireRiskJitterTicks > 0 ? _prng.NextInt(0, _balance.FireRiskJitterTicks + 1) : 0;
+        var home = kind == BuildingKind.Hut;
+        var fireJitter = home && _balance.FireRiskJitterTicks > 0 ? _prng.NextInt(0, _balance.FireRiskJitterTicks + 1) : 0;
         var building = new SimBuilding(
             _nextBuildingId,
             kind,
@@ -57,8 +60,8 @@ public sealed partial class SimWorld
             workerSlots,
             _balance.GetStorageCapacityForLevel(kind, level),
             _balance.CopyResourceStorageCapacitiesForLevel(kind, level),
-            checked(_balance.FireRiskGraceTicks + fireJitter),
-            _balance.SicknessGraceTicks);
+            home ? checked(_balance.FireRiskGraceTicks + fireJitter) : 0,
+            home ? _balance.SicknessGraceTicks : 0);
         _nextBuildingId++;
         _buildings.Add(building);
         _roadVersion++;
@@ -260,7 +263,7 @@ public sealed partial class SimWorld
 
     /// <summary>
     /// The footprint is centred on the position with the extra tile of an even size on the
-    /// positive side, the same box the client draws: width 4 at x = 0 covers -2..1.
+    /// negative side, the same box the client draws: width 4 at x = 0 covers -2..1.
     /// </summary>
     private void GetFootprintBounds(BuildingKind kind, Int2 position, out int minX, out int minY, out int maxX, out int maxY)
     {

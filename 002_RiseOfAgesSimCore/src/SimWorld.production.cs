@@ -118,8 +118,8 @@ public sealed partial class SimWorld
     /// checks those services by coverage. Outside it the counters run: at the fire limit the
     /// building burns and after its burning time it is a ruin; each time the sickness counter
     /// passes another whole limit one more occupant falls sick, so an unserved building keeps
-    /// making people ill without sickening everyone at once. The town hall does not burn: it
-    /// can be neither demolished nor built again, and every road starts from it.
+    /// making people ill without sickening everyone at once. Only homes have limits (see
+    /// AddBuilding); a limit of 0 means no risk.
     /// </summary>
     private void TickBuildingRisks()
     {
@@ -143,7 +143,7 @@ public sealed partial class SimWorld
             }
 
             building.TickRisks(IsServiceCovered(building, BuildingKind.FirewatchPost), IsServiceCovered(building, BuildingKind.HealerHut));
-            if (building.Kind != BuildingKind.TownHall && building.FireRiskLimitTicks > 0 && building.FireRiskTicks >= building.FireRiskLimitTicks)
+            if (building.FireRiskLimitTicks > 0 && building.FireRiskTicks >= building.FireRiskLimitTicks)
             {
                 building.StartBurning();
             }

@@ -98,7 +98,7 @@ public class SimWorldProductionTests
         var world = CreateTown(
             (BuildingKind.Hut, new Int2(5, -5)),
             (BuildingKind.Well, new Int2(7, -2)),
-            (BuildingKind.Woodcutter, new Int2(-40, -40)),
+            (BuildingKind.Hut, new Int2(-40, -40)),
             (BuildingKind.FirewatchPost, new Int2(-44, -40)));
         var hut = At(world, new Int2(5, -5));
         var well = At(world, new Int2(7, -2));
@@ -113,23 +113,23 @@ public class SimWorldProductionTests
         Assert.Equal(balance.ServiceWalkerCycleTicks + 5, hut.LastWaterTick);
         Assert.Equal(SimBuildingStatus.Ok, hut.Status);
 
-        // Without a healer the town hall's counter passes its limit and one courtier falls ill.
-        world.AdvanceTicks(balance.SicknessGraceTicks - 1 - world.Tick);
+        // Without a healer the hut's counter passes its limit and one resident falls ill.
+        world.AdvanceTicks(balance.SicknessGraceTicks - world.Tick);
         Assert.DoesNotContain(world.Citizens, c => c.IsSick);
         world.AdvanceTicks(1);
-        Assert.Single(world.Citizens, c => c.IsSick);
+        Assert.Equal(hut.Id, Assert.Single(world.Citizens, c => c.IsSick).HomeBuildingId);
 
-        // Until the first raid, whose fire may take the post, the woodcutter in the post's circle
-        // gathers no fire risk while the uncovered hut's counter runs.
+        // Until the first raid, whose fire may take the post, the hut in the post's circle gathers
+        // no fire risk while the uncovered hut's counter runs.
         world.AdvanceTicks(world.NextRaidTick - 1 - world.Tick);
         Assert.Equal((0, world.Tick - 1), (guarded.FireRiskTicks, hut.FireRiskTicks));
 
-        // The hut burns at its own limit and is a ruin after its level's burning time; the town
-        // hall never burns.
+        // The hut burns at its own limit and is a ruin after its level's burning time; only homes
+        // carry the risk, so the well and the town hall have no limit.
         world.AdvanceTicks(2 + hut.FireRiskLimitTicks - world.Tick);
         Assert.True(hut.IsBurning);
         world.AdvanceTicks(balance.GetHomeLevel(1).BurningDurationTicks);
         Assert.True(hut.IsRuined);
-        Assert.False(world.Buildings[0].IsBurning);
+        Assert.Equal((0, 0), (well.FireRiskLimitTicks, world.Buildings[0].FireRiskLimitTicks));
     }
 }
