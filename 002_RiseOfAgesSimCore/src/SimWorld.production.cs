@@ -550,11 +550,12 @@ public sealed partial class SimWorld
     /// <summary>
     /// The carriers are the workers of the stores (town hall and storehouses), one load each.
     /// Workplaces are served in rank order: first their output beyond what their own second
-    /// recipe needs goes to the nearest staffed workplace that uses it, or else to the nearest
-    /// store with room (flour, say, has no room in any store and waits for the bakery); then each
-    /// input they do not make themselves (and the market's food) comes from the nearest store
-    /// holding it. A building nobody works in is not supplied. Carriers left over stock the
-    /// staffed storehouses from the town hall (see StockStorehouses).
+    /// recipe needs goes to the staffed workplace that uses it and has the least of it (see
+    /// TryCarryOutput), or else to the nearest store with room (flour, say, has no room in any
+    /// store and waits for the bakery); then each input they do not make themselves (and the
+    /// market's food) comes from the nearest store holding it, up to two cycles' worth. A building
+    /// nobody works in is not supplied. Carriers left over stock the staffed storehouses from the
+    /// town hall (see StockStorehouses).
     /// </summary>
     private void DispatchLogisticsJobs(List<SimBuilding> workplaces, int[] workersById)
     {
@@ -670,7 +671,47 @@ public sealed partial class SimWorld
         return !IsStorageBuilding(building)
             && workersById[building.Id] > 0
             && CountAmount(GetDeliveredInputs(building.Kind), resource) > 0
-            && CountAmount(GetAllRecipeOutputs(building.Kind), resource) == 0;
+            && CountAmount(GetAllRecipeOutputs(building.Kind), resource) == 0
+            && !HasOutputBacklog(building);
+    }
+
+    /// <summary>
+    /// Every output of the workplace already waits two cycles' worth with nowhere to go (the data
+    /// center's data while the AI core is full), so its inputs are better spent elsewhere.
+    /// </summary>
+    private static bool HasOutputBacklog(SimBuilding building)
+    {
+        var outputs = GetAllRecipeOutputs(building.Kind);
+        var ownInputs = GetSecondaryRecipeInputs(building.Kind);
+        for (var index = 0; index < outputs.Length; index++)
+        {
+            if (building.Get(outputs[index].Resource) - CountAmount(ownInputs, outputs[index].Resource) < 2 * outputs[index].Amount)
+            {
+                return false;
+            }
+        }
+
+        return outputs.Length > 0;
+    }
+
+    /// <summary>
+    /// What a consumer asks for of one input: a workplace two cycles' worth at most, counting what
+    /// it holds and what is on the way, so a near workplace does not hoard what a farther one needs
+    /// (electricity, say, that the chip fab and the spaceport's fuel wait for); the market fills
+    /// its stalls, which feed the households, up to their caps.
+    /// </summary>
+    private int GetInputRoom(SimBuilding consumer, ResourceId resource)
+    {
+        var room = GetRoomFor(consumer, resource);
+        var perCycle = CountAmount(GetDeliveredInputs(consumer.Kind), resource);
+        return consumer.Kind == BuildingKind.Market
+            ? room
+            : Math.Min(room, checked((2 * perCycle) - consumer.Get(resource) - CountIncoming(consumer.Id, resource, false)));
+    }
+
+    private int GetInputCyclesInHand(SimBuilding consumer, ResourceId resource)
+    {
+        return checked(consumer.Get(resource) + CountIncoming(consumer.Id, resource, false)) / Math.Max(1, CountAmount(GetDeliveredInputs(consumer.Kind), resource));
     }
 
     /// <summary>
@@ -683,15 +724,29 @@ public sealed partial class SimWorld
             building.FreeStorage - CountIncoming(building.Id, resource, true));
     }
 
+    /// <summary>
+    /// The load goes to the consumer with the fewest cycles of it in hand, the nearest among
+    /// equals, so a near workplace that has stocked up does not starve a farther one (chips reach
+    /// the AI core while the data center still holds some); with no consumer it goes to the
+    /// nearest store with room.
+    /// </summary>
     private bool TryCarryOutput(SimBuilding building, ResourceId resource, int surplus, List<SimBuilding> workplaces, int[] workersById)
     {
         SimBuilding? target = null;
+        var targetCycles = 0;
         for (var index = 0; index < workplaces.Count; index++)
         {
             var consumer = workplaces[index];
-            if (WantsDelivery(consumer, resource, workersById) && GetRoomFor(consumer, resource) > 0 && (target == null || IsCloser(building, consumer, target)))
+            if (!WantsDelivery(consumer, resource, workersById) || GetInputRoom(consumer, resource) <= 0)
+            {
+                continue;
+            }
+
+            var cycles = GetInputCyclesInHand(consumer, resource);
+            if (target == null || cycles < targetCycles || (cycles == targetCycles && IsCloser(building, consumer, target)))
             {
                 target = consumer;
+                targetCycles = cycles;
             }
         }
 
@@ -726,7 +781,7 @@ public sealed partial class SimWorld
 
     private bool TryCarryInput(SimBuilding building, ResourceId resource)
     {
-        var want = GetRoomFor(building, resource);
+        var want = GetInputRoom(building, resource);
         if (want <= 0)
         {
             return false;

@@ -122,6 +122,26 @@ public class SimWorldErasTests
         Assert.Equal((0, 0, 0), (aiCore.Get(ResourceId.Data), aiCore.Get(ResourceId.Chips), aiCore.Get(ResourceId.AiCore)));
     }
 
+    [Fact]
+    public void ChipsReachTheFartherAiCoreWhileTheNearDataCenterHoldsTwoCyclesAtMost()
+    {
+        var world = CreateSingularityWorld();
+        world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.ChipFab, new Int2(5, 4)));
+        world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.DataCenter, new Int2(10, 5)));
+        world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.AiCore, new Int2(22, 5)));
+        world.AdvanceTicks(1);
+        Assert.Equal(0, world.RejectedCommandCount);
+        var chipFab = world.Buildings.Single(b => b.Kind == BuildingKind.ChipFab);
+        chipFab.Add(ResourceId.Chips, 5);
+        world.AdvanceTicks(60);
+
+        // Neither consumer has the electricity to work, so the chips stay where they were brought:
+        // two cycles' worth each, and the fifth waits at the fab.
+        Assert.Equal(2, world.Buildings.Single(b => b.Kind == BuildingKind.DataCenter).Get(ResourceId.Chips));
+        Assert.Equal(2, world.Buildings.Single(b => b.Kind == BuildingKind.AiCore).Get(ResourceId.Chips));
+        Assert.Equal(1, chipFab.Get(ResourceId.Chips));
+    }
+
     private static SimWorld CreateSingularityWorld()
     {
         var world = CreateWorldWithHut(LoadCatalogWithEasyTransitions());
