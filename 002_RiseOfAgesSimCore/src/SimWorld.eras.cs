@@ -78,7 +78,8 @@ public sealed partial class SimWorld
 
     /// <summary>
     /// The social layer: prestige earned in the world plus the influence upgrades, the power other
-    /// cities are matched against, the upgrade bonuses and the aid missions still under way.
+    /// cities are matched against, the upgrade bonuses, the aid missions still under way and the
+    /// whole cyber tree with the level owned (0 for one not bought yet) and the next level's cost.
     /// </summary>
     public SimSocialPrestigeReadModel SocialPrestige
     {
@@ -95,13 +96,11 @@ public sealed partial class SimWorld
                 }
             }
 
-            var upgrades = new List<SimCyberUpgradeReadModel>();
-            for (var index = 0; index < _cyberUpgrades.Count; index++)
+            var tree = _balance.CyberUpgrades;
+            var upgrades = new SimCyberUpgradeReadModel[tree.Count];
+            for (var index = 0; index < upgrades.Length; index++)
             {
-                if (_balance.TryGetCyberUpgrade(_cyberUpgrades[index].Id, out var definition))
-                {
-                    upgrades.Add(new SimCyberUpgradeReadModel(definition, _cyberUpgrades[index].Level));
-                }
+                upgrades[index] = new SimCyberUpgradeReadModel(tree[index], FindCyberUpgrade(tree[index].Id)?.Level ?? 0);
             }
 
             return new SimSocialPrestigeReadModel(
@@ -112,7 +111,7 @@ public sealed partial class SimWorld
                 warfare,
                 influence,
                 missions.ToArray(),
-                upgrades.ToArray());
+                upgrades);
         }
     }
 

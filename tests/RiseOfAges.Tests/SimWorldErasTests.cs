@@ -115,7 +115,10 @@ public class SimWorldErasTests
         var social = world.SocialPrestige;
         Assert.Equal(4, world.RejectedCommandCount);
         Assert.True(social.Active);
-        Assert.Equal(new[] { ("eco_autoflow", 1), ("inf_protocol", 1), ("war_implants", 1) }, social.Upgrades.Select(u => (u.Id, u.Level)));
+        // The whole tree is listed, with the level owned and the next level's price.
+        Assert.Equal(EraOneBalance.CreateFallback().CyberUpgrades.Select(u => u.Id), social.Upgrades.Select(u => u.Id));
+        Assert.Equal(new[] { ("eco_autoflow", 1), ("war_implants", 1), ("inf_protocol", 1) }, social.Upgrades.Where(u => u.Level > 0).Select(u => (u.Id, u.Level)));
+        Assert.Equal((0, 7, "eco_autoflow"), social.Upgrades.Where(u => u.Id == "eco_predictive").Select(u => (u.Level, u.DataCost, u.PrerequisiteId)).Single());
         Assert.Equal((3, 3, 2, 2), (social.EconomyBonusPercent, social.WarfareBonusPercent, social.InfluenceBonus, social.PrestigeRating));
         // Three clubmen (6 + 2 + 10 each) raised by 3 %, and each citizen counts for the sixth era.
         Assert.Equal((54 * 103 / 100) + (world.Citizens.Count * 6), social.PlayerPowerRating);
