@@ -202,7 +202,7 @@ public sealed partial class SimWorld
         var data = definition.GetDataCost(level);
         var chips = definition.GetChipsCost(level);
         var aiCores = definition.GetAiCoreCost(level);
-        if (CountCityGoods(ResourceId.Data) < data || CountCityGoods(ResourceId.Chips) < chips || CountCityGoods(ResourceId.AiCore) < aiCores)
+        if (Get(ResourceId.Data) < data || Get(ResourceId.Chips) < chips || Get(ResourceId.AiCore) < aiCores)
         {
             return false;
         }
@@ -233,34 +233,17 @@ public sealed partial class SimWorld
         return null;
     }
 
-    private int CountCityGoods(ResourceId resource)
-    {
-        var total = 0;
-        for (var index = 0; index < _buildings.Count; index++)
-        {
-            if (!_buildings[index].IsRuined)
-            {
-                total = checked(total + _buildings[index].Get(resource));
-            }
-        }
-
-        return total;
-    }
-
     /// <summary>
-    /// Takes from the standing buildings in id order; the caller has checked the total.
+    /// Takes from the buildings in id order (a burning or ruined one holds nothing); the caller has
+    /// checked the city's total with Get, as the HUD does.
     /// </summary>
     private void TakeCityGoods(ResourceId resource, int amount)
     {
         for (var index = 0; index < _buildings.Count && amount > 0; index++)
         {
-            var building = _buildings[index];
-            if (!building.IsRuined)
-            {
-                var taken = Math.Min(amount, building.Get(resource));
-                building.TryConsume(resource, taken);
-                amount -= taken;
-            }
+            var taken = Math.Min(amount, _buildings[index].Get(resource));
+            _buildings[index].TryConsume(resource, taken);
+            amount -= taken;
         }
     }
 
