@@ -408,7 +408,7 @@ namespace RiseOfAges.Unity
         }
 
         /// <summary>
-        /// The footprint is centred on position, with extra cells on the positive side for even
+        /// The footprint is centred on position, with extra cells on the negative side for even
         /// sizes. For example, width 4 at X 10 gives MinX 8 and MaxX 11; width 3 gives 9 to 11.
         /// Sizes below 1 are treated as 1.
         /// </summary>
