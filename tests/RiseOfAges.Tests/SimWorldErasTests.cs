@@ -126,7 +126,7 @@ public class SimWorldErasTests
     }
 
     [Fact]
-    public void ChipsReachTheFartherAiCoreWhileTheNearDataCenterHoldsTwoCyclesAtMost()
+    public void ChipsGoToTheConsumerWithFewestInHandUpToTwoCyclesAndNotToABackedUpOne()
     {
         var world = CreateSingularityWorld();
         world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.ChipFab, new Int2(5, 4)));
@@ -135,14 +135,22 @@ public class SimWorldErasTests
         world.AdvanceTicks(1);
         Assert.Equal(0, world.RejectedCommandCount);
         var chipFab = world.Buildings.Single(b => b.Kind == BuildingKind.ChipFab);
-        chipFab.Add(ResourceId.Chips, 5);
-        world.AdvanceTicks(60);
+        var dataCenter = world.Buildings.Single(b => b.Kind == BuildingKind.DataCenter);
+        var aiCore = world.Buildings.Single(b => b.Kind == BuildingKind.AiCore);
 
-        // Neither consumer has the electricity to work, so the chips stay where they were brought:
-        // two cycles' worth each, and the fifth waits at the fab.
-        Assert.Equal(2, world.Buildings.Single(b => b.Kind == BuildingKind.DataCenter).Get(ResourceId.Chips));
-        Assert.Equal(2, world.Buildings.Single(b => b.Kind == BuildingKind.AiCore).Get(ResourceId.Chips));
-        Assert.Equal(1, chipFab.Get(ResourceId.Chips));
+        // Neither consumer has the electricity to work, so the chips stay where they are brought:
+        // the near data center gets the first, the farther AI core the second.
+        chipFab.Add(ResourceId.Chips, 2);
+        world.AdvanceTicks(60);
+        Assert.Equal((1, 1), (dataCenter.Get(ResourceId.Chips), aiCore.Get(ResourceId.Chips)));
+
+        // With two cycles of data waiting that the stocked AI core cannot take, the data center
+        // takes no more chips; the AI core stops at two cycles' worth and the rest wait at the fab.
+        aiCore.Add(ResourceId.Data, 2);
+        dataCenter.Add(ResourceId.Data, 2);
+        chipFab.Add(ResourceId.Chips, 4);
+        world.AdvanceTicks(60);
+        Assert.Equal((1, 2, 3), (dataCenter.Get(ResourceId.Chips), aiCore.Get(ResourceId.Chips), chipFab.Get(ResourceId.Chips)));
     }
 
     private static SimWorld CreateSingularityWorld()
