@@ -395,6 +395,18 @@ namespace RiseOfAges.Unity
 
         public void ShowSmokeMessage(string message)
         {
+            // The HUD first takes in the state the scenario built, so its own notices of it (a
+            // tutorial step done, the artery connected) come before the caption, not over it.
+            if (_bootstrap != null && _bootstrap.World != null)
+            {
+                if (!_mainMenuVisible)
+                {
+                    AdvanceTutorial(_bootstrap.World);
+                }
+
+                RefreshHud(_bootstrap.World, true);
+            }
+
             SetTransientMessage(message, 8f);
             if (_bootstrap != null && _bootstrap.World != null)
             {
