@@ -588,7 +588,14 @@ namespace RiseOfAges.Unity
             // on a paused world stays on screen.
             if (world.Tick > _tutorialStepStartTick && IsTutorialConditionMet(world, step.condition))
             {
-                _tutorialStepIndex++;
+                // The steps after it that the city already meets complete with it, so a city that
+                // outgrew the tutorial catches up at once, with one notice rather than one a tick.
+                do
+                {
+                    _tutorialStepIndex++;
+                }
+                while (_tutorialStepIndex < _tutorial.steps.Length && IsTutorialConditionMet(world, _tutorial.steps[_tutorialStepIndex].condition));
+
                 _tutorialStepStartTick = world.Tick;
                 _tutorialStuck = false;
                 SetTransientMessage(_tutorialStepIndex < _tutorial.steps.Length ? "Шаг обучения выполнен." : "Обучение пройдено: дальше город твой.", 3f);
