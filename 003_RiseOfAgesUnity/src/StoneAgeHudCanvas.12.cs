@@ -425,7 +425,12 @@ namespace RiseOfAges.Unity
                         if (string.Equals(war.AttackerCountryId, _selectedEarthCountryId, StringComparison.Ordinal) || string.Equals(war.DefenderCountryId, _selectedEarthCountryId, StringComparison.Ordinal))
                         {
                             wars++;
-                            CreateText("EarthWar" + i, _worldMapRoot, $"Война за {war.SquareId}: {FindEarthCountryName(earth, grid, war.AttackerCountryId)} → {FindEarthCountryName(earth, grid, war.DefenderCountryId)}, {FormatBattleWinner(war.Winner)}, силы {war.AttackerContribution}/{war.DefenderContribution}, потери {war.AttackerLosses}/{war.DefenderLosses}, компенсация {FormatFix(new Fix(war.CompensationRaw))}", 12, FontStyle.Normal, TextAnchor.MiddleLeft, WarningColor);
+                            // A war the countries voted for has no square: it gathers troops until a
+                            // peace vote ends it; a battle over a square comes as its own record.
+                            string sides = $"{FindEarthCountryName(earth, grid, war.AttackerCountryId)} → {FindEarthCountryName(earth, grid, war.DefenderCountryId)}";
+                            CreateText("EarthWar" + i, _worldMapRoot, war.SquareId.Length == 0
+                                ? $"Война: {sides}, {(war.Status == SimEarthWarStatus.Resolved ? "закончена миром" : "объявлена, войска собираются")}"
+                                : $"Война за {war.SquareId}: {sides}, {FormatBattleWinner(war.Winner)}, силы {war.AttackerContribution}/{war.DefenderContribution}, потери {war.AttackerLosses}/{war.DefenderLosses}, компенсация {FormatFix(new Fix(war.CompensationRaw))}", 12, FontStyle.Normal, TextAnchor.MiddleLeft, WarningColor);
                         }
                     }
 
