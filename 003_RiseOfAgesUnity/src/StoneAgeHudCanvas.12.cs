@@ -167,6 +167,12 @@ namespace RiseOfAges.Unity
                 return;
             }
 
+            CreateText("WorldPoiTitle", _worldMapRoot, "Места для героя", 14, FontStyle.Bold, TextAnchor.MiddleLeft, AccentColor);
+            for (int i = 0; i < map.Pois.Length; i++)
+            {
+                DrawWorldPoi(world, map.Pois[i]);
+            }
+
             DrawWorldHeroMissions(world, map);
         }
 
@@ -185,7 +191,7 @@ namespace RiseOfAges.Unity
             for (int i = Math.Max(0, map.HeroMissions.Length - 4); i < map.HeroMissions.Length; i++)
             {
                 SimWorldHeroMissionSnapshot mission = map.HeroMissions[i];
-                string target = FindWorldNodeName(map, mission.TargetId);
+                string target = mission.TargetIsPoi ? FindWorldPoiName(map, mission.TargetId) : FindWorldNodeName(map, mission.TargetId);
                 bool away = mission.Stage == WorldHeroMissionStage.TravelingOut || mission.Stage == WorldHeroMissionStage.Exploring;
                 string result = mission.Stage != WorldHeroMissionStage.Complete
                     ? $", дома к тику {mission.ReturnTick}"
@@ -204,6 +210,19 @@ namespace RiseOfAges.Unity
                     CreateButton("RecallHero" + mission.Id, row, "Отозвать", 110f, 30f, () => QueueRecallHeroFromWorld(world, heroId), ButtonActiveColor, 11);
                 }
             }
+        }
+
+        private static string FindWorldPoiName(SimWorldMapReadModel map, string poiId)
+        {
+            for (int i = 0; i < map.Pois.Length; i++)
+            {
+                if (string.Equals(map.Pois[i].Id, poiId, StringComparison.Ordinal))
+                {
+                    return map.Pois[i].DisplayName;
+                }
+            }
+
+            return poiId;
         }
 
         /// <summary>

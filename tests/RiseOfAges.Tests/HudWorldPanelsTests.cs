@@ -63,6 +63,49 @@ public sealed class HudWorldPanelsTests : IDisposable
     private static string Screen() => string.Join("\n", EngineLoop.VisibleTexts());
 
     [Fact]
+    public void WorldMapSelectsANodeBuildsItsRoadImprovesRelationsAndShowsTheRefusedExpedition()
+    {
+        var (world, _) = Start(w => SimDeterminismChecks.EnqueueWorldMapScript(w), 220);
+        Click(world, "Карта мира");
+        Click(world, "Каменная лига");
+        int relation = world.WorldMap.Nodes.Single(node => node.Id == "stone_league").Relation;
+
+        Assert.Contains($"Каменная лига  |  нейтрал  |  отношение {relation}", Screen());
+        Assert.DoesNotContain("Лесные кланы  |", Screen());
+        // A city with no army stands outside every node's corridor: the card says why and the
+        // march button takes no click.
+        Assert.Contains("Матчмейкинг: цель «Каменная лига» слишком сильна", Screen());
+        Assert.False(EngineLoop.ClickButton("Поход"));
+
+        Click(world, "Дорога");
+        Click(world, "Улучшить");
+        Assert.True(world.WorldMap.Routes.Single(route => route.ToNodeId == "stone_league").Built);
+        Assert.Contains("дорога 100%", Screen());
+        int improved = world.WorldMap.Nodes.Single(node => node.Id == "stone_league").Relation;
+        Assert.True(improved > relation);
+        Assert.Contains($"Каменная лига  |  нейтрал  |  отношение {improved}", Screen());
+    }
+
+    [Fact]
+    public void TheHeroIsRecalledFromTheWorldAndSentToASite()
+    {
+        var (world, _) = Start(w => SimDeterminismChecks.EnqueueWorldMapScript(w), 220);
+        Click(world, "Карта мира");
+        Assert.Contains("Герой 1 → Разбойничий перевал: идет к цели", Screen());
+
+        Click(world, "Отозвать");
+        Assert.Equal(WorldHeroMissionStage.Recalled, world.WorldMap.HeroMissions.Single().Stage);
+        Assert.Contains("Герой 1 → Разбойничий перевал: отозван", Screen());
+
+        world.AdvanceTicks(world.WorldMap.HeroMissions.Single().ReturnTick - world.Tick);
+        RunRefresh();
+        Click(world, "Отправить");
+        SimWorldHeroMissionSnapshot mission = world.WorldMap.HeroMissions.Last();
+        Assert.Equal(("poi_bandit_pass", WorldHeroMissionStage.TravelingOut), (mission.TargetId, mission.Stage));
+        Assert.True(world.IsHeroAwayInWorld(1));
+    }
+
+    [Fact]
     public void TheHeroCameraPossessesTheHeroThatTheKeysThenStep()
     {
         var (world, _) = Start(w => SimDeterminismChecks.EnqueueWorldMapScript(w), 180);
@@ -101,8 +144,8 @@ public sealed class HudWorldPanelsTests : IDisposable
     [Fact]
     public void TheAllianceTabShowsTheSyncedAllianceRosterAndSeason()
     {
-        var (world, hud) = Start(w => SimDeterminismChecks.EnqueueAllianceScript(w), 3600);
-        hud.ShowWorldMapForSmokeProof();
+        var (world, _) = Start(w => SimDeterminismChecks.EnqueueAllianceScript(w), 3600);
+        Click(world, "Карта мира");
         Click(world, "Альянс");
 
         string screen = Screen();
@@ -115,8 +158,8 @@ public sealed class HudWorldPanelsTests : IDisposable
     [Fact]
     public void TheEarthGlobeSelectsASquareAndSwitchesLayersByButtonAndKey()
     {
-        var (world, hud) = Start(w => SimDeterminismChecks.EnqueueTerritoryWarScript(w), 5000);
-        hud.ShowWorldMapForSmokeProof();
+        var (world, _) = Start(w => SimDeterminismChecks.EnqueueTerritoryWarScript(w), 5000);
+        Click(world, "Карта мира");
         Click(world, "Земля");
         Assert.DoesNotContain("Файл карты Земли", Screen());
 
