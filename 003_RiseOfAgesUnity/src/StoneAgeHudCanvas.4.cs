@@ -20,7 +20,7 @@ namespace RiseOfAges.Unity
 
             CreateText("HeroRecentEncounterTitle", _buildingCardRoot, "Последний геройский бой", 14, FontStyle.Bold, TextAnchor.MiddleLeft, AccentColor);
             CreateText("HeroRecentEncounterSummary", _buildingCardRoot,
-                $"{FormatBattleKind(battle.Kind)}: {FormatBattleWinner(battle.Winner)} | герой +{battle.HeroExperienceGained} опыта | добыча {battle.LootCoinsRaw} мон., {battle.LootResources} ресурсов",
+                $"{FormatBattleKind(battle.Kind)}: {FormatBattleWinner(battle.Winner)} | герой +{battle.HeroExperienceGained} опыта | добыча {new Fix(battle.LootCoinsRaw).FloorToInt()} мон., {battle.LootResources} ресурсов",
                 12, FontStyle.Bold, TextAnchor.MiddleLeft, TextColor);
             DrawBattleStageRows(battle, "HeroRecentEncounterStage");
         }
@@ -35,7 +35,7 @@ namespace RiseOfAges.Unity
             if (battle != null && battle.HeroParticipated && camp.IsCleared)
             {
                 CreateText("HeroEncounterResult", _buildingCardRoot,
-                    $"Итог: {FormatBattleWinner(battle.Winner)} | враг -{battle.AttackerLosses}, герой/отряд -{battle.DefenderLosses} | добыча {battle.LootCoinsRaw} мон., {battle.LootResources} ресурсов",
+                    $"Итог: {FormatBattleWinner(battle.Winner)} | враг -{battle.AttackerLosses}, герой/отряд -{battle.DefenderLosses} | добыча {new Fix(battle.LootCoinsRaw).FloorToInt()} мон., {battle.LootResources} ресурсов",
                     12, FontStyle.Bold, TextAnchor.MiddleLeft, TextColor);
                 DrawBattleStageRows(battle, "HeroCampEncounterStage");
                 return;

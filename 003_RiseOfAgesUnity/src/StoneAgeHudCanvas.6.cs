@@ -600,7 +600,7 @@ namespace RiseOfAges.Unity
             if (battle.LootCoinsRaw > 0 || battle.LootResources > 0)
             {
                 _builder.Append(" | добыча ");
-                _builder.Append(battle.LootCoinsRaw);
+                _builder.Append(new SimCore.Fix(battle.LootCoinsRaw).FloorToInt());
                 _builder.Append(" мон., ");
                 _builder.Append(battle.LootResources);
                 _builder.Append(" ресурсов");
