@@ -7,8 +7,8 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 src=003_RiseOfAgesUnity/src/PlayerSmokeScreenshot.cs
-out=${OUT:-$(mktemp -d)}
-dotnet build stubs/UnityPlayer -c Release -nologo -v q >/dev/null
+out=${OUT:-$(mktemp -d)}; mkdir -p "$out"
+dotnet build stubs/UnityPlayer -c Release -nologo -v q >"$out/build.log" || { cat "$out/build.log"; exit 1; }
 export player=$PWD/stubs/UnityPlayer/bin/Release/net10.0/UnityPlayer.dll out
 # "name caption": each case label of RunScenario; 1 if its body shows a caption with ShowSmokeMessage,
 # 2 if it then hides the HUD for a clean shot, 0 if it sets none.
