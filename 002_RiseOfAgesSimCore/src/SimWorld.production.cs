@@ -854,7 +854,8 @@ public sealed partial class SimWorld
     /// <summary>
     /// Every service cycle each staffed, connected well, firewatch post and healer sends out a
     /// walker, at most one per worker, to the building in its circle that was visited longest
-    /// ago and has no walker of that service on the way; wells visit only homes that need water.
+    /// ago and has no walker of that service on the way; wells visit only homes that need water,
+    /// firewatch and healer walkers only the homes, the buildings that carry the risks.
     /// </summary>
     private void DispatchServiceWalkers(int[] workersById)
     {
@@ -909,7 +910,7 @@ public sealed partial class SimWorld
             var building = _buildings[index];
             if (building.Id == service.Id || building.IsBurning || building.IsRuined
                 || DistanceSquared(service.Position, building.Position) > radius * radius
-                || (serviceKind == SimServiceKind.Water && !DoesBuildingNeedWater(building))
+                || (serviceKind == SimServiceKind.Water ? !DoesBuildingNeedWater(building) : building.Kind != BuildingKind.Hut)
                 || HasWalkerOnTheWay(building.Id, serviceKind))
             {
                 continue;

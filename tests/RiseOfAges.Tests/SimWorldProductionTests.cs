@@ -89,6 +89,10 @@ public class SimWorldProductionTests
         Assert.Equal(2, world.Citizens.Count(c => c.ProfessionId == "clerk"));
         Assert.DoesNotContain(world.Citizens, c => c.ProfessionId == "baker");
         Assert.Equal(SimBuildingStatus.NoWorkers, At(world, new Int2(16, 4)).Status);
+
+        // The staffed healer walks the homes only, and there is none in its circle.
+        world.AdvanceTicks(EraOneBalance.CreateFallback().ServiceWalkerCycleTicks - world.Tick);
+        Assert.Empty(world.ServiceWalkers);
     }
 
     [Fact]
