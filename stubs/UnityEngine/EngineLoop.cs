@@ -13,20 +13,6 @@ namespace UnityEngine
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
 
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        public WaitForSeconds(float seconds) { Seconds = seconds; }
-
-        internal float Seconds { get; }
-    }
-
-    public sealed class WaitForSecondsRealtime : YieldInstruction
-    {
-        public WaitForSecondsRealtime(float time) { Seconds = time; }
-
-        internal float Seconds { get; }
-    }
-
     /// <summary>
     /// A running routine: a stack of IEnumerators, so a yielded IEnumerator runs to its end before
     /// the routine that yielded it goes on.
@@ -35,7 +21,6 @@ namespace UnityEngine
     {
         private readonly Stack<IEnumerator> _stack = new Stack<IEnumerator>();
         private object _waitingFor;
-        private float _resumeAt;
         private int _steppedFrame;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
@@ -53,8 +38,6 @@ namespace UnityEngine
             {
                 case WaitForEndOfFrame _: return endOfFrame;
                 case Coroutine other: return !endOfFrame && other.Done;
-                case WaitForSeconds _: return !endOfFrame && Time.time >= _resumeAt;
-                case WaitForSecondsRealtime _: return !endOfFrame && Time.realtimeSinceStartup >= _resumeAt;
                 default: return !endOfFrame && _steppedFrame < Time.frameCount;
             }
         }
@@ -78,8 +61,6 @@ namespace UnityEngine
                         continue;
                     }
                     _waitingFor = top.Current;
-                    if (_waitingFor is WaitForSeconds wait) _resumeAt = Time.time + wait.Seconds;
-                    if (_waitingFor is WaitForSecondsRealtime realtime) _resumeAt = Time.realtimeSinceStartup + realtime.Seconds;
                     return;
                 }
             }
@@ -92,8 +73,8 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// What the engine does around the client's scripts: the frame (Start, Update, coroutines,
-    /// LateUpdate, OnGUI, end of frame, pending Destroy), the start-up hooks, scripted input and
+    /// What the engine does around the client's scripts: the frame (Update, coroutines,
+    /// OnGUI, end of frame, pending Destroy), the start-up hooks, scripted input and
     /// the texts the UI shows.
     /// </summary>
     public static class EngineLoop
@@ -146,17 +127,8 @@ namespace UnityEngine
             Time.Advance(FrameStep);
             Input.BeginFrame();
             MonoBehaviour[] scripts = RunningScripts();
-            foreach (MonoBehaviour script in scripts)
-            {
-                if (!script.Started && IsRunning(script))
-                {
-                    script.Started = true;
-                    Send(script, "Start");
-                }
-            }
             SendToRunning(scripts, "Update");
             ResumeCoroutines(false);
-            SendToRunning(scripts, "LateUpdate");
             GuiTexts.Clear();
             SendToRunning(scripts, "OnGUI");
             PendingGuiClick = null;

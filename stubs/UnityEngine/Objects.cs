@@ -75,8 +75,6 @@ namespace UnityEngine
             return found.Length > 0 ? found[0] : null;
         }
 
-        public static T FindObjectOfType<T>() where T : Object => FindAnyObjectByType<T>();
-
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
         {
             var found = new List<T>();
@@ -354,7 +352,7 @@ namespace UnityEngine
         {
             var copy = (Component)MemberwiseClone();
             copy.Destroyed = false;
-            if (copy is MonoBehaviour mono) mono.Awoken = mono.Started = false;
+            if (copy is MonoBehaviour mono) mono.Awoken = false;
             return copy;
         }
 
@@ -409,12 +407,9 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         internal bool Awoken;
-        internal bool Started;
 
         /// <summary>Runs the routine at once up to its first yield; EngineLoop resumes it in later frames.</summary>
         public Coroutine StartCoroutine(IEnumerator routine) => EngineLoop.StartCoroutine(this, routine);
-
-        public void StopCoroutine(Coroutine routine) => routine.Done = true;
 
         internal void Activate()
         {

@@ -65,8 +65,8 @@ namespace UnityEngine
         private static readonly HashSet<KeyCode> HeldKeys = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> OnceKeys = new HashSet<KeyCode>();
         private static readonly HashSet<int> OnceButtons = new HashSet<int>();
-        private static HashSet<KeyCode> _keys = new HashSet<KeyCode>(), _keysDown = new HashSet<KeyCode>(), _keysUp = new HashSet<KeyCode>();
-        private static HashSet<int> _buttons = new HashSet<int>(), _buttonsDown = new HashSet<int>(), _buttonsUp = new HashSet<int>();
+        private static HashSet<KeyCode> _keys = new HashSet<KeyCode>(), _keysDown = new HashSet<KeyCode>();
+        private static HashSet<int> _buttons = new HashSet<int>(), _buttonsDown = new HashSet<int>();
         private static float _pendingScroll;
         private static Touch[] _pendingTouches = Array.Empty<Touch>(), _touches = Array.Empty<Touch>();
 
@@ -77,24 +77,7 @@ namespace UnityEngine
         public static Touch GetTouch(int index) => _touches[index];
         public static bool GetKey(KeyCode key) => _keys.Contains(key);
         public static bool GetKeyDown(KeyCode key) => _keysDown.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => _keysUp.Contains(key);
-        public static bool GetMouseButton(int button) => _buttons.Contains(button);
         public static bool GetMouseButtonDown(int button) => _buttonsDown.Contains(button);
-        public static bool GetMouseButtonUp(int button) => _buttonsUp.Contains(button);
-
-        /// <summary>The two default movement axes, unsmoothed: -1, 0 or 1 from the arrow and WASD keys.</summary>
-        public static float GetAxis(string axisName)
-        {
-            switch (axisName)
-            {
-                case "Horizontal": return Axis(KeyCode.D, KeyCode.RightArrow, KeyCode.A, KeyCode.LeftArrow);
-                case "Vertical": return Axis(KeyCode.W, KeyCode.UpArrow, KeyCode.S, KeyCode.DownArrow);
-                default: throw new ArgumentException("Input axis " + axisName + " is not set up.");
-            }
-        }
-
-        private static float Axis(KeyCode plus, KeyCode plusArrow, KeyCode minus, KeyCode minusArrow) =>
-            (GetKey(plus) || GetKey(plusArrow) ? 1f : 0f) - (GetKey(minus) || GetKey(minusArrow) ? 1f : 0f);
 
         internal static void Script(KeyCode key, bool held)
         {
@@ -117,23 +100,21 @@ namespace UnityEngine
             var keys = new HashSet<KeyCode>(HeldKeys);
             keys.UnionWith(OnceKeys);
             OnceKeys.Clear();
-            (_keys, _keysDown, _keysUp) = Changes(_keys, keys);
+            (_keys, _keysDown) = Changes(_keys, keys);
             var buttons = new HashSet<int>(OnceButtons);
             OnceButtons.Clear();
-            (_buttons, _buttonsDown, _buttonsUp) = Changes(_buttons, buttons);
+            (_buttons, _buttonsDown) = Changes(_buttons, buttons);
             mouseScrollDelta = new Vector2(0f, _pendingScroll);
             _pendingScroll = 0f;
             _touches = _pendingTouches;
             _pendingTouches = Array.Empty<Touch>();
         }
 
-        private static (HashSet<T>, HashSet<T>, HashSet<T>) Changes<T>(HashSet<T> before, HashSet<T> now)
+        private static (HashSet<T>, HashSet<T>) Changes<T>(HashSet<T> before, HashSet<T> now)
         {
             var down = new HashSet<T>(now);
             down.ExceptWith(before);
-            var up = new HashSet<T>(before);
-            up.ExceptWith(now);
-            return (now, down, up);
+            return (now, down);
         }
 
         internal static void Reset()
@@ -175,14 +156,10 @@ namespace UnityEngine
         }
     }
 
-    public enum RuntimePlatform { WindowsPlayer, OSXPlayer, LinuxPlayer }
-
     public static class Application
     {
         /// <summary>The stand-in runs as a desktop player.</summary>
         public static bool isMobilePlatform => false;
-        public static RuntimePlatform platform =>
-            OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
         public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;
 
