@@ -1038,17 +1038,17 @@ namespace RiseOfAges.SimCore
 
         private static void EnqueueBronzeAgeExpansion(SimWorld world, int targetTick)
         {
-            world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.CopperMine, new Int2(-18, -8), 1, targetTick + 10));
-            world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.TinMine, new Int2(-18, -13), 1, targetTick + 20));
-            world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.BronzeSmelter, new Int2(-6, -10), 1, targetTick + 30));
+            world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.CopperMine, new Int2(-17, -8), 1, targetTick + 10));
+            world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.TinMine, new Int2(-17, -13), 1, targetTick + 20));
+            world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.BronzeSmelter, new Int2(-6, -9), 1, targetTick + 30));
             world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.ClayPit, new Int2(-18, 12), 1, targetTick + 40));
             world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.PotteryWorkshop, new Int2(-6, 12), 1, targetTick + 50));
         }
 
         private static void EnqueueIronAgeExpansion(SimWorld world, int targetTick)
         {
-            world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.IronMine, new Int2(-22, -2), 1, targetTick + 10));
-            world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.CoalMine, new Int2(-22, 3), 1, targetTick + 20));
+            world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.IronMine, new Int2(-21, -2), 1, targetTick + 10));
+            world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.CoalMine, new Int2(-21, 3), 1, targetTick + 20));
             world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.SteelForge, new Int2(-2, -14), 1, targetTick + 30));
             world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.FlaxField, new Int2(18, 14), 1, targetTick + 40));
             world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.Weaver, new Int2(24, 14), 1, targetTick + 50));
@@ -1060,7 +1060,7 @@ namespace RiseOfAges.SimCore
             world.EnqueueCommand(SimCommand.PlaceRoad(new Int2(7, -18), new Int2(7, -8), targetTick));
             world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.PartsWorkshop, new Int2(8, -20), 1, targetTick + 10));
             world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.MachineFactory, new Int2(14, -20), 1, targetTick + 20));
-            world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.ApplianceWorkshop, new Int2(21, -20), 1, targetTick + 30));
+            world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.ApplianceWorkshop, new Int2(21, -19), 1, targetTick + 30));
             world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.Barracks, new Int2(11, 9), 1, targetTick + 40));
         }
 

@@ -119,7 +119,9 @@ public sealed partial class SimWorld
     /// building burns and after its burning time it is a ruin; each time the sickness counter
     /// passes another whole limit one more occupant falls sick, so an unserved building keeps
     /// making people ill without sickening everyone at once. Only homes have limits (see
-    /// AddBuilding); a limit of 0 means no risk.
+    /// AddBuilding); a limit of 0 means no risk. A counter runs only while the home's level needs
+    /// that service (the needs table asks for firewatch and healer coverage from level 3), so a
+    /// plain hut is not at risk before it grows into a house that needs them.
     /// </summary>
     private void TickBuildingRisks()
     {
@@ -142,7 +144,10 @@ public sealed partial class SimWorld
                 continue;
             }
 
-            building.TickRisks(IsServiceCovered(building, BuildingKind.FirewatchPost), IsServiceCovered(building, BuildingKind.HealerHut));
+            var needs = _balance.GetHomeLevel(building.Level).Needs;
+            building.TickRisks(
+                !needs.FirewatchCoverage || IsServiceCovered(building, BuildingKind.FirewatchPost),
+                !needs.HealerCoverage || IsServiceCovered(building, BuildingKind.HealerHut));
             if (building.FireRiskLimitTicks > 0 && building.FireRiskTicks >= building.FireRiskLimitTicks)
             {
                 building.StartBurning();
