@@ -153,6 +153,29 @@ public class SimWorldErasTests
         Assert.Equal((1, 2, 3), (dataCenter.Get(ResourceId.Chips), aiCore.Get(ResourceId.Chips), chipFab.Get(ResourceId.Chips)));
     }
 
+    [Fact]
+    public void TheSingularityWinScriptReachesTheMilestoneOnTheFastLadder()
+    {
+        // The client's fast ladder: easy transitions and every building free (SetBuildingBuildCost is
+        // internal; the client's smoke sets it by reflection too).
+        var catalog = LoadCatalogWithEasyTransitions();
+        var setBuildCost = typeof(EraOneBalance).GetMethod("SetBuildingBuildCost", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!;
+        foreach (var era in catalog)
+        {
+            foreach (var kind in Enum.GetValues<BuildingKind>())
+            {
+                setBuildCost.Invoke(era, new object[] { kind, new int[ResourceIds.Count] });
+            }
+        }
+
+        var world = SimWorld.CreateStoneAgeSeed(catalog[0], SimDeterminismChecks.StoneAgeReplaySeed, catalog);
+        SimDeterminismChecks.EnqueueSingularityWinScript(world);
+        world.AdvanceTicks(8000);
+
+        Assert.Equal((6, 0), (world.CurrentEraIndex, world.RejectedCommandCount));
+        Assert.InRange(world.SingularityVictoryTick, SimDeterminismChecks.FastSingularityAdvanceTargetTick, 8000);
+    }
+
     private static SimWorld CreateSingularityWorld()
     {
         var world = CreateWorldWithHut(LoadCatalogWithEasyTransitions());

@@ -12,7 +12,12 @@ public class SimWorldProductionTests
     /// </summary>
     private static SimWorld CreateTown(params (BuildingKind Kind, Int2 Position)[] buildings)
     {
-        var world = SimWorld.CreateStoneAgeSeed(EraOneBalance.CreateFallback(), Seed);
+        return CreateTown(EraOneBalance.CreateFallback(), buildings);
+    }
+
+    private static SimWorld CreateTown(EraOneBalance balance, params (BuildingKind Kind, Int2 Position)[] buildings)
+    {
+        var world = SimWorld.CreateStoneAgeSeed(balance, Seed);
         SimDeterminismChecks.EnqueueStarterRoadGrid(world, 1);
         foreach (var (kind, position) in buildings)
         {
@@ -98,42 +103,67 @@ public class SimWorldProductionTests
     [Fact]
     public void ServiceWalkersFireAndSicknessFollowTheBalance()
     {
-        var balance = EraOneBalance.CreateFallback();
+        // The shipped stone age with the fire limit cut to a minute, shorter than the three minutes
+        // a home keeps a level whose needs fail, so an upgraded home still needs firewatch then.
+        var balance = LoadStoneAgeWithShortFireLimit();
         var world = CreateTown(
+            balance,
             (BuildingKind.Hut, new Int2(5, -5)),
+            (BuildingKind.Hut, new Int2(9, -5)),
             (BuildingKind.Well, new Int2(7, -2)),
             (BuildingKind.Hut, new Int2(-40, -40)),
             (BuildingKind.FirewatchPost, new Int2(-44, -40)));
         var hut = At(world, new Int2(5, -5));
+        var home = At(world, new Int2(9, -5));
         var well = At(world, new Int2(7, -2));
         var guarded = At(world, new Int2(-40, -40));
         world.EnqueueCommand(SimCommand.SetBuildingPriority(well.Id, SimBuildingPriority.High));
+        foreach (var id in new[] { home.Id, home.Id, guarded.Id, guarded.Id })
+        {
+            world.EnqueueCommand(SimCommand.UpgradeBuilding(id));
+        }
 
-        // A staffed well sends its water carrier at the service cycle; the walk is 2 + 3 tiles.
+        // From level 3 a home needs firewatch and healer coverage: the uncovered one burns at its
+        // limit, the one in the post's circle gathers only sickness risk, and the plain hut none.
+        world.AdvanceTicks(2 + home.FireRiskLimitTicks - world.Tick);
+        Assert.Equal((3, true), (home.Level, home.IsBurning));
+        Assert.Equal((0, true), (guarded.FireRiskTicks, guarded.SicknessRiskTicks > 0));
+        Assert.Equal((1, 0, 0), (hut.Level, hut.FireRiskTicks, hut.SicknessRiskTicks));
+
+        // A staffed well sends its water carrier at the service cycle, to the home that still
+        // stands; the walk is 2 + 3 tiles.
         world.AdvanceTicks(balance.ServiceWalkerCycleTicks - world.Tick);
         var walker = Assert.Single(world.ServiceWalkers);
         Assert.Equal((SimServiceKind.Water, well.Id, hut.Id, 5), (walker.ServiceKind, walker.FromBuildingId, walker.TargetBuildingId, walker.DurationTicks));
         world.AdvanceTicks(5);
         Assert.Equal(balance.ServiceWalkerCycleTicks + 5, hut.LastWaterTick);
-        Assert.Equal(SimBuildingStatus.Ok, hut.Status);
 
-        // Without a healer the hut's counter passes its limit and one resident falls ill.
-        world.AdvanceTicks(balance.SicknessGraceTicks - world.Tick);
-        Assert.DoesNotContain(world.Citizens, c => c.IsSick);
-        world.AdvanceTicks(1);
-        Assert.Equal(hut.Id, Assert.Single(world.Citizens, c => c.IsSick).HomeBuildingId);
-
-        // Until the first raid, whose fire may take the post, the hut in the post's circle gathers
-        // no fire risk while the uncovered hut's counter runs.
-        world.AdvanceTicks(world.NextRaidTick - 1 - world.Tick);
-        Assert.Equal((0, world.Tick - 1), (guarded.FireRiskTicks, hut.FireRiskTicks));
-
-        // The hut burns at its own limit and is a ruin after its level's burning time; only homes
-        // carry the risk, so the well and the town hall have no limit.
-        world.AdvanceTicks(2 + hut.FireRiskLimitTicks - world.Tick);
-        Assert.True(hut.IsBurning);
-        world.AdvanceTicks(balance.GetHomeLevel(1).BurningDurationTicks);
-        Assert.True(hut.IsRuined);
+        // The home is a ruin after its level's burning time; only homes carry the risk, so the
+        // well and the town hall have no limit.
+        world.AdvanceTicks(2 + home.FireRiskLimitTicks + balance.GetHomeLevel(3).BurningDurationTicks - world.Tick);
+        Assert.True(home.IsRuined);
         Assert.Equal((0, 0), (well.FireRiskLimitTicks, world.Buildings[0].FireRiskLimitTicks));
+    }
+
+    private static EraOneBalance LoadStoneAgeWithShortFireLimit()
+    {
+        var source = Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "..", "003_RiseOfAgesUnity", "Assets", "RiseOfAges", "Balance", "era_1");
+        var era = Path.Combine(Path.GetTempPath(), "roa-fire-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(era);
+        try
+        {
+            foreach (var file in Directory.GetFiles(source))
+            {
+                File.Copy(file, Path.Combine(era, Path.GetFileName(file)));
+            }
+
+            var citizens = Path.Combine(era, "citizens.csv");
+            File.WriteAllText(citizens, File.ReadAllText(citizens).Replace("fire_risk_grace_min,120", "fire_risk_grace_min,1").Replace("fire_risk_jitter_min,30", "fire_risk_jitter_min,0"));
+            return BalanceCsvLoader.LoadEraOne(era);
+        }
+        finally
+        {
+            Directory.Delete(era, true);
+        }
     }
 }
