@@ -752,16 +752,13 @@ namespace RiseOfAges.SimCore
 
         /// <summary>
         /// Runs after the full singularity win script. eco_autoflow and inf_protocol are each
-        /// bought twice, at 11100/14000 and 11500/16000 respectively. The swordsmen are trained at
-        /// 7000, before the second raid (5400 +/- 600 ticks after the first at 2400): an empty
-        /// garrison lets that raid set fire to a building, and a burnt silicon mine stops the chips
-        /// the upgrades are bought with. Eight, so six are left for the march at 11800.
+        /// bought twice, at 11100/14000 and 11500/16000 respectively.
         /// </summary>
         public static void EnqueueCyberPrestigeScript(SimWorld world)
         {
             EnqueueSingularityWinScript(world);
             world.EnqueueCommand(SimCommand.ActivateSocialCore(6500));
-            world.EnqueueCommand(SimCommand.TrainUnit("steel_swordsman", 8, 7000));
+            world.EnqueueCommand(SimCommand.TrainUnit("steel_swordsman", 6, 8200));
             world.EnqueueCommand(SimCommand.BuyCyberUpgrade("eco_autoflow", 11100));
             world.EnqueueCommand(SimCommand.BuyCyberUpgrade("war_implants", 11300));
             world.EnqueueCommand(SimCommand.BuyCyberUpgrade("inf_protocol", 11500));
