@@ -26,9 +26,11 @@ public class BalanceCsvTests
         Assert.True(catalog[5].BattleUnits.IndexOf("steel_swordsman") >= 0);
         Assert.True(catalog[0].TryGetHeroItem("clockwork_seal", out _));
 
-        // Era 1 differs from the fallback only in its transition and the added hero items.
+        // Era 1 differs from the fallback only in the added hero items: its transition is the
+        // fallback's own, the real one the smoke's fast ladders ease.
         EraOneBalance fallback = EraOneBalance.CreateFallback();
         EraOneBalance stone = catalog[0];
+        Assert.Equal(fallback.EraTransition, stone.EraTransition);
         foreach (PropertyInfo property in typeof(EraOneBalance).GetProperties())
         {
             if (property.PropertyType == typeof(int) || property.PropertyType == typeof(Fix) || property.PropertyType == typeof(bool))

@@ -79,20 +79,7 @@ public sealed class HudCityPanelsTests : IDisposable
     /// </summary>
     private void LoadLateCity(bool withSpacecraft)
     {
-        string root = Path.Combine(_saveDirectory, "balance");
-        foreach (string source in Directory.GetFiles("Assets/RiseOfAges/Balance", "*.csv", SearchOption.AllDirectories))
-        {
-            string target = Path.Combine(root, Path.GetRelativePath("Assets/RiseOfAges/Balance", source));
-            Directory.CreateDirectory(Path.GetDirectoryName(target)!);
-            File.Copy(source, target);
-        }
-
-        for (int era = 2; era <= 5; era++)
-        {
-            File.WriteAllText(Path.Combine(root, "era_" + era, "era_progression.csv"), "from_era,to_era,required_townhall_level,min_population,required_home_level,min_home_level_percent,min_treasury,min_tools\n" + era + "," + (era + 1) + ",1,1,1,50,0,0\n");
-        }
-
-        EraOneBalance[] catalog = BalanceCsvLoader.LoadEraCatalog(root);
+        EraOneBalance[] catalog = SimWorldErasTests.LoadCatalogWithEasyTransitions();
         SimWorld city = SimWorld.CreateStoneAgeSeed(catalog[0], SimDeterminismChecks.StoneAgeReplaySeed, catalog);
         city.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.Hut, new Int2(5, -5)));
         city.AdvanceTicks(1);
@@ -182,6 +169,11 @@ public sealed class HudCityPanelsTests : IDisposable
     [Fact]
     public void EraAdvanceIsRefusedWithWhatIsMissingThenGrantedOnceAHomeStands()
     {
+        // The shipped transition asks for a grown village; eased on the world's own catalog, as the
+        // client's fast ladders do, it asks only for a home.
+        SimWorldErasTests.EaseTransitions((EraOneBalance[])typeof(SimWorld).GetField("_eraCatalog", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!.GetValue(World)!);
+        _hud.RefreshNowForSmokeProof();
+        RunFrames(1);
         Assert.True(Shows("Не хватает: дома"));
         Click("Перейти в эпоху 2");
         Assert.True(Shows("Переход ждёт хода"));

@@ -15,7 +15,7 @@ public class SimWorldErasTests
         var world = CreateWorldWithHut(LoadCatalogWithEasyTransitions());
         var progress = world.EraTransitionProgress;
         Assert.True(progress.IsUnlocked);
-        Assert.Equal((1, 2, 4), (progress.CurrentEraIndex, progress.NextEraIndex, progress.TotalThresholds));
+        Assert.Equal((1, 2, 3), (progress.CurrentEraIndex, progress.NextEraIndex, progress.TotalThresholds));
         Assert.False(world.IsBuildingUnlocked(BuildingKind.CopperMine));
 
         world.EnqueueCommand(SimCommand.AdvanceEra());
@@ -45,8 +45,9 @@ public class SimWorldErasTests
         var catalog = BalanceCsvLoader.LoadEraCatalog(BalanceRoot);
         var world = SimWorld.CreateStoneAgeSeed(catalog[0], Seed, catalog);
         var progress = world.EraTransitionProgress;
-        // No homes yet: every threshold holds but the share of homes at the required level.
-        Assert.Equal((3, 4, 0), (progress.FulfilledThresholds, progress.TotalThresholds, progress.HomeLevelPercent));
+        // The shipped transition asks for a grown village: the town hall and the starting treasury
+        // hold, the people, the share of homes at level 3 and the tools do not.
+        Assert.Equal((2, 5, 0), (progress.FulfilledThresholds, progress.TotalThresholds, progress.HomeLevelPercent));
         world.EnqueueCommand(SimCommand.AdvanceEra());
         world.AdvanceTicks(1);
         Assert.Equal((1, 1), (world.CurrentEraIndex, world.RejectedCommandCount));
@@ -199,34 +200,23 @@ public class SimWorldErasTests
     }
 
     /// <summary>
-    /// The shipped catalog with every later transition asking only for the starting town, so a
-    /// test reaches the last era without the growth the other subsystems bring.
+    /// The shipped catalog with every transition asking only for the starting town, one person and
+    /// half the homes at level 1, so a test reaches the last era without the growth the other
+    /// subsystems bring (the shipped transitions are the real ones; the client's fast ladders ease
+    /// them too).
     /// </summary>
-    private static EraOneBalance[] LoadCatalogWithEasyTransitions()
+    internal static EraOneBalance[] LoadCatalogWithEasyTransitions() => EaseTransitions(BalanceCsvLoader.LoadEraCatalog(BalanceRoot));
+
+    /// <summary>Sets each enabled transition by reflection, as the client's smoke does (SetEraTransition is internal).</summary>
+    internal static EraOneBalance[] EaseTransitions(EraOneBalance[] catalog)
     {
-        var root = Path.Combine(Path.GetTempPath(), "roa-eras-" + Guid.NewGuid().ToString("N"));
-        try
+        var setTransition = typeof(EraOneBalance).GetMethod("SetEraTransition", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!;
+        foreach (var era in catalog.Where(era => era.EraTransition.IsEnabled))
         {
-            foreach (var source in Directory.GetFiles(BalanceRoot, "*.csv", SearchOption.AllDirectories))
-            {
-                var target = Path.Combine(root, Path.GetRelativePath(BalanceRoot, source));
-                Directory.CreateDirectory(Path.GetDirectoryName(target)!);
-                File.Copy(source, target);
-            }
-
-            for (var era = 2; era <= 5; era++)
-            {
-                File.WriteAllText(
-                    Path.Combine(root, "era_" + era, "era_progression.csv"),
-                    "from_era,to_era,required_townhall_level,min_population,required_home_level,min_home_level_percent,min_treasury,min_tools\n" + era + "," + (era + 1) + ",1,1,1,50,0,0\n");
-            }
-
-            return BalanceCsvLoader.LoadEraCatalog(root);
+            setTransition.Invoke(era, new object[] { new EraTransitionBalance(era.EraIndex, era.EraTransition.ToEraIndex, 1, 1, 1, 50, Fix.Zero, 0) });
         }
-        finally
-        {
-            Directory.Delete(root, true);
-        }
+
+        return catalog;
     }
 
     private static string FindSolutionRoot()
