@@ -257,8 +257,7 @@ public sealed partial class SimWorld
         var units = _balance.BattleUnits;
         for (var index = 0; index < _garrisonCounts.Length && index < units.Count; index++)
         {
-            var unit = units.GetAt(index);
-            army = checked(army + (_garrisonCounts[index] * (unit.Attack + unit.Defense + unit.Health)));
+            army = checked(army + (_garrisonCounts[index] * GetWorldUnitPower(units.GetAt(index))));
         }
 
         return checked((army * (100 + warfareBonusPercent) / 100) + (_citizens.Count * CurrentEraIndex));

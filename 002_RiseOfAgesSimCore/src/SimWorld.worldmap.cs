@@ -1072,7 +1072,7 @@ public sealed partial class SimWorld
         return units.GetAt(index >= 0 ? index : units.Count - 1);
     }
 
-    private static int GetWorldUnitPower(BattleUnitDefinition unit) => unit.Attack + unit.Defense + unit.Health;
+    private static int GetWorldUnitPower(BattleUnitDefinition unit) => checked(unit.Attack + unit.Defense + unit.Health);
 
     private bool IsWorldRoutePaved(string nodeId)
     {
