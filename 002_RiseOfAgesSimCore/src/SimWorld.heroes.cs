@@ -660,7 +660,7 @@ public sealed partial class SimWorld
         var enemyStart = 0;
         var enemyLosses = 0;
         var wavesWon = 0;
-        var hash = 2166136261u;
+        var hash = FnvOffsetBasis;
         for (var wave = 0; wave < HeroCampWaves && vigor > 0; wave++)
         {
             var enemies = CreateHeroCampWave(camp, difficulty, wave);
@@ -685,7 +685,7 @@ public sealed partial class SimWorld
             stages.Add(new BattleStageResult(stageId, attackerDamage, defenderDamage, waveEnemyLosses, vigor - vigorLeft));
             enemyLosses = checked(enemyLosses + waveEnemyLosses);
             vigor = vigorLeft;
-            hash = unchecked((hash ^ result.Hash) * 16777619u);
+            hash = unchecked((hash ^ result.Hash) * FnvPrime);
             if (result.Winner != BattleWinner.Defender)
             {
                 break;
