@@ -420,6 +420,11 @@ public sealed partial class SimWorld
         return false;
     }
 
+    /// <summary>
+    /// Steps along the grid the roads follow, which times every walk, march and cart.
+    /// </summary>
+    private static int TileSteps(Int2 a, Int2 b) => checked(Math.Abs(a.X - b.X) + Math.Abs(a.Y - b.Y));
+
     private static int DistanceSquared(Int2 a, Int2 b)
     {
         var dx = a.X - b.X;

@@ -988,7 +988,7 @@ public sealed partial class SimWorld
 
     private static int GetHeroTravelTicks(Int2 from, Int2 to)
     {
-        return checked((Math.Abs(to.X - from.X) + Math.Abs(to.Y - from.Y)) * HeroTicksPerTile);
+        return checked(TileSteps(from, to) * HeroTicksPerTile);
     }
 
     private bool IsPossessedCitizen(int citizenId)

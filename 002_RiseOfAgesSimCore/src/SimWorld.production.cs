@@ -842,7 +842,7 @@ public sealed partial class SimWorld
     /// </summary>
     private static int GetWalkTicks(Int2 from, Int2 to)
     {
-        return Math.Max(1, checked(Math.Abs(from.X - to.X) + Math.Abs(from.Y - to.Y)));
+        return Math.Max(1, TileSteps(from, to));
     }
 
     /// <summary>

@@ -442,7 +442,7 @@ public sealed partial class SimWorld
     {
         var nationIndex = _tradeNations.FindIndex(n => string.Equals(n.NationId, nationId, StringComparison.Ordinal));
         var end = _tradeArteryTiles[nationIndex % 2 == 0 ? 0 : _tradeArteryTiles.Count - 1];
-        var tiles = checked(GetConnectionDistanceToMarket(connection) + Math.Abs(end.X - connection.X) + Math.Abs(end.Y - connection.Y));
+        var tiles = checked(GetConnectionDistanceToMarket(connection) + TileSteps(end, connection));
         return (Fix.FromInt(checked(tiles * TicksPerMinute)) / transport.SpeedTilesPerMinute).FloorToInt() + 1;
     }
 
@@ -452,7 +452,7 @@ public sealed partial class SimWorld
     private int GetConnectionDistanceToMarket(Int2 connection)
     {
         var hub = FindOptional(BuildingKind.Market) ?? FindOptional(BuildingKind.TownHall);
-        return hub == null ? 0 : Math.Abs(hub.Position.X - connection.X) + Math.Abs(hub.Position.Y - connection.Y);
+        return hub == null ? 0 : TileSteps(hub.Position, connection);
     }
 
     /// <summary>

@@ -1088,10 +1088,9 @@ public sealed partial class SimWorld
         return Math.Max(1, checked(ticks * WorldBaselineUnitSpeed) / unit.Speed);
     }
 
-    private static int GetWorldRouteDistanceTicks(Int2 position) => checked((Math.Abs(position.X) + Math.Abs(position.Y)) * WorldRouteTicksPerTile);
+    private static int GetWorldRouteDistanceTicks(Int2 position) => checked(TileSteps(position, default) * WorldRouteTicksPerTile);
 
-    private static int GetHeroWorldTravelTicks(Int2 from, Int2 to) =>
-        Math.Max(1, checked((Math.Abs(to.X - from.X) + Math.Abs(to.Y - from.Y)) * HeroWorldTicksPerTile));
+    private static int GetHeroWorldTravelTicks(Int2 from, Int2 to) => Math.Max(1, checked(TileSteps(from, to) * HeroWorldTicksPerTile));
 
     private static SimWorldNodeSnapshot CopyWorldNode(SimWorldNodeSnapshot node, int eraIndex, int strength, int relation, WorldRelationStatus status, int development) =>
         new SimWorldNodeSnapshot(
