@@ -461,27 +461,12 @@ public sealed partial class SimWorld
     /// </summary>
     private void GetWorldTradeTerms(string nationId, out int relation, out WorldRelationStatus status, out bool routeBuilt, out int routeHealth)
     {
-        relation = 0;
-        status = WorldRelationStatus.Neutral;
-        routeBuilt = false;
-        routeHealth = 0;
-        foreach (var node in _worldNodes)
-        {
-            if (string.Equals(node.Id, nationId, StringComparison.Ordinal))
-            {
-                relation = node.Relation;
-                status = node.Status;
-            }
-        }
-
-        foreach (var route in _worldRoutes)
-        {
-            if (route.Built && (string.Equals(route.ToNodeId, nationId, StringComparison.Ordinal) || string.Equals(route.FromNodeId, nationId, StringComparison.Ordinal)))
-            {
-                routeBuilt = true;
-                routeHealth = Math.Max(routeHealth, route.Health);
-            }
-        }
+        var node = FindWorldNodeIndex(nationId);
+        relation = node >= 0 ? _worldNodes[node].Relation : 0;
+        status = node >= 0 ? _worldNodes[node].Status : WorldRelationStatus.Neutral;
+        var route = FindWorldRouteIndex(nationId);
+        routeBuilt = route >= 0 && _worldRoutes[route].Built;
+        routeHealth = routeBuilt ? _worldRoutes[route].Health : 0;
     }
 
     private static ResourceId GetPrimaryTradeResource(int[] profile)
