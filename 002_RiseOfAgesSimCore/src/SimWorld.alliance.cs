@@ -268,7 +268,7 @@ public sealed partial class SimWorld
         }
         else
         {
-            if (GetAllianceStorageRoom(command.Resource) < command.Count || !TrySpendCoins(coins))
+            if (GetStorageRoom(command.Resource) < command.Count || !TrySpendCoins(coins))
             {
                 return false;
             }
@@ -888,21 +888,6 @@ public sealed partial class SimWorld
         _prestigeRating = checked(_prestigeRating + prestige);
         _alliancePrestige = checked(_alliancePrestige + prestige);
         _alliancePlayerContribution = checked(_alliancePlayerContribution + prestige);
-    }
-
-    private int GetAllianceStorageRoom(ResourceId resource)
-    {
-        var room = 0;
-        for (var index = 0; index < _buildings.Count; index++)
-        {
-            var building = _buildings[index];
-            if (IsStorageBuilding(building))
-            {
-                room = checked(room + Math.Max(0, Math.Min(building.FreeStorage, building.FreeStorageFor(resource))));
-            }
-        }
-
-        return room;
     }
 
     private SimAllianceMemberState? FindAllianceMember(string nodeId) => _allianceMembers.FirstOrDefault(m => m.NodeId == nodeId);

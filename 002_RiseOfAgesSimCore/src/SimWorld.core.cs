@@ -372,6 +372,24 @@ public sealed partial class SimWorld
     }
 
     /// <summary>
+    /// How much AddStoredGoods would place now, so a settlement can check before it pays.
+    /// </summary>
+    private int GetStorageRoom(ResourceId resource)
+    {
+        var room = 0;
+        for (var index = 0; index < _buildings.Count; index++)
+        {
+            var building = _buildings[index];
+            if (IsStorageBuilding(building))
+            {
+                room = checked(room + Math.Max(0, Math.Min(building.FreeStorage, building.FreeStorageFor(resource))));
+            }
+        }
+
+        return room;
+    }
+
+    /// <summary>
     /// Adds as much as both of the building's caps allow and returns that amount.
     /// </summary>
     private static int AddToBuilding(SimBuilding building, ResourceId resource, int amount)

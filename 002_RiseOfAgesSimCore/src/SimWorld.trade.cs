@@ -214,15 +214,7 @@ public sealed partial class SimWorld
             return price > Fix.Zero ? Math.Min(amount, (nation.Treasury * nation.ExchangeRate / price).FloorToInt()) : amount;
         }
 
-        var room = 0;
-        foreach (var building in _buildings)
-        {
-            room = IsStorageBuilding(building)
-                ? checked(room + Math.Max(0, Math.Min(building.FreeStorage, building.FreeStorageFor(route.Resource))))
-                : room;
-        }
-
-        amount = Math.Min(amount, Math.Min(room, nation.Get(route.Resource)));
+        amount = Math.Min(amount, Math.Min(GetStorageRoom(route.Resource), nation.Get(route.Resource)));
         return price > Fix.Zero ? Math.Min(amount, (TreasuryCoins / price).FloorToInt()) : amount;
     }
 
