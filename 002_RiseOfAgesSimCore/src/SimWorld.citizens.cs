@@ -657,7 +657,8 @@ public sealed partial class SimWorld
     }
 
     /// <summary>
-    /// Once the stable span, a hut that needs tools or goods uses one set of them from the stores.
+    /// Once every tools interval, each lived-in hut whose level needs tools or goods uses one set
+    /// of them from the stores.
     /// </summary>
     private void ConsumeHomeGoods()
     {
