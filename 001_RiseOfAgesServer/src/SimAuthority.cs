@@ -181,12 +181,6 @@ namespace RiseOfAges.Server
         private readonly List<SimAuthorityCommand> _commands = new List<SimAuthorityCommand>();
         private readonly List<SimAuthorityCheckpoint> _checkpoints = new List<SimAuthorityCheckpoint>();
 
-        public SimAuthoritySession(ulong seed, IReadOnlyList<SimAuthorityCheckpoint> checkpoints)
-            : this(1, seed, 0, null)
-        {
-            _checkpoints.AddRange(checkpoints ?? Array.Empty<SimAuthorityCheckpoint>());
-        }
-
         public SimAuthoritySession(int eraIndex, ulong seed, int checkpointInterval, byte[] startSnapshot)
         {
             EraIndex = eraIndex;
