@@ -457,8 +457,9 @@ namespace RiseOfAges.Unity
 
         /// <summary>
         /// The factory builds buildings, roads and hero camps only in Build, while its Sync members
-        /// move what lives on them; so a step that adds, removes or upgrades one of these, or
-        /// changes the era, rebuilds the view, and any other step only syncs it.
+        /// move what lives on them; so a step that adds, removes or upgrades a building, lays a
+        /// road, clears a camp (its fire goes out) or changes the era rebuilds the view, and any
+        /// other step only syncs it.
         /// </summary>
         private void SyncCityView()
         {
@@ -483,7 +484,7 @@ namespace RiseOfAges.Unity
             unchecked
             {
                 int signature = world.CurrentEraIndex * 31 + world.RoadTiles.Count;
-                signature = signature * 31 + world.GetHeroCampReadModels().Length;
+                signature = signature * 31 + world.ClearedHeroCamps.Count;
                 foreach (SimBuilding building in world.Buildings)
                 {
                     signature = (signature * 31 + building.Id) * 31 + building.Level;
