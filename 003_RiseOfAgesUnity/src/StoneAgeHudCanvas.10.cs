@@ -715,15 +715,7 @@ namespace RiseOfAges.Unity
 
         private static bool HasStoredResource(SimWorld world, ResourceId resource)
         {
-            for (int i = 0; i < world.Buildings.Count; i++)
-            {
-                if (world.Buildings[i].Get(resource) > 0)
-                {
-                    return true;
-                }
-            }
-
-            return false;
+            return world.Get(resource) > 0;
         }
 
         private static string GetBuildingRoleText(BuildingKind kind)
