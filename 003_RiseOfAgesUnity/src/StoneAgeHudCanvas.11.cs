@@ -270,13 +270,16 @@ namespace RiseOfAges.Unity
 
             ClearChildren(_singularityRoot);
             SimSocialPrestigeReadModel prestige = world.SocialPrestige;
+            int data = world.Get(ResourceId.Data);
+            int chips = world.Get(ResourceId.Chips);
+            int aiCores = world.Get(ResourceId.AiCore);
             CreateText("SingularityTitle", _singularityRoot, "Сингулярность и престиж", 17, FontStyle.Bold, TextAnchor.MiddleLeft, AccentColor);
             CreateText("SingularityMilestone", _singularityRoot, world.SingularityVictoryTick > 0
                 ? $"Веха сингулярности пройдена на тике {world.SingularityVictoryTick}: игра продолжается в высшей лиге."
                 : "Веха сингулярности: первый космический корабль с космопорта (эпоха 6).", 12, FontStyle.Bold, TextAnchor.MiddleLeft, world.SingularityVictoryTick > 0 ? AccentColor : MutedTextColor);
             CreateText("PrestigeRating", _singularityRoot, $"Престиж {prestige.PrestigeRating}  |  сила {prestige.PlayerPowerRating}  |  экономика +{prestige.EconomyBonusPercent}%  |  война +{prestige.WarfareBonusPercent}%  |  влияние +{prestige.InfluenceBonus}", 12, FontStyle.Normal, TextAnchor.MiddleLeft, TextColor);
             CreateText("CyberTitle", _singularityRoot, prestige.Active
-                ? $"Кибер-древо  |  данные {world.Get(ResourceId.Data)}, чипы {world.Get(ResourceId.Chips)}, ИИ-ядра {world.Get(ResourceId.AiCore)}"
+                ? $"Кибер-древо  |  данные {data}, чипы {chips}, ИИ-ядра {aiCores}"
                 : "Кибер-древо закрыто: социальное ядро не активно.", 13, FontStyle.Bold, TextAnchor.MiddleLeft, prestige.Active ? AccentColor : WarningColor);
             for (int i = 0; i < prestige.Upgrades.Length; i++)
             {
@@ -289,7 +292,7 @@ namespace RiseOfAges.Unity
                 CreateText("CyberUpgradeLine", row, $"{upgrade.DisplayName} ур.{upgrade.Level} (+{upgrade.Bonus})\nследующий: данные {upgrade.DataCost}, чипы {upgrade.ChipsCost}, ИИ {upgrade.AiCoreCost}", 11, FontStyle.Normal, TextAnchor.MiddleLeft, TextColor);
                 string upgradeId = upgrade.Id;
                 // The world pays the next level from the goods of every building, as counted here.
-                bool canBuy = prestige.Active && world.Get(ResourceId.Data) >= upgrade.DataCost && world.Get(ResourceId.Chips) >= upgrade.ChipsCost && world.Get(ResourceId.AiCore) >= upgrade.AiCoreCost;
+                bool canBuy = prestige.Active && data >= upgrade.DataCost && chips >= upgrade.ChipsCost && aiCores >= upgrade.AiCoreCost;
                 CreateButton("BuyCyberUpgrade" + upgradeId, row, "Купить: " + upgrade.DisplayName, 150f, 38f, delegate { QueueBuyCyberUpgrade(world, upgradeId); }, canBuy ? ButtonActiveColor : ButtonDisabledColor, 11).interactable = canBuy;
             }
 
