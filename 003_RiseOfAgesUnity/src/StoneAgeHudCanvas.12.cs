@@ -314,7 +314,7 @@ namespace RiseOfAges.Unity
                 CreateButton("EarthCountry" + countryId, countries, grid.Countries[i].DisplayName, 130f, 28f, () => SelectEarthCountry(world, countryId), string.Equals(countryId, _selectedEarthCountryId, StringComparison.Ordinal) ? ButtonActiveColor : ButtonColor, 12);
             }
 
-            DrawEarthSelection(world, earth, grid);
+            DrawEarthSelection(earth, grid);
             for (int i = Math.Max(0, earth.Events.Length - 4); i < earth.Events.Length; i++)
             {
                 SimEarthEventReadModel entry = earth.Events[i];
@@ -404,7 +404,7 @@ namespace RiseOfAges.Unity
         /// The selected square and its country, with what the current layer is about: land on
         /// ownership, the country's economy and votes, or the wars over its squares.
         /// </summary>
-        private void DrawEarthSelection(SimWorld world, SimEarthReadModel earth, EarthGeoGrid grid)
+        private void DrawEarthSelection(SimEarthReadModel earth, EarthGeoGrid grid)
         {
             if (grid.SquareById.TryGetValue(_selectedEarthSquareId, out EarthGeoSquare square))
             {
