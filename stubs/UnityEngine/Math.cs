@@ -241,34 +241,6 @@ namespace UnityEngine
         public static float Min(float a, float b) => a < b ? a : b;
         public static int Min(int a, int b) => a < b ? a : b;
 
-        public static float Max(params float[] values)
-        {
-            float result = values.Length > 0 ? values[0] : 0f;
-            for (int i = 1; i < values.Length; i++) result = Max(result, values[i]);
-            return result;
-        }
-
-        public static int Max(params int[] values)
-        {
-            int result = values.Length > 0 ? values[0] : 0;
-            for (int i = 1; i < values.Length; i++) result = Max(result, values[i]);
-            return result;
-        }
-
-        public static float Min(params float[] values)
-        {
-            float result = values.Length > 0 ? values[0] : 0f;
-            for (int i = 1; i < values.Length; i++) result = Min(result, values[i]);
-            return result;
-        }
-
-        public static int Min(params int[] values)
-        {
-            int result = values.Length > 0 ? values[0] : 0;
-            for (int i = 1; i < values.Length; i++) result = Min(result, values[i]);
-            return result;
-        }
-
         /// <summary>Wraps t into [0, length).</summary>
         public static float Repeat(float t, float length) => Clamp(t - MathF.Floor(t / length) * length, 0f, length);
 
