@@ -56,7 +56,7 @@ public sealed partial class SimWorld
     /// The servers name the local city "city" in every result (a capture of "city" is a capture of
     /// this world), so the alliance roster never lists it among the other members.
     /// </summary>
-    private const string AllianceLocalPlayerId = "city";
+    private const string AllianceLocalPlayerId = CityNodeId;
 
     /// <summary>
     /// High stakes open with the fourth era, as the opt-in panel tells the player; the alliance
