@@ -12,32 +12,11 @@ namespace RiseOfAges.Tests;
 /// its world.
 /// </summary>
 [Collection(nameof(EngineLoop))]
-public sealed class AuthorityTests : IDisposable
+public sealed class AuthorityTests : ClientSceneTest
 {
-    private readonly string _workingDirectory = Directory.GetCurrentDirectory();
-    private readonly string _saveDirectory = Path.Combine(Path.GetTempPath(), "roa-authority-" + Guid.NewGuid().ToString("N"));
-
     public AuthorityTests()
     {
-        EngineLoop.Reset();
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!Directory.Exists(Path.Combine(dir.FullName, "003_RiseOfAgesUnity"))) dir = dir.Parent!;
-        Directory.SetCurrentDirectory(Path.Combine(dir.FullName, "003_RiseOfAgesUnity"));
-        Environment.SetEnvironmentVariable("RISE_OF_AGES_PERSISTENT_DATA_PATH", _saveDirectory);
-        Directory.CreateDirectory(_saveDirectory);
-    }
-
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        Directory.SetCurrentDirectory(_workingDirectory);
-        Environment.SetEnvironmentVariable("RISE_OF_AGES_PERSISTENT_DATA_PATH", null);
-        if (Directory.Exists(_saveDirectory)) Directory.Delete(_saveDirectory, true);
-    }
-
-    private static void RunFrames(int frames)
-    {
-        for (int frame = 0; frame < frames; frame++) EngineLoop.RunFrame();
+        Directory.CreateDirectory(SaveDirectory);
     }
 
     /// <summary>
@@ -147,7 +126,7 @@ public sealed class AuthorityTests : IDisposable
 
         EraOneBalance[] catalog = BalanceCsvLoader.LoadEraCatalog(Path.Combine("Assets", "RiseOfAges", "Balance"));
         SimWorld ironAge = SimWorld.CreateStoneAgeSeed(catalog[2], SimDeterminismChecks.StoneAgeReplaySeed, catalog);
-        File.WriteAllBytes(Path.Combine(_saveDirectory, "riseofages-save.bytes"), SimWorldSnapshotCodec.Serialize(ironAge.CaptureSnapshot()));
+        File.WriteAllBytes(Path.Combine(SaveDirectory, "riseofages-save.bytes"), SimWorldSnapshotCodec.Serialize(ironAge.CaptureSnapshot()));
         Assert.True(bootstrap.TryLoadGame(out _));
         Assert.False(bootstrap.AllianceLiveConfirmed);
         bootstrap.SetPaused(false);

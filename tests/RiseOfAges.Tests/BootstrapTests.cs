@@ -11,28 +11,8 @@ namespace RiseOfAges.Tests;
 /// run from the client project's folder with its own save folder.
 /// </summary>
 [Collection(nameof(EngineLoop))]
-public sealed class BootstrapTests : IDisposable
+public sealed class BootstrapTests : ClientSceneTest
 {
-    private readonly string _workingDirectory = Directory.GetCurrentDirectory();
-    private readonly string _saveDirectory = Path.Combine(Path.GetTempPath(), "roa-bootstrap-" + Guid.NewGuid().ToString("N"));
-
-    public BootstrapTests()
-    {
-        EngineLoop.Reset();
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!Directory.Exists(Path.Combine(dir.FullName, "003_RiseOfAgesUnity"))) dir = dir.Parent!;
-        Directory.SetCurrentDirectory(Path.Combine(dir.FullName, "003_RiseOfAgesUnity"));
-        Environment.SetEnvironmentVariable("RISE_OF_AGES_PERSISTENT_DATA_PATH", _saveDirectory);
-    }
-
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        Directory.SetCurrentDirectory(_workingDirectory);
-        Environment.SetEnvironmentVariable("RISE_OF_AGES_PERSISTENT_DATA_PATH", null);
-        if (Directory.Exists(_saveDirectory)) Directory.Delete(_saveDirectory, true);
-    }
-
     private static RiseOfAgesBootstrap LoadScene()
     {
         GameObject scene = EngineLoop.LoadScene("RiseOfAges", typeof(RiseOfAgesBootstrap), typeof(StoneAgeHudCanvas));
@@ -41,11 +21,6 @@ public sealed class BootstrapTests : IDisposable
 
     /// <summary>The city view names a building's object by its kind (as .NET prints it) and id.</summary>
     private static string HolderName(SimBuilding building) => $"{building.Kind}_{building.Id:00}";
-
-    private static void RunFrames(int frames)
-    {
-        for (int frame = 0; frame < frames; frame++) EngineLoop.RunFrame();
-    }
 
     [Fact]
     public void StartsTheStoneAgeWorldBehindTheMenuAndAdvancesItsTicksAndViewOnceRunning()
@@ -89,7 +64,7 @@ public sealed class BootstrapTests : IDisposable
         bootstrap.World.AdvanceTicks(30);
         uint savedHash = bootstrap.World.ComputeHash();
         string path = bootstrap.SaveGame();
-        Assert.StartsWith(_saveDirectory, path);
+        Assert.StartsWith(SaveDirectory, path);
 
         bootstrap.CreateNewGame();
         Assert.Equal(0, bootstrap.World.Tick);

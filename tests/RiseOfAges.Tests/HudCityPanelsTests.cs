@@ -11,20 +11,13 @@ namespace RiseOfAges.Tests;
 /// the screen read back.
 /// </summary>
 [Collection(nameof(EngineLoop))]
-public sealed class HudCityPanelsTests : IDisposable
+public sealed class HudCityPanelsTests : ClientSceneTest
 {
-    private readonly string _workingDirectory = Directory.GetCurrentDirectory();
-    private readonly string _saveDirectory = Path.Combine(Path.GetTempPath(), "roa-citypanels-" + Guid.NewGuid().ToString("N"));
     private readonly RiseOfAgesBootstrap _bootstrap;
     private readonly StoneAgeHudCanvas _hud;
 
     public HudCityPanelsTests()
     {
-        EngineLoop.Reset();
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!Directory.Exists(Path.Combine(dir.FullName, "003_RiseOfAgesUnity"))) dir = dir.Parent!;
-        Directory.SetCurrentDirectory(Path.Combine(dir.FullName, "003_RiseOfAgesUnity"));
-        Environment.SetEnvironmentVariable("RISE_OF_AGES_PERSISTENT_DATA_PATH", _saveDirectory);
         GameObject scene = EngineLoop.LoadScene("RiseOfAges", typeof(RiseOfAgesBootstrap), typeof(StoneAgeHudCanvas));
         _bootstrap = scene.GetComponent<RiseOfAgesBootstrap>();
         _hud = scene.GetComponent<StoneAgeHudCanvas>();
@@ -34,20 +27,7 @@ public sealed class HudCityPanelsTests : IDisposable
         _bootstrap.SetPaused(true);
     }
 
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        Directory.SetCurrentDirectory(_workingDirectory);
-        Environment.SetEnvironmentVariable("RISE_OF_AGES_PERSISTENT_DATA_PATH", null);
-        if (Directory.Exists(_saveDirectory)) Directory.Delete(_saveDirectory, true);
-    }
-
     private SimWorld World => _bootstrap.World;
-
-    private static void RunFrames(int frames)
-    {
-        for (int frame = 0; frame < frames; frame++) EngineLoop.RunFrame();
-    }
 
     /// <summary>Steps the world, refreshes the HUD and lets the replaced panel rows leave at frame end.</summary>
     private void Advance(int ticks)
@@ -101,8 +81,8 @@ public sealed class HudCityPanelsTests : IDisposable
         city.EnqueueCommand(SimCommand.BuyCyberUpgrade("eco_autoflow"));
         city.AdvanceTicks(1);
         if (withSpacecraft) spaceport.Add(ResourceId.Spacecraft, 1);
-        Directory.CreateDirectory(_saveDirectory);
-        File.WriteAllBytes(Path.Combine(_saveDirectory, "riseofages-save.bytes"), SimWorldSnapshotCodec.Serialize(city.CaptureSnapshot()));
+        Directory.CreateDirectory(SaveDirectory);
+        File.WriteAllBytes(Path.Combine(SaveDirectory, "riseofages-save.bytes"), SimWorldSnapshotCodec.Serialize(city.CaptureSnapshot()));
         Assert.True(_bootstrap.TryLoadGame(out string message), message);
         _hud.RefreshNowForSmokeProof();
         RunFrames(1);

@@ -10,38 +10,18 @@ namespace RiseOfAges.Tests;
 /// presses on the map, on the scene object that carries the bootstrap and the HUD.
 /// </summary>
 [Collection(nameof(EngineLoop))]
-public sealed class HudCoreTests : IDisposable
+public sealed class HudCoreTests : ClientSceneTest
 {
     private static readonly Int2 HutTile = new Int2(5, -1);
-    private readonly string _workingDirectory = Directory.GetCurrentDirectory();
-    private readonly string _saveDirectory = Path.Combine(Path.GetTempPath(), "roa-hud-" + Guid.NewGuid().ToString("N"));
     private readonly RiseOfAgesBootstrap _bootstrap;
 
     public HudCoreTests()
     {
-        EngineLoop.Reset();
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!Directory.Exists(Path.Combine(dir.FullName, "003_RiseOfAgesUnity"))) dir = dir.Parent!;
-        Directory.SetCurrentDirectory(Path.Combine(dir.FullName, "003_RiseOfAgesUnity"));
-        Environment.SetEnvironmentVariable("RISE_OF_AGES_PERSISTENT_DATA_PATH", _saveDirectory);
         _bootstrap = EngineLoop.LoadScene("RiseOfAges", typeof(RiseOfAgesBootstrap), typeof(StoneAgeHudCanvas)).GetComponent<RiseOfAgesBootstrap>();
         RunFrames(5);
     }
 
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        Directory.SetCurrentDirectory(_workingDirectory);
-        Environment.SetEnvironmentVariable("RISE_OF_AGES_PERSISTENT_DATA_PATH", null);
-        if (Directory.Exists(_saveDirectory)) Directory.Delete(_saveDirectory, true);
-    }
-
     private SimWorld World => _bootstrap.World;
-
-    private static void RunFrames(int frames)
-    {
-        for (int frame = 0; frame < frames; frame++) EngineLoop.RunFrame();
-    }
 
     private static void Click(string label)
     {

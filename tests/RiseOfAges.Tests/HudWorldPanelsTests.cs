@@ -10,28 +10,8 @@ namespace RiseOfAges.Tests;
 /// world set up by the scripts the smoke runner uses, then the panels' own buttons and keys.
 /// </summary>
 [Collection(nameof(EngineLoop))]
-public sealed class HudWorldPanelsTests : IDisposable
+public sealed class HudWorldPanelsTests : ClientSceneTest
 {
-    private readonly string _workingDirectory = Directory.GetCurrentDirectory();
-    private readonly string _saveDirectory = Path.Combine(Path.GetTempPath(), "roa-worldpanels-" + Guid.NewGuid().ToString("N"));
-
-    public HudWorldPanelsTests()
-    {
-        EngineLoop.Reset();
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!Directory.Exists(Path.Combine(dir.FullName, "003_RiseOfAgesUnity"))) dir = dir.Parent!;
-        Directory.SetCurrentDirectory(Path.Combine(dir.FullName, "003_RiseOfAgesUnity"));
-        Environment.SetEnvironmentVariable("RISE_OF_AGES_PERSISTENT_DATA_PATH", _saveDirectory);
-    }
-
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        Directory.SetCurrentDirectory(_workingDirectory);
-        Environment.SetEnvironmentVariable("RISE_OF_AGES_PERSISTENT_DATA_PATH", null);
-        if (Directory.Exists(_saveDirectory)) Directory.Delete(_saveDirectory, true);
-    }
-
     /// <summary>The scene with the menu closed and the clock held, the world scripted up to the tick.</summary>
     private static (SimWorld World, StoneAgeHudCanvas Hud) Start(Action<SimWorld> script, int tick)
     {

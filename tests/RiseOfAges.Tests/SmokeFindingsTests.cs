@@ -9,28 +9,13 @@ namespace RiseOfAges.Tests;
 /// runner as the player starts it: the scene object, the client's start-up hooks, frames until quit.
 /// </summary>
 [Collection(nameof(EngineLoop))]
-public sealed class SmokeFindingsTests : IDisposable
+public sealed class SmokeFindingsTests : ClientSceneTest
 {
-    private readonly string _workingDirectory = Directory.GetCurrentDirectory();
-    private readonly string _outDirectory = Path.Combine(Path.GetTempPath(), "roa-smoke-" + Guid.NewGuid().ToString("N"));
-
-    public SmokeFindingsTests()
+    public override void Dispose()
     {
-        EngineLoop.Reset();
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!Directory.Exists(Path.Combine(dir.FullName, "003_RiseOfAgesUnity"))) dir = dir.Parent!;
-        Directory.SetCurrentDirectory(Path.Combine(dir.FullName, "003_RiseOfAgesUnity"));
-        Environment.SetEnvironmentVariable("RISE_OF_AGES_PERSISTENT_DATA_PATH", _outDirectory);
-    }
-
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        Directory.SetCurrentDirectory(_workingDirectory);
-        Environment.SetEnvironmentVariable("RISE_OF_AGES_PERSISTENT_DATA_PATH", null);
         Environment.SetEnvironmentVariable("RISE_OF_AGES_SMOKE_SCREENSHOT", null);
         Environment.SetEnvironmentVariable("RISE_OF_AGES_SMOKE_SCENARIO", null);
-        if (Directory.Exists(_outDirectory)) Directory.Delete(_outDirectory, true);
+        base.Dispose();
     }
 
     /// <summary>
@@ -43,7 +28,7 @@ public sealed class SmokeFindingsTests : IDisposable
     [InlineData("sprint38_neighbors", "\nСоседи объявились: ")]
     public void ScenarioCaptionIsOnScreenAtTheCaptureDespiteTheHudsOwnNotices(string scenario, string caption)
     {
-        string shot = Path.Combine(_outDirectory, scenario + ".png");
+        string shot = Path.Combine(SaveDirectory, scenario + ".png");
         Environment.SetEnvironmentVariable("RISE_OF_AGES_SMOKE_SCREENSHOT", shot);
         Environment.SetEnvironmentVariable("RISE_OF_AGES_SMOKE_SCENARIO", scenario);
         EngineLoop.LoadScene("RiseOfAges", typeof(RiseOfAgesBootstrap), typeof(StoneAgeHudCanvas));
