@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using RiseOfAges.Server;
 using RiseOfAges.SimCore;
 using UnityEngine;
 using UnityEngine.UI;
@@ -235,7 +236,7 @@ namespace RiseOfAges.Unity
             CreateText("AllianceTitle", _worldMapRoot, alliance.Active ? "Альянс «" + alliance.AllianceName + "»" : "Альянс", 20, FontStyle.Bold, TextAnchor.MiddleLeft, AccentColor);
             if (!alliance.Active)
             {
-                CreateText("AllianceNone", _worldMapRoot, $"Город не в альянсе. Альянс создаётся с эпохи 3 (сейчас эпоха {world.CurrentEraIndex}), вступают по коду приглашения; состав, роли и сезон приходят с сервера альянсов.", 13, FontStyle.Bold, TextAnchor.MiddleLeft, WarningColor);
+                CreateText("AllianceNone", _worldMapRoot, $"Город не в альянсе. Альянс создаётся с эпохи {AllianceApi.MinimumEra} (сейчас эпоха {world.CurrentEraIndex}), вступают по коду приглашения; состав, роли и сезон приходят с сервера альянсов.", 13, FontStyle.Bold, TextAnchor.MiddleLeft, WarningColor);
             }
             else
             {
