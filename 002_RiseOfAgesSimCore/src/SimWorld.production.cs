@@ -755,20 +755,12 @@ public sealed partial class SimWorld
             }
         }
 
-        for (var index = 0; index < _buildings.Count && target == null; index++)
+        var consumerFound = target != null;
+        for (var index = 0; index < _buildings.Count && !consumerFound; index++)
         {
             var store = _buildings[index];
-            if (IsStorageBuilding(store) && IsBuildingRoadConnected(store) && GetRoomFor(store, resource) > 0)
+            if (IsStorageBuilding(store) && IsBuildingRoadConnected(store) && GetRoomFor(store, resource) > 0 && (target == null || IsCloser(building, store, target)))
             {
-                for (var other = index + 1; other < _buildings.Count; other++)
-                {
-                    var candidate = _buildings[other];
-                    if (IsStorageBuilding(candidate) && IsBuildingRoadConnected(candidate) && GetRoomFor(candidate, resource) > 0 && IsCloser(building, candidate, store))
-                    {
-                        store = candidate;
-                    }
-                }
-
                 target = store;
             }
         }
