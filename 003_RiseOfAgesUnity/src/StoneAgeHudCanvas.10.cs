@@ -294,8 +294,8 @@ namespace RiseOfAges.Unity
             }
 
             _raidText.text = message;
-            // A fought battle or a raid inside the warning window is red; the first-raid hint only
-            // warns.
+            // Red once the town has a battle or a raid behind it; before the first fight the
+            // countdown and the first-raid hint only warn.
             _raidText.color = GetRecentBattle(world) != null || world.RaidCount > 0 ? DangerColor : WarningColor;
             UpdateTextLayout(_raidText);
         }
