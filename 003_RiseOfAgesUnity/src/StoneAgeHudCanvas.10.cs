@@ -405,11 +405,6 @@ namespace RiseOfAges.Unity
             for (int i = 0; i < world.Buildings.Count; i++)
             {
                 SimBuilding building = world.Buildings[i];
-                if (building.Kind == BuildingKind.Road)
-                {
-                    continue;
-                }
-
                 string name = FormatBuildingKind(building.Kind) + " #" + building.Id.ToString("00");
                 if (building.IsBurning)
                 {
