@@ -167,12 +167,6 @@ namespace UnityEngine
         /// <summary>Moves the pointer to the screen pixel (origin bottom left) and presses the button for the next frame.</summary>
         public static void PressMouse(Vector2 screenPosition, int button = 0) => Input.PressMouse(screenPosition, button);
 
-        /// <summary>The wheel turns by delta during the next frame.</summary>
-        public static void ScrollMouse(float delta) => Input.Scroll(delta);
-
-        /// <summary>The fingers on the screen during the next frame.</summary>
-        public static void SetTouches(params Touch[] touches) => Input.SetTouches(touches);
-
         /// <summary>
         /// Clicks the first active, interactable Button whose label contains the text and returns true.
         /// With no such Button, an IMGUI GUILayout.Button with that text reports a click in the next OnGUI.

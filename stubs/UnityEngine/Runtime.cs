@@ -67,14 +67,14 @@ namespace UnityEngine
         private static readonly HashSet<int> OnceButtons = new HashSet<int>();
         private static HashSet<KeyCode> _keys = new HashSet<KeyCode>(), _keysDown = new HashSet<KeyCode>();
         private static HashSet<int> _buttons = new HashSet<int>(), _buttonsDown = new HashSet<int>();
-        private static float _pendingScroll;
-        private static Touch[] _pendingTouches = Array.Empty<Touch>(), _touches = Array.Empty<Touch>();
+        private static readonly Touch[] NoTouches = Array.Empty<Touch>();
 
         public static Vector3 mousePosition { get; private set; }
-        public static Vector2 mouseScrollDelta { get; private set; }
-        public static int touchCount => _touches.Length;
+        /// <summary>The host scripts no wheel or touch screen, so both stay at rest.</summary>
+        public static Vector2 mouseScrollDelta => Vector2.zero;
+        public static int touchCount => NoTouches.Length;
 
-        public static Touch GetTouch(int index) => _touches[index];
+        public static Touch GetTouch(int index) => NoTouches[index];
         public static bool GetKey(KeyCode key) => _keys.Contains(key);
         public static bool GetKeyDown(KeyCode key) => _keysDown.Contains(key);
         public static bool GetMouseButtonDown(int button) => _buttonsDown.Contains(button);
@@ -86,8 +86,6 @@ namespace UnityEngine
         }
 
         internal static void PressOnce(KeyCode key) => OnceKeys.Add(key);
-        internal static void Scroll(float delta) => _pendingScroll += delta;
-        internal static void SetTouches(Touch[] touches) => _pendingTouches = (Touch[])touches.Clone();
 
         internal static void PressMouse(Vector2 screenPosition, int button)
         {
@@ -104,10 +102,6 @@ namespace UnityEngine
             var buttons = new HashSet<int>(OnceButtons);
             OnceButtons.Clear();
             (_buttons, _buttonsDown) = Changes(_buttons, buttons);
-            mouseScrollDelta = new Vector2(0f, _pendingScroll);
-            _pendingScroll = 0f;
-            _touches = _pendingTouches;
-            _pendingTouches = Array.Empty<Touch>();
         }
 
         private static (HashSet<T>, HashSet<T>) Changes<T>(HashSet<T> before, HashSet<T> now)
@@ -122,8 +116,6 @@ namespace UnityEngine
             HeldKeys.Clear();
             OnceKeys.Clear();
             OnceButtons.Clear();
-            _pendingScroll = 0f;
-            _pendingTouches = Array.Empty<Touch>();
             BeginFrame();
             mousePosition = Vector3.zero;
         }
