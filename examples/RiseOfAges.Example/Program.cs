@@ -30,7 +30,7 @@ AllianceTradeMatcher.TryMatch(
     new AllianceTradeOffer("player_alpha", "player_beta", ResourceId.Bread, 8, Fix.FromInt(3), TradeDirection.Export),
     new AllianceTradeOffer("player_beta", "player_alpha", ResourceId.Bread, 5, Fix.FromInt(3), TradeDirection.Import),
     out var settlement, out reason);
-Console.WriteLine($"trade matched: {settlement.SellerPlayerId} -> {settlement.BuyerPlayerId} {settlement.Amount} {settlement.Resource} for {settlement.TotalCoins} coins {reason}");
+Console.WriteLine($"trade matched: {settlement.SellerPlayerId} -> {settlement.BuyerPlayerId} {settlement.Amount} {ResourceIds.ToCsvId(settlement.Resource)} for {settlement.TotalCoins} coins {reason}");
 
 // Joint war: two contributions, resolved, then verified from the same inputs.
 var units = EraOneBalance.CreateFallback().BattleUnits;
