@@ -29,8 +29,9 @@ public sealed partial class SimWorld
     private const int HeroReviveRecoveryTicks = 60;
 
     /// <summary>
-    /// The world's own camps: 002 has no camp catalog, so the tiles the scripts send the hero to,
-    /// their difficulty, loot and boss flag live here. Ids are fixed for ClearedHeroCamps.
+    /// The world's own camps: 002 has no camp catalog, so the tiles the scripts send the hero to
+    /// and the HUD's dangerous camp (difficulty 8 or more), their difficulty, loot and boss flag
+    /// live here. Ids are fixed for ClearedHeroCamps.
     /// </summary>
     private static readonly HeroCampDefinition[] HeroCamps =
     {
@@ -40,6 +41,7 @@ public sealed partial class SimWorld
         new HeroCampDefinition(4, "Каменный острог", new Int2(22, -12), 6, false, ResourceId.Stone, "gear_halberd"),
         new HeroCampDefinition(5, "Курганный стан", new Int2(-22, 16), 6, false, ResourceId.Wood, "steam_plate"),
         new HeroCampDefinition(6, "Крепость Железного вождя", new Int2(24, 16), 7, true, ResourceId.Stone, "clockwork_seal"),
+        new HeroCampDefinition(7, "Логово Костяного вождя", new Int2(-26, -20), 8, true, ResourceId.Stone, "iron_sword"),
     };
 
     private readonly List<SimHero> _heroes = new List<SimHero>();

@@ -219,4 +219,14 @@ public sealed class HudWorldPanelsTests : ClientSceneTest
         Assert.Contains("Лагерь героя", Screen());
         Assert.Contains("Итог: победа защитников", Screen());
     }
+
+    [Fact]
+    public void HeroCardSendsTheHeroToADangerousCamp()
+    {
+        // «Лагерь опасный» asks for the first camp of difficulty 8 or more.
+        SimWorld world = OpenHeroBaseCard(w => SimDeterminismChecks.EnqueueHeroDepthScript(w), 220);
+        Click(world, "опасный");
+        Assert.Contains("поход к лагерю \"Логово Костяного вождя\" сложн. 8", Screen());
+        Assert.Equal("hero_camp_7", world.BattleEvents[^1].NationId);
+    }
 }
