@@ -281,6 +281,17 @@ namespace RiseOfAges.Unity
             CreateText("CyberTitle", _singularityRoot, prestige.Active
                 ? $"Кибер-древо  |  данные {data}, чипы {chips}, ИИ-ядра {aiCores}"
                 : "Кибер-древо закрыто: социальное ядро не активно.", 13, FontStyle.Bold, TextAnchor.MiddleLeft, prestige.Active ? AccentColor : WarningColor);
+            if (!prestige.Active)
+            {
+                // The first commit's scripts switch the core on before aid, prestige and purchases.
+                CreateButton("ActivateSocialCore", _singularityRoot, "Включить социальное ядро", 0f, 34f, delegate
+                {
+                    _bootstrap.EnqueueCommand(SimCommand.ActivateSocialCore());
+                    SetTransientMessage("Социальное ядро включается: помощь, престиж и кибер-древо.", 3f);
+                    RefreshHud(world, true);
+                }, ButtonActiveColor, 12);
+            }
+
             for (int i = 0; i < prestige.Upgrades.Length; i++)
             {
                 SimCyberUpgradeReadModel upgrade = prestige.Upgrades[i];

@@ -174,6 +174,19 @@ public sealed class HudCityPanelsTests : ClientSceneTest
     }
 
     [Fact]
+    public void PrestigePanelSwitchesTheSocialCoreOn()
+    {
+        Click("Престиж и лига");
+        Assert.True(Shows("Кибер-древо закрыто"));
+
+        Click("Включить социальное ядро");
+        Advance(1);
+        Assert.True(World.SocialPrestige.Active);
+        Assert.True(Shows("Кибер-древо  |  данные 0"));
+        Assert.False(EngineLoop.ClickButton("Включить социальное ядро"));
+    }
+
+    [Fact]
     public void PrestigePanelBuysTheNextCyberLevel()
     {
         LoadLateCity(false);
