@@ -276,7 +276,7 @@ public sealed partial class SimWorld
             AddStoredGoods(command.Resource, command.Count);
         }
 
-        AddAllianceEvent(SimAllianceEventKind.Trade, "Обмен с " + command.NationId, $"{command.TradeDirection} {command.Resource} ×{command.Count} за {coins}");
+        AddAllianceEvent(SimAllianceEventKind.Trade, "Обмен с " + command.NationId, $"{command.TradeDirection} {ResourceIds.ToCsvId(command.Resource)} ×{command.Count} за {coins}");
         return true;
     }
 
@@ -317,7 +317,7 @@ public sealed partial class SimWorld
         AddStoredGoods(command.Resource, reward);
         AddAlliancePrestige(command.RouteId);
         AddAllianceEvent(SimAllianceEventKind.Aid, (success ? "Помощь удалась: " : "Помощь не удалась: ") + command.NationId,
-            $"вернулось {survivors}/{mission.Count}, награда {command.Resource} ×{reward}, престиж +{command.RouteId}");
+            $"вернулось {survivors}/{mission.Count}, награда {ResourceIds.ToCsvId(command.Resource)} ×{reward}, престиж +{command.RouteId}");
         return true;
     }
 

@@ -101,7 +101,7 @@ public sealed partial class SimWorld
         for (var index = 0; index < camps.Length; index++)
         {
             var camp = HeroCamps[index];
-            var loot = $"{GetHeroCampCoins(camp, camp.Difficulty).FloorToInt()} монет, {camp.LootResource} {GetHeroCampResources(camp, camp.Difficulty)}";
+            var loot = $"{GetHeroCampCoins(camp, camp.Difficulty).FloorToInt()} монет, {ResourceIds.ToCsvId(camp.LootResource)} {GetHeroCampResources(camp, camp.Difficulty)}";
             if (_balance.TryGetHeroItem(camp.DropItemId, out _))
             {
                 loot += ", " + camp.DropItemId;
@@ -195,7 +195,7 @@ public sealed partial class SimWorld
             var stored = CountStoredGoods((ResourceId)index);
             if (needed > 0 && stored < needed)
             {
-                return $"Не хватает {(ResourceId)index}: нужно {needed}, есть {stored}.";
+                return $"Не хватает {ResourceIds.ToCsvId((ResourceId)index)}: нужно {needed}, есть {stored}.";
             }
         }
 

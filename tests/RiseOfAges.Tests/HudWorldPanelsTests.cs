@@ -218,6 +218,7 @@ public sealed class HudWorldPanelsTests : ClientSceneTest
         // The card turns to the camp the hero went to, with the fight's outcome.
         Assert.Contains("Лагерь героя", Screen());
         Assert.Contains("Итог: победа защитников", Screen());
+        Assert.Contains("Место: -12,14  |  награда: 10 монет, berries 4, lucky_charm", Screen());
     }
 
     [Fact]

@@ -101,6 +101,8 @@ public class SimWorldHeroesTests
         Assert.Equal(battle.AttackerStart, battle.AttackerLosses);
         Assert.Equal(new[] { 1 }, world.ClearedHeroCamps);
         Assert.True(world.GetHeroCampReadModels().Single(c => c.Id == 1).IsCleared);
+        // Loot names a good by its id, not by an alias the enum may print (Wood as Planks).
+        Assert.Equal("20 монет, wood 8, bronze_blade", world.GetHeroCampReadModels().Single(c => c.Id == 2).ExpectedLoot);
         Assert.Equal(20, battle.HeroExperienceGained);
         Assert.Equal(20, world.Hero.Experience);
         Assert.Equal(treasury + new Fix(battle.LootCoinsRaw), world.TreasuryCoins);
@@ -162,7 +164,7 @@ public class SimWorldHeroesTests
         Assert.Equal(rejected + 1, world.RejectedCommandCount);
         Assert.Equal(crafts, world.HeroCraftJobs.Count);
         Assert.Equal(berries - (2 * crafts), world.Get(ResourceId.Berries));
-        Assert.StartsWith("Не хватает Berries: нужно 2, есть ", world.GetHeroCraftFailure("hide_vest"));
+        Assert.StartsWith("Не хватает berries: нужно 2, есть ", world.GetHeroCraftFailure("hide_vest"));
 
         world.AdvanceTicks(world.HeroCraftJobs[0].CompletionTick - world.Tick);
         Assert.Empty(world.HeroCraftJobs);
