@@ -84,11 +84,9 @@ namespace UnityEngine
         private static readonly List<Object> DestroyQueue = new List<Object>();
         private static readonly List<Coroutine> Coroutines = new List<Coroutine>();
         private static readonly Dictionary<(Type, string), MethodInfo> Messages = new Dictionary<(Type, string), MethodInfo>();
-        internal static readonly List<string> GuiTexts = new List<string>();
-        internal static string PendingGuiClick;
 
         /// <summary>Simulated seconds per frame.</summary>
-        public static float FrameStep { get; set; } = 1f / 60f;
+        public static float FrameStep { get; } = 1f / 60f;
         /// <summary>The player's -nographics: no graphics device, so a screen capture has no frame.</summary>
         public static bool NoGraphics { get; set; }
         public static bool QuitRequested { get; private set; }
@@ -129,9 +127,7 @@ namespace UnityEngine
             MonoBehaviour[] scripts = RunningScripts();
             SendToRunning(scripts, "Update");
             ResumeCoroutines(false);
-            GuiTexts.Clear();
             SendToRunning(scripts, "OnGUI");
-            PendingGuiClick = null;
             ResumeCoroutines(true);
             FlushDestroyed();
         }
@@ -147,8 +143,6 @@ namespace UnityEngine
             Objects.Clear();
             Behaviours.Clear();
             Coroutines.Clear();
-            GuiTexts.Clear();
-            PendingGuiClick = null;
             QuitRequested = false;
             ExitCode = 0;
             NoGraphics = false;
@@ -158,9 +152,6 @@ namespace UnityEngine
             Random.Seed(0);
         }
 
-        /// <summary>The key is held from the next frame on (held false releases it).</summary>
-        public static void SetKey(KeyCode key, bool held) => Input.Script(key, held);
-
         /// <summary>The key is down during the next frame only.</summary>
         public static void PressKey(KeyCode key) => Input.PressOnce(key);
 
@@ -169,7 +160,6 @@ namespace UnityEngine
 
         /// <summary>
         /// Clicks the first active, interactable Button whose label contains the text and returns true.
-        /// With no such Button, an IMGUI GUILayout.Button with that text reports a click in the next OnGUI.
         /// </summary>
         public static bool ClickButton(string labelPart)
         {
@@ -193,11 +183,10 @@ namespace UnityEngine
                     }
                 }
             }
-            PendingGuiClick = labelPart;
             return false;
         }
 
-        /// <summary>The texts on screen: enabled, non-empty UI Texts on active objects under enabled canvases, then the IMGUI labels of the last frame.</summary>
+        /// <summary>The texts on screen: enabled, non-empty UI Texts on active objects under enabled canvases.</summary>
         public static List<string> VisibleTexts()
         {
             var texts = new List<string>();
@@ -208,7 +197,6 @@ namespace UnityEngine
                     if (component is Text text && !text.Destroyed && text.enabled && !string.IsNullOrEmpty(text.text)) texts.Add(text.text);
                 }
             }
-            texts.AddRange(GuiTexts);
             return texts;
         }
 

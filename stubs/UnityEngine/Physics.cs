@@ -52,16 +52,6 @@ namespace UnityEngine
             Vector3 direction = forward + right * (nx * half * Aspect) + up * (ny * half);
             return new Ray(transform.position + direction * nearClipPlane, direction);
         }
-
-        /// <summary>Screen pixel (origin bottom left) of a world point, with its depth in front of the camera as z.</summary>
-        public Vector3 WorldToScreenPoint(Vector3 position)
-        {
-            Vector3 local = Quaternion.Rotate(Quaternion.Inverse(transform.rotation), position - transform.position);
-            float halfHeight = orthographic ? orthographicSize : HalfHeightAtUnitDepth * local.z;
-            float nx = local.x / (halfHeight * Aspect);
-            float ny = local.y / halfHeight;
-            return new Vector3((nx + 1f) * 0.5f * Screen.width, (ny + 1f) * 0.5f * Screen.height, local.z);
-        }
     }
 
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }

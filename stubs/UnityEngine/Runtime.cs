@@ -18,13 +18,12 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
         public static int frameCount { get; private set; }
-        public static float timeScale { get; set; } = 1f;
 
         internal static void Advance(float step)
         {
             frameCount++;
             unscaledDeltaTime = step;
-            deltaTime = step * timeScale;
+            deltaTime = step;
             time += deltaTime;
             unscaledTime += step;
             realtimeSinceStartup += step;
@@ -34,7 +33,6 @@ namespace UnityEngine
         {
             time = deltaTime = unscaledTime = unscaledDeltaTime = realtimeSinceStartup = 0f;
             frameCount = 0;
-            timeScale = 1f;
         }
     }
 
@@ -62,7 +60,6 @@ namespace UnityEngine
     /// </summary>
     public static class Input
     {
-        private static readonly HashSet<KeyCode> HeldKeys = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> OnceKeys = new HashSet<KeyCode>();
         private static readonly HashSet<int> OnceButtons = new HashSet<int>();
         private static HashSet<KeyCode> _keys = new HashSet<KeyCode>(), _keysDown = new HashSet<KeyCode>();
@@ -79,12 +76,6 @@ namespace UnityEngine
         public static bool GetKeyDown(KeyCode key) => _keysDown.Contains(key);
         public static bool GetMouseButtonDown(int button) => _buttonsDown.Contains(button);
 
-        internal static void Script(KeyCode key, bool held)
-        {
-            if (held) HeldKeys.Add(key);
-            else HeldKeys.Remove(key);
-        }
-
         internal static void PressOnce(KeyCode key) => OnceKeys.Add(key);
 
         internal static void PressMouse(Vector2 screenPosition, int button)
@@ -95,8 +86,7 @@ namespace UnityEngine
 
         internal static void BeginFrame()
         {
-            var keys = new HashSet<KeyCode>(HeldKeys);
-            keys.UnionWith(OnceKeys);
+            var keys = new HashSet<KeyCode>(OnceKeys);
             OnceKeys.Clear();
             (_keys, _keysDown) = Changes(_keys, keys);
             var buttons = new HashSet<int>(OnceButtons);
@@ -113,7 +103,6 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            HeldKeys.Clear();
             OnceKeys.Clear();
             OnceButtons.Clear();
             BeginFrame();

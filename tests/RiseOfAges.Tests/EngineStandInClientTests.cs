@@ -34,9 +34,12 @@ public sealed class EngineStandInClientTests
         cameraObject.transform.rotation = Quaternion.Euler(43f, -38f, 0f);
         cameraObject.AddComponent<CityCameraController>();
 
-        EngineLoop.SetKey(KeyCode.W, true);
-        for (int frame = 0; frame < 60; frame++) EngineLoop.RunFrame();
-        EngineLoop.SetKey(KeyCode.W, false);
+        // W held for 60 frames, as the player host's input holds a key: pressed in each of them.
+        for (int frame = 0; frame < 60; frame++)
+        {
+            EngineLoop.PressKey(KeyCode.W);
+            EngineLoop.RunFrame();
+        }
         for (int frame = 0; frame < 120; frame++) EngineLoop.RunFrame();
 
         // One second at 16 units a second moves the target 16 along world z; the damping then settles on it.

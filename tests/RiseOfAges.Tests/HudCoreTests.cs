@@ -29,11 +29,10 @@ public sealed class HudCoreTests : ClientSceneTest
         RunFrames(10);
     }
 
-    /// <summary>Presses the left button over the tile's centre on the ground and lets a game second pass.</summary>
-    private static void ClickTile(Int2 tile, int frames = 70)
+    /// <summary>Presses the left button at the screen pixel (as the player host's "mouse X Y") and lets a game second pass.</summary>
+    private static void ClickPixel(float x, float y, int frames = 70)
     {
-        Vector3 pixel = Camera.main.WorldToScreenPoint(CityBlockoutFactory.ToWorld(tile));
-        EngineLoop.PressMouse(new Vector2(pixel.x, pixel.y));
+        EngineLoop.PressMouse(new Vector2(x, y));
         RunFrames(frames);
     }
 
@@ -79,7 +78,7 @@ public sealed class HudCoreTests : ClientSceneTest
 
         Click("Жилье");
         Click("Хижина");
-        ClickTile(HutTile);
+        ClickPixel(1453, 503); // the hut tile (5,-1) in the start camera
 
         SimBuilding hut = World.Buildings.Single(building => building.Kind == BuildingKind.Hut);
         Assert.Equal(HutTile, hut.Position);
@@ -97,8 +96,8 @@ public sealed class HudCoreTests : ClientSceneTest
         Assert.True(Shows("Хижина #02: нет дороги"));
 
         Click("Строить дорогу");
-        ClickTile(new Int2(2, 0), 2);
-        ClickTile(new Int2(3, -1));
+        ClickPixel(1178, 718, 2); // tile (2,0)
+        ClickPixel(1218, 612); // tile (3,-1)
 
         Assert.Equal(3, World.RoadTiles.Count);
         Assert.True(World.GetBuildingReadModel(World.Buildings[1].Id).RoadConnected);
@@ -114,13 +113,13 @@ public sealed class HudCoreTests : ClientSceneTest
         RunFrames(70);
 
         // The town hall upgrades for coins; the hut grows by itself and only offers demolition.
-        ClickTile(new Int2(0, 0), 10);
+        ClickPixel(992, 799, 10); // the town hall (0,0)
         Assert.True(Shows("Ратуша #01"));
         Click("Улучшить");
         RunFrames(60);
         Assert.Equal(2, World.Buildings[0].Level);
 
-        ClickTile(HutTile, 10);
+        ClickPixel(1453, 503, 10);
         Assert.True(Shows("Хижина #02"));
         Assert.True(Shows("Дом растет сам"));
         Click("Снести");
