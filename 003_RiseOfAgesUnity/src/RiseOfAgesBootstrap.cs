@@ -8,9 +8,10 @@ using UnityEngine;
 namespace RiseOfAges.Unity
 {
     /// <summary>
-    /// The scene object that owns the world. Both HUDs sit on the same GameObject and find it
-    /// with GetComponent, the smoke runner with FindAnyObjectByType, and its transform is the
-    /// root under which the city view is built.
+    /// The scene object that owns the world. The scene holds it with StoneAgeHudCanvas on the same
+    /// GameObject, which finds it with GetComponent (StoneAgeHud would too, but no scene holds it),
+    /// the smoke runner with FindAnyObjectByType, and its transform is the root under which the
+    /// city view is built.
     /// </summary>
     public sealed class RiseOfAgesBootstrap : MonoBehaviour
     {
