@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Security.Cryptography;
 using RiseOfAges.Server;
 using RiseOfAges.SimCore;
@@ -206,9 +207,25 @@ namespace RiseOfAges.Unity
             }
         }
 
-        public void RebuildCityView()
+        /// <summary>
+        /// Build ends by putting the camera and its controller on the working preset, a new world's
+        /// starting view. Any other rebuild puts back the player's view: the camera's pose and the
+        /// controller's private fields, whose target would otherwise pull the camera back.
+        /// </summary>
+        public void RebuildCityView(bool keepView = true)
         {
+            Camera camera = keepView ? Camera.main : null;
+            CityCameraController controller = camera != null ? camera.GetComponent<CityCameraController>() : null;
+            FieldInfo[] state = typeof(CityCameraController).GetFields(BindingFlags.Instance | BindingFlags.NonPublic);
+            object[] kept = controller != null ? Array.ConvertAll(state, field => field.GetValue(controller)) : null;
+            var view = controller != null ? (camera.transform.position, camera.transform.rotation, camera.fieldOfView) : default;
             CityBlockoutFactory.Build(transform, _world, prefabCatalog);
+            if (controller != null)
+            {
+                for (int i = 0; i < state.Length; i++) state[i].SetValue(controller, kept[i]);
+                (camera.transform.position, camera.transform.rotation, camera.fieldOfView) = view;
+            }
+
             _viewSignature = ComputeViewSignature(_world);
         }
 
@@ -342,7 +359,7 @@ namespace RiseOfAges.Unity
             _world = world;
             _tickClock = 0f;
             StartAuthoritySession();
-            RebuildCityView();
+            RebuildCityView(keepView: false);
         }
 
         /// <summary>

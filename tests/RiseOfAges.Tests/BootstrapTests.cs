@@ -53,6 +53,31 @@ public sealed class BootstrapTests : ClientSceneTest
     }
 
     [Fact]
+    public void APlacementKeepsTheCameraWherePannedAndANewGameStartsAtTheWorkingPreset()
+    {
+        RiseOfAgesBootstrap bootstrap = LoadScene();
+        bootstrap.SetPaused(false);
+        EngineLoop.SetKey(KeyCode.D, true);
+        RunFrames(60);
+        EngineLoop.SetKey(KeyCode.D, false);
+        RunFrames(120);
+        // A second of D moves the working preset's x of 13 by 16 units.
+        Vector3 panned = Camera.main.transform.position;
+        Assert.Equal(29f, panned.x, 1);
+
+        // Checked in the frame of the rebuild, then once settled: neither the camera nor the
+        // controller's target went back to the preset.
+        bootstrap.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.House, new Int2(5, -5)));
+        while (bootstrap.World.Buildings.Count < 2) RunFrames(1);
+        Assert.Equal(panned.x, Camera.main.transform.position.x, 2);
+        RunFrames(120);
+        Assert.Equal(panned, Camera.main.transform.position);
+
+        bootstrap.CreateNewGame();
+        Assert.Equal(new Vector3(13f, 14.5f, -17.5f), Camera.main.transform.position);
+    }
+
+    [Fact]
     public void SaveNewGameAndLoadBringBackTheSavedTickAndBuildings()
     {
         RiseOfAgesBootstrap bootstrap = LoadScene();
