@@ -57,9 +57,12 @@ public sealed class BootstrapTests : ClientSceneTest
     {
         RiseOfAgesBootstrap bootstrap = LoadScene();
         bootstrap.SetPaused(false);
-        EngineLoop.SetKey(KeyCode.D, true);
-        RunFrames(60);
-        EngineLoop.SetKey(KeyCode.D, false);
+        for (int frame = 0; frame < 60; frame++)
+        {
+            EngineLoop.PressKey(KeyCode.D);
+            EngineLoop.RunFrame();
+        }
+
         RunFrames(120);
         // A second of D moves the working preset's x of 13 by 16 units.
         Vector3 panned = Camera.main.transform.position;
