@@ -112,9 +112,9 @@ namespace RiseOfAges.Server
             }
 
             var target = alliance.FindMember(targetPlayerId);
-            // Leader cannot be granted here, so an alliance keeps its single leader; None is
-            // refused because it would leave a member with no role.
-            if (target == null || role == SimAllianceRole.None || role == SimAllianceRole.Leader)
+            // Leader cannot be granted here nor taken from the leader, so an alliance keeps its
+            // single leader; None is refused because it would leave a member with no role.
+            if (target == null || target.Role == SimAllianceRole.Leader || role == SimAllianceRole.None || role == SimAllianceRole.Leader)
             {
                 rejectReason = "invalid-role-change";
                 return false;
