@@ -105,7 +105,16 @@ namespace RiseOfAges.Server
             }
 
             var signedText = segments[0] + "." + segments[1];
-            var actualSignature = Base64UrlDecode(segments[2]);
+            byte[] actualSignature;
+            try
+            {
+                actualSignature = Base64UrlDecode(segments[2]);
+            }
+            catch (FormatException)
+            {
+                rejectReason = "bad-token-signature";
+                return false;
+            }
             // The signature is checked before the header or payload are decoded, so field parsing
             // only ever sees text this secret signed.
             if (!FixedTimeEquals(Sign(signedText), actualSignature))

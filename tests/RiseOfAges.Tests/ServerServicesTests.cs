@@ -44,6 +44,8 @@ public class ServerServicesTests
         Assert.False(tokens.TryValidate(token, "ROA-2", out _, out var sessionReason, Now));
         Assert.False(tokens.TryValidate(token, "ROA-1", out _, out var expiredReason, Now.AddHours(1)));
         Assert.False(tokens.TryValidate(token[..^2] + "AA", "ROA-1", out _, out _, Now));
+        Assert.False(tokens.TryValidate(token + "AA", "ROA-1", out _, out var signatureReason, Now));
+        Assert.Equal("bad-token-signature", signatureReason);
         Assert.Equal("wrong-session", sessionReason);
         Assert.Equal("expired-token", expiredReason);
     }
