@@ -491,6 +491,10 @@ public static class BattleResolver
             {
                 targetCounts[i]--;
                 losses++;
+            }
+
+            if (count > 0)
+            {
                 // Damage that was not enough for a kill does not carry over to later unit types.
                 remainingDamage = 0;
             }

@@ -117,4 +117,21 @@ public class SimWorldMilitaryTests
         Assert.Equal((0, 0, 0), (fortified.LastRaidLootedResources, fortified.LastRaidKilledCitizens, fortified.LastRaidDamagedBuildings));
         Assert.DoesNotContain(fortified.Buildings, b => b.IsBurning);
     }
+
+    [Fact]
+    public void DamageTooSmallForAKillEndsAtTheUnitTypeItHits()
+    {
+        // One tough unit stands before ten frail ones in catalog order; each stage's damage is far
+        // below its health, so what its kill roll leaves is used up there and the frail ones live.
+        var catalog = new BattleUnitCatalog(new[]
+        {
+            new BattleUnitDefinition("wall", 1, 0, 1000, 1, Fix.Zero),
+            new BattleUnitDefinition("frail", 1, 0, 1, 1, Fix.Zero),
+            new BattleUnitDefinition("raider", 3, 0, 1000, 1, Fix.Zero),
+        });
+
+        var result = BattleResolver.Resolve(catalog, new[] { new BattleArmyStack("raider", 5) }, new[] { new BattleArmyStack("wall", 1), new BattleArmyStack("frail", 10) }, Seed);
+
+        Assert.Equal(new[] { 1, 10, 0 }, result.DefenderRemaining);
+    }
 }
