@@ -24,14 +24,13 @@ namespace RiseOfAges.Unity
 
         public void Configure(Vector3 home, Vector3 work, BuildingKind workKind, int seed)
         {
-            // Builds a four-point loop through the corners of the rectangle spanned by home and
-            // work, so the walk out ends at work.
+            // Builds a path along two edges of the rectangle spanned by home and work, so the
+            // walk out ends at work.
             ConfigurePath(new[]
             {
                 home,
                 new Vector3(home.x, 0f, work.z),
-                work,
-                new Vector3(work.x, 0f, home.z)
+                work
             }, workKind, seed);
         }
 
