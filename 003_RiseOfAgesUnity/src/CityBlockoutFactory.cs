@@ -50,7 +50,11 @@ namespace RiseOfAges.Unity
             var holder = FindOrCreateChild(root, WorldFogRootName);
             // The fog view component is reused if present, so its discovery state survives
             // repeated syncs until ResetWorldFog.
-            var view = holder.GetComponent<WorldFogView>() ?? holder.gameObject.AddComponent<WorldFogView>();
+            var view = holder.GetComponent<WorldFogView>();
+            if (view == null)
+            {
+                view = holder.gameObject.AddComponent<WorldFogView>();
+            }
             view.Sync(world);
         }
 
