@@ -180,9 +180,10 @@ namespace RiseOfAges.Unity
             // PingPong maps raw 1.3 to 0.7, so the figure walks back and forth. A non-finite raw
             // pins it to the start.
             float phase = IsFinite(raw) ? Mathf.PingPong(raw, 1.0f) : 0.0f;
+            bool returning = IsFinite(raw) && Mathf.Repeat(raw, 2.0f) > 1.0f;
             TryApplyPosition(SamplePath(phase));
             SetActorMoving(true);
-            Vector3 direction = SampleDirection(phase, false);
+            Vector3 direction = SampleDirection(phase, returning);
             if (direction.sqrMagnitude > 0.001f)
             {
                 transform.rotation = Quaternion.LookRotation(direction.normalized, Vector3.up);
