@@ -375,9 +375,8 @@ namespace RiseOfAges.Unity
             RectTransform inventory = CreateLayoutPanel("HeroInventoryButtons", _buildingCardRoot, Color.clear);
             LayoutElement size = inventory.gameObject.AddComponent<LayoutElement>();
             // Height grows to two rows when there are more than three items. The loop shows up to
-            // nine items (three rows), so with seven to nine items the third row goes past the 102
-            // reserved here.
-            size.preferredHeight = world.HeroInventory.Count > 3 ? 102f : 50f;
+            // nine items (three rows), so with seven to nine items a third row is reserved.
+            size.preferredHeight = world.HeroInventory.Count > 6 ? 153f : world.HeroInventory.Count > 3 ? 102f : 50f;
             size.minHeight = size.preferredHeight;
             GridLayoutGroup grid = inventory.gameObject.AddComponent<GridLayoutGroup>();
             grid.cellSize = new Vector2(136f, 44f);
