@@ -313,7 +313,8 @@ namespace RiseOfAges.Unity
                 string itemId = world.HeroInventory[i];
                 if (itemId.IndexOf("axe", StringComparison.OrdinalIgnoreCase) >= 0
                     || itemId.IndexOf("blade", StringComparison.OrdinalIgnoreCase) >= 0
-                    || itemId.IndexOf("sword", StringComparison.OrdinalIgnoreCase) >= 0)
+                    || itemId.IndexOf("sword", StringComparison.OrdinalIgnoreCase) >= 0
+                    || itemId.IndexOf("halberd", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     return itemId;
                 }
@@ -329,7 +330,8 @@ namespace RiseOfAges.Unity
                 string itemId = world.HeroInventory[i];
                 if (itemId.IndexOf("vest", StringComparison.OrdinalIgnoreCase) >= 0
                     || itemId.IndexOf("mail", StringComparison.OrdinalIgnoreCase) >= 0
-                    || itemId.IndexOf("armor", StringComparison.OrdinalIgnoreCase) >= 0)
+                    || itemId.IndexOf("armor", StringComparison.OrdinalIgnoreCase) >= 0
+                    || itemId.IndexOf("plate", StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     return itemId;
                 }
