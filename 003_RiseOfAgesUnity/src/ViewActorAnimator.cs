@@ -196,7 +196,7 @@ namespace RiseOfAges.Unity
             baseScale = prop != null ? prop.localScale : Vector3.one;
         }
 
-        private void Update()
+        private void LateUpdate()
         {
             // Adding a per-figure phase to global time keeps figures with different seeds out of
             // step with each other.

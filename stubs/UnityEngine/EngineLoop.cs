@@ -73,7 +73,7 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// What the engine does around the client's scripts: the frame (Update, coroutines,
+    /// What the engine does around the client's scripts: the frame (Update, coroutines, LateUpdate,
     /// OnGUI, end of frame, pending Destroy), the start-up hooks, scripted input and
     /// the texts the UI shows.
     /// </summary>
@@ -127,6 +127,7 @@ namespace UnityEngine
             MonoBehaviour[] scripts = RunningScripts();
             SendToRunning(scripts, "Update");
             ResumeCoroutines(false);
+            SendToRunning(scripts, "LateUpdate");
             SendToRunning(scripts, "OnGUI");
             ResumeCoroutines(true);
             FlushDestroyed();
