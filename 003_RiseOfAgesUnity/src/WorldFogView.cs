@@ -56,10 +56,14 @@ namespace RiseOfAges.Unity
         private void EnsureComponents()
         {
             if (_meshFilter == null)
-                _meshFilter = gameObject.GetComponent<MeshFilter>() ?? gameObject.AddComponent<MeshFilter>();
+                _meshFilter = gameObject.GetComponent<MeshFilter>();
+            if (_meshFilter == null)
+                _meshFilter = gameObject.AddComponent<MeshFilter>();
             if (_meshRenderer == null)
             {
-                _meshRenderer = gameObject.GetComponent<MeshRenderer>() ?? gameObject.AddComponent<MeshRenderer>();
+                _meshRenderer = gameObject.GetComponent<MeshRenderer>();
+                if (_meshRenderer == null)
+                    _meshRenderer = gameObject.AddComponent<MeshRenderer>();
                 _meshRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
                 _meshRenderer.receiveShadows = false;
                 // If the shader is not found no material is assigned and the overlay has none.
