@@ -443,7 +443,7 @@ public sealed class SimExpeditionSnapshot
     public int StartTick { get; }
     public int ReturnTick { get; }
 
-    // E3-S2: ally-aid defenders returning home alongside (0 when not a merged return).
+    // Ally-aid defenders returning home alongside (0 when not a merged return).
     public int AllyCount { get; }
     /// <summary>
     /// Empty when AllyCount is 0.

@@ -42,39 +42,39 @@ public enum SimCommandKind
     SendHeroToWorld = 32,
     RecallHeroFromWorld = 33,
     ActivateSocialCore = 34,
-    // E3-S2 alliance aid
+    // Alliance aid
     SendAidTroops = 35,
-    // E3-S3: Data-bought empire transformation
+    // Data-bought empire transformation
     BuyCyberUpgrade = 36,
-    // E3-S4: Alliance Bank
+    // Alliance Bank
     AllianceMembershipSync = 37,
     AllianceMemberSync = 38,
     AllianceTradeResult = 39,
     AllianceAidResult = 40,
     AllianceWarContribution = 41,
-    // E3-S5: Joint war merge
+    // Joint war merge
     JointWarResult = 42,
-    // E3-S6: Alliance seasons
+    // Alliance seasons
     AllianceSeasonSync = 43,
-    // E4-S2: Vassalage high-stakes opt-in flag
+    // Vassalage high-stakes opt-in flag
     SetHighStakesOptIn = 44,
-    // E4-S3: Capture war result mirror (vassal push)
+    // Capture war result mirror (vassal push)
     CaptureWarResult = 45,
-    // E4-S4: Tribute, rebellion, ransom result mirrors
+    // Tribute, rebellion, ransom result mirrors
     TributeResult = 46,
     RebellionResult = 47,
     RansomFreedom = 48,
-    // E4-S5: Capital migration result mirror
+    // Capital migration result mirror
     CapitalMigrationResult = 49,
-    // E5-S2: Land ownership and daily report sync
+    // Land ownership and daily report sync
     LandOwnershipSync = 50,
-    // E5-S3: Citizenship registration and status sync
+    // Citizenship registration and status sync
     CitizenshipSync = 51,
-    // E5-S4: Country economy sync
+    // Country economy sync
     CountryEconomySync = 52,
-    // E5-S5: Vote result mirror
+    // Vote result mirror
     VoteSync = 53,
-    // E5-S6: Tax, sanction, and territory war result mirrors
+    // Tax, sanction, and territory war result mirrors
     TaxSync = 54,
     SanctionSync = 55,
     TerritoryWarResult = 56
