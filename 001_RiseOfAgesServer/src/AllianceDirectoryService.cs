@@ -22,7 +22,7 @@ namespace RiseOfAges.Server
         /// </summary>
         private long _eventSequence = 1;
 
-        public AllianceDirectoryService(int defaultMemberLimit = 10)
+        public AllianceDirectoryService(int defaultMemberLimit = AllianceApi.DefaultMemberLimit)
         {
             // At least two, so a created alliance always has room for one member beyond its
             // leader.
@@ -335,7 +335,7 @@ namespace RiseOfAges.Server
         private static bool ValidateEra(int eraIndex, out string rejectReason)
         {
             // Eras 0 to 2 are refused; both creating and joining need era 3 or later.
-            if (eraIndex < 3)
+            if (eraIndex < AllianceApi.MinimumEra)
             {
                 rejectReason = "era-3-required";
                 return false;

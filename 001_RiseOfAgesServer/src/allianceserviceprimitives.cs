@@ -267,7 +267,7 @@ public sealed class AllianceSeasonLedger
             var entry=_battleJournal[index];
             if(entry.SeasonId==SeasonId && string.Equals(entry.AllianceId,allianceId,StringComparison.Ordinal) && string.Equals(entry.OpponentId,opponentId,StringComparison.Ordinal))exchanges++;
         }
-        const int limit=3;
+        const int limit=AllianceApi.MaxOpponentBattlesPerSeason;
         if(exchanges>=limit){rejectReason=string.Format("opponent-season-limit:{0}/{1}",exchanges,limit);return false;}
         rejectReason=string.Empty;return true;
     }
@@ -331,7 +331,7 @@ public sealed class AllianceWarPolicy
         // The daily count rises only in RecordResolution, so declaring alone does not use up an
         // attempt.
         _dailyWarCounts.TryGetValue(dayKey,out int attempts);
-        const int limit=3;
+        const int limit=AllianceApi.MaxWarsPerDay;
         if(attempts>=limit){rejectReason=string.Format("daily-war-limit:{0}/{1}",attempts,limit);return false;}
         // The shield lasts while its end time is strictly later than now; at exactly the end time
         // the target can be attacked again.
