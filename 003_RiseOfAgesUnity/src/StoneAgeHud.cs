@@ -187,12 +187,12 @@ namespace RiseOfAges.Unity
             GUILayout.Label($"Эпоха {world.CurrentEraIndex} | Тик {world.Tick} | Хеш {world.ComputeHash():X8}", _mutedStyle);
             GUILayout.Space(8f);
 
-            world.GetCitizenCohortCounts(out var children, out var elderly, out var workingAge);
-            var workload = workingAge + children;
-            var workloadLabel = elderly > 0 ? $"{workload}:{elderly}" : $"{workload}:0";
+            world.GetCitizenCohortCounts(out var children, out var workers, out var elders);
+            var workload = elders + children;
+            var workloadLabel = workers > 0 ? $"{workload}:{workers}" : $"{workload}:0";
             DrawEraProgress(world.EraTransitionProgress);
             GUILayout.Space(6f);
-            DrawRow("Население", $"{world.Citizens.Count}  дети {children} / раб. {elderly} / стар. {workingAge}");
+            DrawRow("Население", $"{world.Citizens.Count}  дети {children} / раб. {workers} / стар. {elders}");
             DrawRow("Нагрузка", workloadLabel);
             DrawRow("События", $"рожд. {world.BirthCount} / смерт. {world.DeathCount} / въезд {world.ImmigrationCount} / отъезд {world.EmigrationCount}");
             DrawRow("Казна", world.TreasuryCoins.ToString());
