@@ -388,33 +388,33 @@ namespace RiseOfAges.Unity
             bool shown = false;
             for (int i = 0; i < BuildMenuBuildings.Length; i++)
             {
-                BuildingKind id = BuildMenuBuildings[i];
-                if (!world.IsBuildingUnlocked(id) || GetBuildCategory(id) != _selectedBuildCategory)
+                BuildingKind kind = BuildMenuBuildings[i];
+                if (!world.IsBuildingUnlocked(kind) || GetBuildCategory(kind) != _selectedBuildCategory)
                 {
                     continue;
                 }
 
                 shown = true;
-                BuildingKind kindCopy = id;
-                Fix cost = world.GetBuildCost(id);
+                BuildingKind kindCopy = kind;
+                Fix cost = world.GetBuildCost(kind);
                 // True when the treasury covers the cost; it picks the "Цена" versus "Нужно"
                 // label, the grey colour and whether the card can be clicked.
-                bool expensive = world.TreasuryCoins >= cost;
-                bool selected = _hasBuildSelection && _selectedBuildKind == id;
-                bool isNew = IsNewlyUnlocked(id);
-                string eraBadge = GetBuildingEraBadge(id);
-                string label = $"{FormatBuildingKind(id)}{eraBadge}\n{(expensive ? "Цена" : "Нужно")} {cost.FloorToInt()}";
+                bool canAfford = world.TreasuryCoins >= cost;
+                bool selected = _hasBuildSelection && _selectedBuildKind == kind;
+                bool isNew = IsNewlyUnlocked(kind);
+                string eraBadge = GetBuildingEraBadge(kind);
+                string label = $"{FormatBuildingKind(kind)}{eraBadge}\n{(canAfford ? "Цена" : "Нужно")} {cost.FloorToInt()}";
                 if (isNew)
                 {
                     label += "  НОВОЕ";
                 }
 
-                bool targeted = IsTutorialTargetBuild(id);
+                bool targeted = IsTutorialTargetBuild(kind);
                 // Colour priority: the current selection wins, then the tutorial target, then the
                 // new-unlock highlight, and last the affordability colour.
-                Color buttonColor = selected ? ButtonActiveColor : targeted ? TutorialTargetColor() : isNew ? ButtonNewColor : (expensive ? ButtonColor : ButtonDisabledColor);
-                var btn = CreateButton($"Build{id}", _buildCardsRoot, label, 0f, 0f, () => SelectBuildKind(kindCopy), buttonColor, 14);
-                btn.interactable = expensive;
+                Color buttonColor = selected ? ButtonActiveColor : targeted ? TutorialTargetColor() : isNew ? ButtonNewColor : (canAfford ? ButtonColor : ButtonDisabledColor);
+                var btn = CreateButton($"Build{kind}", _buildCardsRoot, label, 0f, 0f, () => SelectBuildKind(kindCopy), buttonColor, 14);
+                btn.interactable = canAfford;
             }
 
             // The road tool is not in BuildMenuBuildings; it is added by hand to the Logistics
