@@ -184,7 +184,7 @@ namespace RiseOfAges.Unity
             };
 
             int granaryId = FindFirstBuildingId(world, BuildingKind.GranaryPost);
-            int submitId = FindFirstBuildingId(world, BuildingKind.ConstructionSite);
+            int constructionSiteId = FindFirstBuildingId(world, BuildingKind.ConstructionSite);
             for (int resourceIndex = 0; resourceIndex < resources.Length; resourceIndex++)
             {
                 resource = resources[resourceIndex];
@@ -194,7 +194,7 @@ namespace RiseOfAges.Unity
                     return building.Id;
                 }
 
-                building = FindBuilding(world, submitId);
+                building = FindBuilding(world, constructionSiteId);
                 if (building != null && building.Get(resource) > 0)
                 {
                     return building.Id;

@@ -49,8 +49,8 @@ namespace RiseOfAges.Unity
             // shown only when the node can be attacked and the launch is still blocked, so the
             // attack-rating reason and the launch reason are never both shown.
             bool canAfford = world.CanLaunchExpedition(node.Id, _selectedUnitId, 1, out string launchReason);
-            var robBtn = CreateButton($"WorldExpedition{node.Id}", row, "Поход", 0f, 0f, () => QueueLaunchExpedition(world, node.Id), CanLaunchWorldExpedition(world) && canAfford ? ButtonActiveColor : ButtonDisabledColor, 11);
-            robBtn.interactable = CanLaunchWorldExpedition(world) && canAfford;
+            var expeditionBtn = CreateButton($"WorldExpedition{node.Id}", row, "Поход", 0f, 0f, () => QueueLaunchExpedition(world, node.Id), CanLaunchWorldExpedition(world) && canAfford ? ButtonActiveColor : ButtonDisabledColor, 11);
+            expeditionBtn.interactable = CanLaunchWorldExpedition(world) && canAfford;
             if (!(CanLaunchWorldExpedition(world) && canAfford) && canAttack && !string.IsNullOrWhiteSpace(launchReason))
             {
                 CreateText($"WorldNodeLaunchReason{node.Id}", panel, launchReason, 10, FontStyle.Normal, TextAnchor.MiddleLeft, WarningColor);
