@@ -193,7 +193,7 @@ namespace RiseOfAges.Unity
         private Vector2 _earthMapPan = Vector2.zero;
         private string _selectedEarthSquareId = string.Empty;
         private string _selectedEarthCountryId = string.Empty;
-        private string _worldMapSmokeNodeFilter = string.Empty;
+        private string _worldMapNodeFilter = string.Empty;
 
         private enum BuildCategory
         {

@@ -72,7 +72,7 @@ namespace RiseOfAges.Unity
 
             // Commands reach the world on its ticks, so the tick stands for every change the panel
             // shows; the rest is the panel's own view state.
-            string key = $"{_worldMapPanelVisible}|{_alliancePanelVisible}|{world.Tick}|{_worldMapSmokeNodeFilter}|{_selectedUnitId}|{_earthMapLayer}|{_earthMapZoom}|{_earthMapPan.x},{_earthMapPan.y}|{_selectedEarthSquareId}|{_selectedEarthCountryId}";
+            string key = $"{_worldMapPanelVisible}|{_alliancePanelVisible}|{world.Tick}|{_worldMapNodeFilter}|{_selectedUnitId}|{_earthMapLayer}|{_earthMapZoom}|{_earthMapPan.x},{_earthMapPan.y}|{_selectedEarthSquareId}|{_selectedEarthCountryId}";
             if (!force && key == _lastWorldPanelKey)
             {
                 return;
@@ -147,23 +147,23 @@ namespace RiseOfAges.Unity
             grid.spacing = new Vector2(6f, 6f);
             grid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
             grid.constraintCount = 4;
-            CreateButton("WorldNodeAll", selector, "Все соседи", 0f, 0f, () => SelectWorldNode(world, string.Empty), _worldMapSmokeNodeFilter.Length == 0 ? ButtonActiveColor : ButtonColor, 11);
+            CreateButton("WorldNodeAll", selector, "Все соседи", 0f, 0f, () => SelectWorldNode(world, string.Empty), _worldMapNodeFilter.Length == 0 ? ButtonActiveColor : ButtonColor, 11);
             for (int i = 0; i < map.Nodes.Length; i++)
             {
                 string nodeId = map.Nodes[i].Id;
-                bool selected = string.Equals(nodeId, _worldMapSmokeNodeFilter, StringComparison.Ordinal);
+                bool selected = string.Equals(nodeId, _worldMapNodeFilter, StringComparison.Ordinal);
                 CreateButton("WorldNodeSelect" + nodeId, selector, map.Nodes[i].DisplayName, 0f, 0f, () => SelectWorldNode(world, nodeId), selected ? ButtonActiveColor : ButtonColor, 11);
             }
 
             for (int i = 0; i < map.Nodes.Length; i++)
             {
-                if (_worldMapSmokeNodeFilter.Length == 0 || string.Equals(map.Nodes[i].Id, _worldMapSmokeNodeFilter, StringComparison.Ordinal))
+                if (_worldMapNodeFilter.Length == 0 || string.Equals(map.Nodes[i].Id, _worldMapNodeFilter, StringComparison.Ordinal))
                 {
                     DrawWorldNode(world, map, map.Nodes[i]);
                 }
             }
 
-            if (_worldMapSmokeNodeFilter.Length > 0)
+            if (_worldMapNodeFilter.Length > 0)
             {
                 return;
             }
@@ -179,7 +179,7 @@ namespace RiseOfAges.Unity
 
         private void SelectWorldNode(SimWorld world, string nodeId)
         {
-            _worldMapSmokeNodeFilter = nodeId ?? string.Empty;
+            _worldMapNodeFilter = nodeId ?? string.Empty;
             RefreshHud(world, true);
         }
 
@@ -788,7 +788,7 @@ namespace RiseOfAges.Unity
 
         public void ShowWorldMapNodeForSmokeProof(string nodeId)
         {
-            _worldMapSmokeNodeFilter = nodeId ?? string.Empty;
+            _worldMapNodeFilter = nodeId ?? string.Empty;
             CancelRoadTool();
             ShowWorldPanelForSmokeProof(true, false, false);
         }

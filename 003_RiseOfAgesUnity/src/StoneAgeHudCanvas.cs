@@ -578,7 +578,7 @@ namespace RiseOfAges.Unity
 
         public void ShowWorldMapForSmokeProof()
         {
-            _worldMapSmokeNodeFilter = string.Empty;
+            _worldMapNodeFilter = string.Empty;
             _worldMapPanelVisible = true;
             _alliancePanelVisible = false;
             _earthPanelVisible = false;
