@@ -283,7 +283,7 @@ namespace RiseOfAges.Unity
                 : "Кибер-древо закрыто: социальное ядро не активно.", 13, FontStyle.Bold, TextAnchor.MiddleLeft, prestige.Active ? AccentColor : WarningColor);
             if (!prestige.Active)
             {
-                // The first commit's scripts switch the core on before aid, prestige and purchases.
+                // SimDeterminismChecks' scripts switch the core on before aid, prestige and purchases.
                 CreateButton("ActivateSocialCore", _singularityRoot, "Включить социальное ядро", 0f, 34f, delegate
                 {
                     _bootstrap.EnqueueCommand(SimCommand.ActivateSocialCore());
