@@ -722,7 +722,7 @@ public sealed partial class StoneAgeHudCanvas : MonoBehaviour
         int activeBuildingId = focus.WorkBuildingId > 0 ? focus.WorkBuildingId : focus.HomeBuildingId;
         SimBuilding? activeBuilding = FindBuilding(world, activeBuildingId);
         if (activeBuilding != null)
-            FocusCameraOnGrid(new Int2(activeBuilding.Position.X, activeBuilding.Position.Y));
+            FocusCameraOnGrid(activeBuilding.Position);
 
         // The citizen status text is refreshed at most once every 120 ticks.
         if (world.Tick - _lastNpcCameraTick >= 120)
