@@ -308,7 +308,7 @@ namespace RiseOfAges.Unity
             walker.ForceLoopForSmokeProof(0.64f + (seed % 7) * 0.025f);
         }
 
-        public static void CreateSprint48CharacterSmokeProof(Transform root, BuildingPrefabCatalog prefabCatalog = null)
+        public static void CreateCharacterLineupSmokeProof(Transform root, BuildingPrefabCatalog prefabCatalog = null)
         {
             Transform smokeRoot = LiftedSmokeRoot(root, "SmokeSprint48CharacterProof");
             BlockoutMaterials materials = GetMaterials(prefabCatalog);
@@ -333,7 +333,7 @@ namespace RiseOfAges.Unity
             Debug.Log("RiseOfAges Sprint48 character proof created. Root=" + smokeRoot.position + " Children=" + smokeRoot.childCount);
         }
 
-        public static void CreateSprint48CharacterCloseSmokeProof(Transform root, BuildingPrefabCatalog prefabCatalog = null)
+        public static void CreateCharacterCloseUpSmokeProof(Transform root, BuildingPrefabCatalog prefabCatalog = null)
         {
             Transform smokeRoot = LiftedSmokeRoot(root, "SmokeSprint48CharacterCloseProof");
             BlockoutMaterials materials = GetMaterials(prefabCatalog);
@@ -346,7 +346,7 @@ namespace RiseOfAges.Unity
             Debug.Log("RiseOfAges Sprint48 character close proof created. Root=" + smokeRoot.position + " Children=" + smokeRoot.childCount);
         }
 
-        public static void CreateSprint48LevelTriptychSmokeProof(Transform root, BuildingPrefabCatalog prefabCatalog = null)
+        public static void CreateLevelTriptychSmokeProof(Transform root, BuildingPrefabCatalog prefabCatalog = null)
         {
             // The building pieces place themselves in world space, so the scene is built at
             // ground level and lifted afterwards, which carries every piece up with its root.
@@ -378,9 +378,9 @@ namespace RiseOfAges.Unity
         }
 
         /// <summary>
-        /// The Sprint 48 scenes stand 6 units above the live city, like the Sprint 37 scene, so the
-        /// town's own figures never stand in front of them. Rotation and scale are reset so local
-        /// offsets map one to one.
+        /// The character and level scenes stand 6 units above the live city, lifted like the
+        /// animation scene, so the town's own figures never stand in front of them. Rotation and
+        /// scale are reset so local offsets map one to one.
         /// </summary>
         private static Transform LiftedSmokeRoot(Transform root, string name)
         {

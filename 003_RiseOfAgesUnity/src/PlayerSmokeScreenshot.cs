@@ -342,7 +342,7 @@ namespace RiseOfAges.Unity
                     PrepareSprint46LiveCity(bootstrap, world);
                     // Extra view-only figures are spawned under the bootstrap after the city is
                     // prepared.
-                    CityBlockoutFactory.CreateSprint48CharacterSmokeProof(bootstrap.transform, bootstrap.PrefabCatalog);
+                    CityBlockoutFactory.CreateCharacterLineupSmokeProof(bootstrap.transform, bootstrap.PrefabCatalog);
                     hud = GetHud(bootstrap);
                     hud.CloseMainMenuForSmokeProof();
                     hud.SetHudVisibleForSmokeProof(false);
@@ -351,7 +351,7 @@ namespace RiseOfAges.Unity
 
                 case "sprint48_character_close":
                     PrepareSprint46LiveCity(bootstrap, world, 1200);
-                    CityBlockoutFactory.CreateSprint48CharacterCloseSmokeProof(bootstrap.transform, bootstrap.PrefabCatalog);
+                    CityBlockoutFactory.CreateCharacterCloseUpSmokeProof(bootstrap.transform, bootstrap.PrefabCatalog);
                     hud = GetHud(bootstrap);
                     hud.CloseMainMenuForSmokeProof();
                     hud.SetHudVisibleForSmokeProof(false);
@@ -360,7 +360,7 @@ namespace RiseOfAges.Unity
 
                 case "sprint48_upgrade_triptych":
                     PrepareSprint46LiveCity(bootstrap, world, 1200);
-                    CityBlockoutFactory.CreateSprint48LevelTriptychSmokeProof(bootstrap.transform, bootstrap.PrefabCatalog);
+                    CityBlockoutFactory.CreateLevelTriptychSmokeProof(bootstrap.transform, bootstrap.PrefabCatalog);
                     hud = GetHud(bootstrap);
                     hud.CloseMainMenuForSmokeProof();
                     hud.SetHudVisibleForSmokeProof(false);

@@ -138,8 +138,8 @@ public sealed class CityViewTests : IDisposable
         {
             CityBlockoutFactory.CreateEraTwoProfessionSmokeProof, CityBlockoutFactory.CreateLateEraArtSmokeProof,
             CityBlockoutFactory.CreateFutureEraArtSmokeProof, CityBlockoutFactory.CreateAnimationOverhaulSmokeProof,
-            CityBlockoutFactory.CreateSprint48CharacterSmokeProof, CityBlockoutFactory.CreateSprint48CharacterCloseSmokeProof,
-            CityBlockoutFactory.CreateSprint48LevelTriptychSmokeProof,
+            CityBlockoutFactory.CreateCharacterLineupSmokeProof, CityBlockoutFactory.CreateCharacterCloseUpSmokeProof,
+            CityBlockoutFactory.CreateLevelTriptychSmokeProof,
         };
         foreach (var scene in scenes) scene(root, null);
         var counts = Enumerable.Range(0, root.childCount).Select(i => root.GetChild(i).childCount).ToList();
