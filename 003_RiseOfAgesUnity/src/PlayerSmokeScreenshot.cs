@@ -114,7 +114,7 @@ namespace RiseOfAges.Unity
             // Scenarios whose name starts with "sprint37_" are built a second time right before
             // capture. The frame shows freshly built scenery instead of scenery after the delay.
             // The test ignores case and surrounding spaces.
-            if (IsSprint37Scenario(scenario))
+            if (IsAnimationOverhaulScenario(scenario))
             {
                 yield return RunScenario(scenario, selectedBuilding);
                 Debug.Log("RiseOfAges smoke scenario refreshed before capture: " + scenario);
@@ -163,7 +163,7 @@ namespace RiseOfAges.Unity
         /// Matches names starting with "sprint37_" regardless of case or surrounding whitespace.
         /// Null or blank never matches.
         /// </summary>
-        private static bool IsSprint37Scenario(string scenario)
+        private static bool IsAnimationOverhaulScenario(string scenario)
         {
             return !string.IsNullOrWhiteSpace(scenario)
                 && scenario.Trim().StartsWith("sprint37_", StringComparison.OrdinalIgnoreCase);
@@ -204,7 +204,7 @@ namespace RiseOfAges.Unity
             switch (normalizedScenario)
             {
                 case "sprint46_life_overview":
-                    PrepareSprint46LiveCity(bootstrap, world);
+                    PrepareLiveCity(bootstrap, world);
                     // The HUD is fetched again after world preparation. GetHud also adds the
                     // component if it is missing.
                     hud = GetHud(bootstrap);
@@ -215,14 +215,14 @@ namespace RiseOfAges.Unity
                     break;
 
                 case "sprint46_life_close":
-                    PrepareSprint46LiveCity(bootstrap, world);
+                    PrepareLiveCity(bootstrap, world);
                     hud = GetHud(bootstrap);
                     hud.ShowSmokeMessage("Sprint 46 P1: жители идут дом-работа-дом, рабочие заняты у зданий, переносчики и службы двигаются поверх sim read-model. " + CityBlockoutFactory.GetLiveCityViewStats(bootstrap.transform) + ".");
                     FrameMapCamera("sprint46_commute_close");
                     break;
 
                 case "sprint46_hud_clean":
-                    PrepareSprint46LiveCity(bootstrap, world);
+                    PrepareLiveCity(bootstrap, world);
                     hud = GetHud(bootstrap);
                     hud.ShowEconomyPanelForSmokeProof();
                     hud.ShowSmokeMessage("Sprint 46 P2: в покое HUD держит ключевые цифры сверху, подробности раскрываются контекстными панелями.");
@@ -232,7 +232,7 @@ namespace RiseOfAges.Unity
                 case "sprint46_menu":
                     // A lower target tick than the default 3200 gives an earlier city behind the
                     // menu.
-                    PrepareSprint46LiveCity(bootstrap, world, 1200);
+                    PrepareLiveCity(bootstrap, world, 1200);
                     hud = GetHud(bootstrap);
                     hud.OpenMainMenuForSmokeProof();
                     hud.ShowSmokeMessage("Sprint 46 P3: главное меню поверх живой сцены, крупные кнопки и спокойная композиция.");
@@ -240,7 +240,7 @@ namespace RiseOfAges.Unity
                     break;
 
                 case "sprint46_upgrade_juice":
-                    PrepareSprint46LiveCity(bootstrap, world, 2600);
+                    PrepareLiveCity(bootstrap, world, 2600);
                     // Upgrade is only attempted when a bakery exists. An id of 0 means none was
                     // found.
                     int juiceBuildingId = FindFirstBuildingId(world, BuildingKind.Bakery);
@@ -270,14 +270,14 @@ namespace RiseOfAges.Unity
                     // Switches to a windowed portrait 720x1280 before preparing the city, so the
                     // HUD is laid out for that shape.
                     Screen.SetResolution(720, 1280, false);
-                    PrepareSprint46LiveCity(bootstrap, world, 2600);
+                    PrepareLiveCity(bootstrap, world, 2600);
                     hud = GetHud(bootstrap);
                     hud.ShowSmokeMessage("Sprint 46 P2: мобильный layout остается читаемым, с крупными зонами нажатия и без прилипания к краям.");
                     FrameMapCamera("sprint46_life");
                     break;
 
                 case "sprint47_life_walk":
-                    PrepareSprint46LiveCity(bootstrap, world);
+                    PrepareLiveCity(bootstrap, world);
                     hud = GetHud(bootstrap);
                     hud.CloseMainMenuForSmokeProof();
                     // The HUD is hidden so the capture shows only the city view.
@@ -286,7 +286,7 @@ namespace RiseOfAges.Unity
                     break;
 
                 case "sprint47_worksite":
-                    PrepareSprint46LiveCity(bootstrap, world);
+                    PrepareLiveCity(bootstrap, world);
                     hud = GetHud(bootstrap);
                     hud.CloseMainMenuForSmokeProof();
                     hud.SetHudVisibleForSmokeProof(false);
@@ -294,7 +294,7 @@ namespace RiseOfAges.Unity
                     break;
 
                 case "sprint47_menu":
-                    PrepareSprint46LiveCity(bootstrap, world, 900);
+                    PrepareLiveCity(bootstrap, world, 900);
                     hud = GetHud(bootstrap);
                     hud.OpenMainMenuForSmokeProof();
                     FrameMapCamera("sprint47_menu");
@@ -302,7 +302,7 @@ namespace RiseOfAges.Unity
 
                 case "sprint47_mobile_hud":
                     Screen.SetResolution(720, 1280, false);
-                    PrepareSprint46LiveCity(bootstrap, world, 2600);
+                    PrepareLiveCity(bootstrap, world, 2600);
                     hud = GetHud(bootstrap);
                     hud.CloseMainMenuForSmokeProof();
                     hud.RefreshNowForSmokeProof();
@@ -310,7 +310,7 @@ namespace RiseOfAges.Unity
                     break;
 
                 case "sprint47_upgrade_before":
-                    PrepareSprint46LiveCity(bootstrap, world, 2600);
+                    PrepareLiveCity(bootstrap, world, 2600);
                     hud = GetHud(bootstrap);
                     hud.CloseMainMenuForSmokeProof();
                     hud.SetHudVisibleForSmokeProof(false);
@@ -318,7 +318,7 @@ namespace RiseOfAges.Unity
                     break;
 
                 case "sprint47_upgrade_after":
-                    PrepareSprint46LiveCity(bootstrap, world, 2600);
+                    PrepareLiveCity(bootstrap, world, 2600);
                     // Upgrades are applied in order bakery, mill, house. Any kind that is missing
                     // is skipped.
                     UpgradeFirstForSmoke(bootstrap, world, BuildingKind.Bakery);
@@ -339,7 +339,7 @@ namespace RiseOfAges.Unity
                     break;
 
                 case "sprint48_characters":
-                    PrepareSprint46LiveCity(bootstrap, world);
+                    PrepareLiveCity(bootstrap, world);
                     // Extra view-only figures are spawned under the bootstrap after the city is
                     // prepared.
                     CityBlockoutFactory.CreateCharacterLineupSmokeProof(bootstrap.transform, bootstrap.PrefabCatalog);
@@ -350,7 +350,7 @@ namespace RiseOfAges.Unity
                     break;
 
                 case "sprint48_character_close":
-                    PrepareSprint46LiveCity(bootstrap, world, 1200);
+                    PrepareLiveCity(bootstrap, world, 1200);
                     CityBlockoutFactory.CreateCharacterCloseUpSmokeProof(bootstrap.transform, bootstrap.PrefabCatalog);
                     hud = GetHud(bootstrap);
                     hud.CloseMainMenuForSmokeProof();
@@ -359,7 +359,7 @@ namespace RiseOfAges.Unity
                     break;
 
                 case "sprint48_upgrade_triptych":
-                    PrepareSprint46LiveCity(bootstrap, world, 1200);
+                    PrepareLiveCity(bootstrap, world, 1200);
                     CityBlockoutFactory.CreateLevelTriptychSmokeProof(bootstrap.transform, bootstrap.PrefabCatalog);
                     hud = GetHud(bootstrap);
                     hud.CloseMainMenuForSmokeProof();
@@ -368,7 +368,7 @@ namespace RiseOfAges.Unity
                     break;
 
                 case "sprint48_upgrade_transition":
-                    PrepareSprint46LiveCity(bootstrap, world, 2600);
+                    PrepareLiveCity(bootstrap, world, 2600);
                     UpgradeFirstForSmoke(bootstrap, world, BuildingKind.Bakery);
                     hud = GetHud(bootstrap);
                     hud.CloseMainMenuForSmokeProof();
@@ -697,7 +697,7 @@ namespace RiseOfAges.Unity
                     break;
 
                 case "sprint38_allied_aid_route":
-                    PrepareSprint38SocialForSmoke(bootstrap, world, 1380);
+                    PrepareSocialForSmoke(bootstrap, world, 1380);
                     hud = GetHud(bootstrap);
                     hud.CloseMainMenuForSmokeProof();
                     // Shows the ticks left until the next raid at the moment of capture.
@@ -706,7 +706,7 @@ namespace RiseOfAges.Unity
                     break;
 
                 case "sprint38_player_aid":
-                    PrepareSprint38SocialForSmoke(bootstrap, world, 1600);
+                    PrepareSocialForSmoke(bootstrap, world, 1600);
                     hud = GetHud(bootstrap);
                     hud.CloseMainMenuForSmokeProof();
                     hud.ShowWorldMapNodeForSmokeProof("forest_clans");
@@ -715,7 +715,7 @@ namespace RiseOfAges.Unity
                     break;
 
                 case "sprint38_allied_aid_battle":
-                    PrepareSprint38SocialForSmoke(bootstrap, world, 2405);
+                    PrepareSocialForSmoke(bootstrap, world, 2405);
                     hud = GetHud(bootstrap);
                     hud.CloseMainMenuForSmokeProof();
                     hud.ShowSmokeMessage($"Набег разыгран с прибывшими союзниками: боевых событий {world.BattleEvents.Count}, исход {world.LastRaidWinner}.");
@@ -725,7 +725,7 @@ namespace RiseOfAges.Unity
                 case "sprint38_joint_attack":
                     // The cyber prestige script needs the fast singularity balance and a high
                     // target tick.
-                    PrepareSprint38CyberForSmoke(bootstrap, world, 17820);
+                    PrepareCyberPrestigeForSmoke(bootstrap, world, 17820);
                     hud = GetHud(bootstrap);
                     hud.CloseMainMenuForSmokeProof();
                     hud.ShowPrestigePanelForSmokeProof();
@@ -735,7 +735,7 @@ namespace RiseOfAges.Unity
                     break;
 
                 case "sprint38_match_reject":
-                    PrepareSprint38CyberForSmoke(bootstrap, world, 11650);
+                    PrepareCyberPrestigeForSmoke(bootstrap, world, 11650);
                     hud = GetHud(bootstrap);
                     hud.CloseMainMenuForSmokeProof();
                     hud.ShowPrestigePanelForSmokeProof();
@@ -745,7 +745,7 @@ namespace RiseOfAges.Unity
                     break;
 
                 case "sprint38_prestige":
-                    PrepareSprint38CyberForSmoke(bootstrap, world, 19000);
+                    PrepareCyberPrestigeForSmoke(bootstrap, world, 19000);
                     hud = GetHud(bootstrap);
                     hud.CloseMainMenuForSmokeProof();
                     hud.ShowPrestigePanelForSmokeProof();
@@ -783,7 +783,7 @@ namespace RiseOfAges.Unity
                     break;
 
                 case "sprint40_alliance_create":
-                    PrepareSprint40AllianceForSmoke(bootstrap, world);
+                    PrepareAllianceForSmoke(bootstrap, world);
                     hud = GetHud(bootstrap);
                     hud.CloseMainMenuForSmokeProof();
                     hud.ShowAlliancePanelForSmokeProof();
@@ -792,7 +792,7 @@ namespace RiseOfAges.Unity
                     break;
 
                 case "sprint40_alliance_join":
-                    PrepareSprint40AllianceForSmoke(bootstrap, world);
+                    PrepareAllianceForSmoke(bootstrap, world);
                     hud = GetHud(bootstrap);
                     hud.CloseMainMenuForSmokeProof();
                     hud.ShowWorldMapNodeForSmokeProof("player_beta");
@@ -801,7 +801,7 @@ namespace RiseOfAges.Unity
                     break;
 
                 case "sprint40_alliance_roster":
-                    PrepareSprint40AllianceForSmoke(bootstrap, world);
+                    PrepareAllianceForSmoke(bootstrap, world);
                     hud = GetHud(bootstrap);
                     hud.CloseMainMenuForSmokeProof();
                     hud.ShowAlliancePanelForSmokeProof();
@@ -833,7 +833,7 @@ namespace RiseOfAges.Unity
                 case "sprint41_vassal":
                     // The three sprint41 cases share one script and differ only by how far the
                     // world is advanced.
-                    PrepareSprint41VassalForSmoke(bootstrap, world, 700);
+                    PrepareVassalForSmoke(bootstrap, world, 700);
                     hud = GetHud(bootstrap);
                     hud.CloseMainMenuForSmokeProof();
                     hud.ShowAlliancePanelForSmokeProof();
@@ -842,7 +842,7 @@ namespace RiseOfAges.Unity
                     break;
 
                 case "sprint41_suzerain":
-                    PrepareSprint41VassalForSmoke(bootstrap, world, 2300);
+                    PrepareVassalForSmoke(bootstrap, world, 2300);
                     hud = GetHud(bootstrap);
                     hud.CloseMainMenuForSmokeProof();
                     hud.ShowAlliancePanelForSmokeProof();
@@ -851,7 +851,7 @@ namespace RiseOfAges.Unity
                     break;
 
                 case "sprint41_migration":
-                    PrepareSprint41VassalForSmoke(bootstrap, world, 5200);
+                    PrepareVassalForSmoke(bootstrap, world, 5200);
                     hud = GetHud(bootstrap);
                     hud.CloseMainMenuForSmokeProof();
                     hud.ShowAlliancePanelForSmokeProof();
@@ -864,7 +864,7 @@ namespace RiseOfAges.Unity
                 case "sprint42_earth_land":
                     // The earth scenarios build on a late-era city at tick 7600. Their own
                     // commands start 20 ticks later.
-                    PrepareSprint42EarthLandForSmoke(bootstrap, world);
+                    PrepareEarthLandForSmoke(bootstrap, world);
                     hud = GetHud(bootstrap);
                     hud.CloseMainMenuForSmokeProof();
                     hud.ShowEarthPanelForSmokeProof();
@@ -873,7 +873,7 @@ namespace RiseOfAges.Unity
                     break;
 
                 case "sprint43_earth_war":
-                    PrepareSprint43EarthWarForSmoke(bootstrap, world);
+                    PrepareEarthWarForSmoke(bootstrap, world);
                     hud = GetHud(bootstrap);
                     hud.CloseMainMenuForSmokeProof();
                     hud.ShowEarthPanelForSmokeProof();
@@ -882,7 +882,7 @@ namespace RiseOfAges.Unity
                     break;
 
                 case "sprint44_globe":
-                    PrepareSprint43EarthWarForSmoke(bootstrap, world);
+                    PrepareEarthWarForSmoke(bootstrap, world);
                     hud = GetHud(bootstrap);
                     hud.CloseMainMenuForSmokeProof();
                     // The second argument picks the globe layer shown: 0 here, 1 for votes, 2 for
@@ -893,7 +893,7 @@ namespace RiseOfAges.Unity
                     break;
 
                 case "sprint44_vote":
-                    PrepareSprint43EarthWarForSmoke(bootstrap, world);
+                    PrepareEarthWarForSmoke(bootstrap, world);
                     hud = GetHud(bootstrap);
                     hud.CloseMainMenuForSmokeProof();
                     hud.ShowEarthGlobeForSmokeProof("FR-042", 1);
@@ -902,7 +902,7 @@ namespace RiseOfAges.Unity
                     break;
 
                 case "sprint44_war":
-                    PrepareSprint43EarthWarForSmoke(bootstrap, world);
+                    PrepareEarthWarForSmoke(bootstrap, world);
                     hud = GetHud(bootstrap);
                     hud.CloseMainMenuForSmokeProof();
                     hud.ShowEarthGlobeForSmokeProof("DE-117", 2);
@@ -1263,12 +1263,12 @@ namespace RiseOfAges.Unity
                     break;
 
                 case "sprint19_base_fill":
-                    PrepareSprint18ThreeHuts(bootstrap, world);
+                    PrepareThreeHuts(bootstrap, world);
                     AdvanceWorldTo(bootstrap, 140);
                     hud = GetHud(bootstrap);
                     SelectFirstBuilding(hud, world, BuildingKind.House, BuildingKind.TownHall);
                     // The wait text comes from the first house found, not from every house listed.
-                    hud.ShowSmokeMessage("Sprint 19: подключенные дома показывают честный прогресс заселения. " + BuildSprint18HousingMessage(world, world.GetHomeCapacityWaitText(FindFirstBuildingId(world, BuildingKind.House))));
+                    hud.ShowSmokeMessage("Sprint 19: подключенные дома показывают честный прогресс заселения. " + BuildHousingMessage(world, world.GetHomeCapacityWaitText(FindFirstBuildingId(world, BuildingKind.House))));
                     FrameMapCamera("road");
                     break;
 
@@ -1324,7 +1324,7 @@ namespace RiseOfAges.Unity
                     break;
 
                 case "sprint20_abilities":
-                    PrepareSprint20ActiveAbilityWorld(bootstrap, world);
+                    PrepareActiveAbilityWorld(bootstrap, world);
                     hud = GetHud(bootstrap);
                     SelectFirstBuilding(hud, world, BuildingKind.HeroHall, BuildingKind.TownHall);
                     hud.ShowSmokeMessage($"Sprint 20: герой изучил активную способность, кулдаун до тика {world.Hero.ActiveAbilityCooldownUntilTick}, очки {world.Hero.AbilityPoints}.");
@@ -1451,7 +1451,7 @@ namespace RiseOfAges.Unity
                     break;
 
                 case "sprint17_expedition":
-                    PrepareSprint17MilitaryWorld(bootstrap, world);
+                    PrepareMilitaryWorld(bootstrap, world);
                     QueueAndApply(bootstrap, world, SimCommand.LaunchExpedition("forest_clans", "clubman", 1));
                     hud = GetHud(bootstrap);
                     SelectFirstBuilding(hud, world, BuildingKind.Barracks, BuildingKind.TownHall);
@@ -1460,7 +1460,7 @@ namespace RiseOfAges.Unity
                     break;
 
                 case "sprint17_caravan_escort":
-                    PrepareSprint17MilitaryWorld(bootstrap, world);
+                    PrepareMilitaryWorld(bootstrap, world);
                     // The route and the escort are scheduled 2 and 3 ticks ahead. Advancing 6
                     // ticks covers both, and the view is rebuilt after.
                     world.EnqueueCommand(SimCommand.CreateTradeRoute("forest_clans", ResourceId.Wood, TradeDirection.Import, 12, 1, world.Tick + 2));
@@ -1498,38 +1498,38 @@ namespace RiseOfAges.Unity
                     break;
 
                 case "sprint18_huts_early":
-                    PrepareSprint18ThreeHuts(bootstrap, world);
+                    PrepareThreeHuts(bootstrap, world);
                     AdvanceWorldTo(bootstrap, 80);
                     hud = GetHud(bootstrap);
                     SelectFirstBuilding(hud, world, BuildingKind.House, BuildingKind.TownHall);
-                    hud.ShowSmokeMessage(BuildSprint18HousingMessage(world, "раннее заселение"));
+                    hud.ShowSmokeMessage(BuildHousingMessage(world, "раннее заселение"));
                     FrameMapCamera("road");
                     break;
 
                 case "sprint18_huts_mid":
-                    PrepareSprint18ThreeHuts(bootstrap, world);
+                    PrepareThreeHuts(bootstrap, world);
                     AdvanceWorldTo(bootstrap, 140);
                     hud = GetHud(bootstrap);
                     SelectFirstBuilding(hud, world, BuildingKind.House, BuildingKind.TownHall);
-                    hud.ShowSmokeMessage(BuildSprint18HousingMessage(world, "середина заселения"));
+                    hud.ShowSmokeMessage(BuildHousingMessage(world, "середина заселения"));
                     FrameMapCamera("road");
                     break;
 
                 case "sprint18_huts_full":
-                    PrepareSprint18ThreeHuts(bootstrap, world);
+                    PrepareThreeHuts(bootstrap, world);
                     AdvanceWorldTo(bootstrap, 260);
                     hud = GetHud(bootstrap);
                     SelectFirstBuilding(hud, world, BuildingKind.House, BuildingKind.TownHall);
-                    hud.ShowSmokeMessage(BuildSprint18HousingMessage(world, "базовое заселение закрыто"));
+                    hud.ShowSmokeMessage(BuildHousingMessage(world, "базовое заселение закрыто"));
                     FrameMapCamera("road");
                     break;
 
                 case "sprint18_l2_waiting":
-                    PrepareSprint18LevelTwoWaitingHome(bootstrap, world);
+                    PrepareLevelTwoWaitingHome(bootstrap, world);
                     AdvanceWorldTo(bootstrap, 260);
                     hud = GetHud(bootstrap);
                     SelectFirstBuilding(hud, world, BuildingKind.House, BuildingKind.TownHall);
-                    hud.ShowSmokeMessage(BuildSprint18HousingMessage(world, world.GetHomeCapacityWaitText(FindFirstBuildingId(world, BuildingKind.House))));
+                    hud.ShowSmokeMessage(BuildHousingMessage(world, world.GetHomeCapacityWaitText(FindFirstBuildingId(world, BuildingKind.House))));
                     FrameMapCamera("road");
                     break;
 
@@ -1784,7 +1784,7 @@ namespace RiseOfAges.Unity
             bootstrap.RebuildCityView();
         }
 
-        private static void PrepareSprint17MilitaryWorld(RiseOfAgesBootstrap bootstrap, SimWorld world)
+        private static void PrepareMilitaryWorld(RiseOfAgesBootstrap bootstrap, SimWorld world)
         {
             SimDeterminismChecks.EnqueueRaidCommandScript(world);
             AdvanceWorldTo(bootstrap, 1900);
@@ -1793,7 +1793,7 @@ namespace RiseOfAges.Unity
         /// Three houses 4 tiles apart on row -5, after the road grid and artery connector.
         /// Advancing to tick 30 applies all of them.
         /// </summary>
-        private static void PrepareSprint18ThreeHuts(RiseOfAgesBootstrap bootstrap, SimWorld world)
+        private static void PrepareThreeHuts(RiseOfAgesBootstrap bootstrap, SimWorld world)
         {
             SimDeterminismChecks.EnqueueStarterRoadGrid(world, 10);
             SimDeterminismChecks.EnqueueTradeArteryConnector(world, 11);
@@ -1807,7 +1807,7 @@ namespace RiseOfAges.Unity
         /// After 260 ticks the first house is upgraded once. If no house exists, the upgrade is
         /// skipped.
         /// </summary>
-        private static void PrepareSprint18LevelTwoWaitingHome(RiseOfAgesBootstrap bootstrap, SimWorld world)
+        private static void PrepareLevelTwoWaitingHome(RiseOfAgesBootstrap bootstrap, SimWorld world)
         {
             SimDeterminismChecks.EnqueueStarterRoadGrid(world, 10);
             SimDeterminismChecks.EnqueueTradeArteryConnector(world, 11);
@@ -1825,7 +1825,7 @@ namespace RiseOfAges.Unity
         /// Experience is added straight on the hero, outside the command queue, so the ability
         /// purchases below can be paid for.
         /// </summary>
-        private static void PrepareSprint20ActiveAbilityWorld(RiseOfAgesBootstrap bootstrap, SimWorld world)
+        private static void PrepareActiveAbilityWorld(RiseOfAgesBootstrap bootstrap, SimWorld world)
         {
             SimDeterminismChecks.EnqueueStarterRoadGrid(world, 10);
             SimDeterminismChecks.EnqueueTradeArteryConnector(world, 11);
@@ -1861,7 +1861,7 @@ namespace RiseOfAges.Unity
         /// Builds the caption with one residents/capacity pair per house that has a read model.
         /// Example: "…; дома 2/4, 3/4, 0/4". Houses without a model are left out.
         /// </summary>
-        private static string BuildSprint18HousingMessage(SimWorld world, string label)
+        private static string BuildHousingMessage(SimWorld world, string label)
         {
             bool first = true;
             string housing = $"Sprint 18: {label}. Население {world.Citizens.Count}; дома ";
@@ -1945,7 +1945,7 @@ namespace RiseOfAges.Unity
         /// training 900, aid 1450, expedition 1900. The target tick picks which stage the capture
         /// shows.
         /// </summary>
-        private static void PrepareSprint38SocialForSmoke(RiseOfAgesBootstrap bootstrap, SimWorld world, int targetTick)
+        private static void PrepareSocialForSmoke(RiseOfAgesBootstrap bootstrap, SimWorld world, int targetTick)
         {
             ConfigureFastAgeLadderForSmoke(world);
             SimDeterminismChecks.EnqueueAgeLadderScript(world);
@@ -1958,19 +1958,19 @@ namespace RiseOfAges.Unity
             AdvanceWorldTo(bootstrap, targetTick);
         }
 
-        private static void PrepareSprint40AllianceForSmoke(RiseOfAgesBootstrap bootstrap, SimWorld world)
+        private static void PrepareAllianceForSmoke(RiseOfAgesBootstrap bootstrap, SimWorld world)
         {
             SimDeterminismChecks.EnqueueAllianceScript(world);
             AdvanceWorldTo(bootstrap, 3600);
         }
 
-        private static void PrepareSprint41VassalForSmoke(RiseOfAgesBootstrap bootstrap, SimWorld world, int targetTick)
+        private static void PrepareVassalForSmoke(RiseOfAgesBootstrap bootstrap, SimWorld world, int targetTick)
         {
             SimDeterminismChecks.EnqueueVassalScript(world);
             AdvanceWorldTo(bootstrap, targetTick);
         }
 
-        private static void PrepareSprint42EarthLandForSmoke(RiseOfAgesBootstrap bootstrap, SimWorld world)
+        private static void PrepareEarthLandForSmoke(RiseOfAgesBootstrap bootstrap, SimWorld world)
         {
             PrepareLateEraEarthFoundationForSmoke(bootstrap, world);
             // Earth commands start 20 ticks after the foundation. If the foundation ends at tick
@@ -1980,7 +1980,7 @@ namespace RiseOfAges.Unity
             AdvanceWorldTo(bootstrap, startTick + 2600);
         }
 
-        private static void PrepareSprint43EarthWarForSmoke(RiseOfAgesBootstrap bootstrap, SimWorld world)
+        private static void PrepareEarthWarForSmoke(RiseOfAgesBootstrap bootstrap, SimWorld world)
         {
             PrepareLateEraEarthFoundationForSmoke(bootstrap, world);
             int startTick = world.Tick + 20;
@@ -2031,7 +2031,7 @@ namespace RiseOfAges.Unity
             world.EnqueueCommand(SimCommand.CountryEconomySync("germania", "Германния", "Европа", 16, 8700, 38, 122, 169000, 828000, 2, 2320000, 150000, 32000, false, startTick + 4800));
         }
 
-        private static void PrepareSprint38CyberForSmoke(RiseOfAgesBootstrap bootstrap, SimWorld world, int targetTick)
+        private static void PrepareCyberPrestigeForSmoke(RiseOfAgesBootstrap bootstrap, SimWorld world, int targetTick)
         {
             ConfigureFastSingularityLadderForSmoke(world);
             SimDeterminismChecks.EnqueueCyberPrestigeScript(world);
@@ -2125,7 +2125,7 @@ namespace RiseOfAges.Unity
         /// Defaults to tick 3200. Trade routes are added only when the artery is connected and no
         /// route exists yet. The 24 extra ticks let their caravans start.
         /// </summary>
-        private static void PrepareSprint46LiveCity(RiseOfAgesBootstrap bootstrap, SimWorld world, int targetTick = 3200)
+        private static void PrepareLiveCity(RiseOfAgesBootstrap bootstrap, SimWorld world, int targetTick = 3200)
         {
             SimDeterminismChecks.EnqueueVillageGrowthScript(world, 50);
             AdvanceWorldTo(bootstrap, targetTick);
