@@ -253,7 +253,7 @@ namespace RiseOfAges.Unity
         {
             // The cart rolls along the proof road's centre line (local z 5) on the stretch west of
             // the carrier's, so the two never overlap. The route takes world points.
-            CreateTradeArteryCart("Sprint37CartRoute", root.TransformPoint(new Vector3(-10.5f, 0f, 5f)), root.TransformPoint(new Vector3(3.2f, 0f, 5f)), 0.3f, materials, root);
+            CreateTradeArteryCart("AnimationCartRoute", root.TransformPoint(new Vector3(-10.5f, 0f, 5f)), root.TransformPoint(new Vector3(3.2f, 0f, 5f)), 0.3f, materials, root);
         }
 
         private static void CreateCombatUnit(Transform root, BuildingPrefabCatalog prefabCatalog, BlockoutMaterials materials, string name, Vector3 position, ViewActorPose pose, int seed, Material accent)
@@ -270,7 +270,7 @@ namespace RiseOfAges.Unity
 
         private static void CreateConstructionProof(Transform root, BlockoutMaterials materials)
         {
-            GameObject site = new GameObject("Sprint37ConstructionSite");
+            GameObject site = new GameObject("AnimationConstructionSite");
             site.transform.SetParent(root, false);
             site.transform.localPosition = new Vector3(18.4f, 0f, 12.2f);
             Cube("Foundation", new Vector3(0f, 0.08f, 0f), new Vector3(3f, 0.16f, 2.6f), materials.Stone, site.transform);
@@ -293,7 +293,7 @@ namespace RiseOfAges.Unity
             AnimatedCube("HoistedLoad", new Vector3(-0.2f, 2.1f, 1.3f), new Vector3(0.4f, 0.3f, 0.4f), materials.Stone, site.transform, Vector3.zero, 0.18f, 1.6f, 0f, 1f, 0.3f);
             Cube("PlankStack", new Vector3(1.2f, 0.28f, -1.55f), new Vector3(1.1f, 0.22f, 0.5f), materials.Straw, site.transform);
             Label("Стройка", new Vector3(0f, 2.6f, 0f), site.transform);
-            CreateAnimatedProofActor(root, materials, "Sprint37BuilderPose", new Vector3(17f, 0.85f, 10.4f), ViewActorPose.Hammer, 737, materials.Worker, materials.Marker, materials.Wood);
+            CreateAnimatedProofActor(root, materials, "AnimationBuilderPose", new Vector3(17f, 0.85f, 10.4f), ViewActorPose.Hammer, 737, materials.Worker, materials.Marker, materials.Wood);
         }
 
         private static void CreateSmokeProofWorker(Transform root, BuildingPrefabCatalog prefabCatalog, BlockoutMaterials materials, BuildingKind kind, Vector3 home, Vector3 work, int seed, int slot)
@@ -310,39 +310,39 @@ namespace RiseOfAges.Unity
 
         public static void CreateCharacterLineupSmokeProof(Transform root, BuildingPrefabCatalog prefabCatalog = null)
         {
-            Transform smokeRoot = LiftedSmokeRoot(root, "SmokeSprint48CharacterProof");
+            Transform smokeRoot = LiftedSmokeRoot(root, "SmokeCharacterLineupProof");
             BlockoutMaterials materials = GetMaterials(prefabCatalog);
             Cube("CharacterLineupGround", new Vector3(4.2f, 0.035f, 28.2f), new Vector3(17f, 0.05f, 7.2f), materials.Field, smokeRoot, ShadowCastingMode.Off, true);
 
             // The back row has one figure per trade, each with its own pose, colours and prop.
-            CreateAnimatedProofActor(smokeRoot, materials, "Sprint48Farmer", new Vector3(-1.8f, 0.85f, 29.6f), ViewActorPose.Farm, 801, materials.Crop, materials.Grass, materials.Crop);
-            CreateAnimatedProofActor(smokeRoot, materials, "Sprint48Lumberjack", new Vector3(0.6f, 0.85f, 29.6f), ViewActorPose.Chop, 802, materials.Wood, materials.Marker, materials.Wood);
-            CreateAnimatedProofActor(smokeRoot, materials, "Sprint48Miner", new Vector3(3f, 0.85f, 29.6f), ViewActorPose.Mine, 803, materials.Stone, materials.Marker, materials.Stone);
-            CreateAnimatedProofActor(smokeRoot, materials, "Sprint48Baker", new Vector3(5.4f, 0.85f, 29.6f), ViewActorPose.Cook, 804, materials.Bread, materials.Straw, materials.Bread);
-            CreateAnimatedProofActor(smokeRoot, materials, "Sprint48Smith", new Vector3(7.8f, 0.85f, 29.6f), ViewActorPose.Hammer, 805, materials.Worker, materials.Marker, materials.Stone);
-            CreateAnimatedProofActor(smokeRoot, materials, "Sprint48Engineer", new Vector3(10.2f, 0.85f, 29.6f), ViewActorPose.Tech, 806, materials.WaterHighlight, materials.Marker, materials.WaterHighlight);
+            CreateAnimatedProofActor(smokeRoot, materials, "LineupFarmer", new Vector3(-1.8f, 0.85f, 29.6f), ViewActorPose.Farm, 801, materials.Crop, materials.Grass, materials.Crop);
+            CreateAnimatedProofActor(smokeRoot, materials, "LineupLumberjack", new Vector3(0.6f, 0.85f, 29.6f), ViewActorPose.Chop, 802, materials.Wood, materials.Marker, materials.Wood);
+            CreateAnimatedProofActor(smokeRoot, materials, "LineupMiner", new Vector3(3f, 0.85f, 29.6f), ViewActorPose.Mine, 803, materials.Stone, materials.Marker, materials.Stone);
+            CreateAnimatedProofActor(smokeRoot, materials, "LineupBaker", new Vector3(5.4f, 0.85f, 29.6f), ViewActorPose.Cook, 804, materials.Bread, materials.Straw, materials.Bread);
+            CreateAnimatedProofActor(smokeRoot, materials, "LineupSmith", new Vector3(7.8f, 0.85f, 29.6f), ViewActorPose.Hammer, 805, materials.Worker, materials.Marker, materials.Stone);
+            CreateAnimatedProofActor(smokeRoot, materials, "LineupEngineer", new Vector3(10.2f, 0.85f, 29.6f), ViewActorPose.Tech, 806, materials.WaterHighlight, materials.Marker, materials.WaterHighlight);
 
             // The front row: a commuter in the city's readable dress, a trader with goods, the
             // hero, a marching guard and an attacking raider.
-            CreateProofCommuter(smokeRoot, prefabCatalog, materials, "Sprint48Commuter", new Vector3(-1.2f, 0.85f, 26.8f), BuildingKind.Farm, 807);
-            CreateAnimatedProofActor(smokeRoot, materials, "Sprint48Trader", new Vector3(1.4f, 0.85f, 26.8f), ViewActorPose.Trade, 808, materials.Straw, materials.WaterHighlight, materials.Bread);
-            CreateProofHero(smokeRoot, materials, prefabCatalog, "Sprint48Hero", new Vector3(4.2f, 0.85f, 26.6f), ViewActorPose.HeroVictory, 810);
-            CreateCombatUnit(smokeRoot, prefabCatalog, materials, "Sprint48Guard", new Vector3(7f, 0.85f, 26.8f), ViewActorPose.UnitMarch, 811, materials.Wood);
-            CreateCombatUnit(smokeRoot, prefabCatalog, materials, "Sprint48Raider", new Vector3(9.6f, 0.85f, 26.8f), ViewActorPose.UnitAttack, 812, materials.Marker);
+            CreateProofCommuter(smokeRoot, prefabCatalog, materials, "LineupCommuter", new Vector3(-1.2f, 0.85f, 26.8f), BuildingKind.Farm, 807);
+            CreateAnimatedProofActor(smokeRoot, materials, "LineupTrader", new Vector3(1.4f, 0.85f, 26.8f), ViewActorPose.Trade, 808, materials.Straw, materials.WaterHighlight, materials.Bread);
+            CreateProofHero(smokeRoot, materials, prefabCatalog, "LineupHero", new Vector3(4.2f, 0.85f, 26.6f), ViewActorPose.HeroVictory, 810);
+            CreateCombatUnit(smokeRoot, prefabCatalog, materials, "LineupGuard", new Vector3(7f, 0.85f, 26.8f), ViewActorPose.UnitMarch, 811, materials.Wood);
+            CreateCombatUnit(smokeRoot, prefabCatalog, materials, "LineupRaider", new Vector3(9.6f, 0.85f, 26.8f), ViewActorPose.UnitAttack, 812, materials.Marker);
             Label("Sprint 48: профессии, горожанин, торговец, герой и воины в одном ряду", new Vector3(4.2f, 2.6f, 31.4f), smokeRoot);
             Debug.Log("RiseOfAges Sprint48 character proof created. Root=" + smokeRoot.position + " Children=" + smokeRoot.childCount);
         }
 
         public static void CreateCharacterCloseUpSmokeProof(Transform root, BuildingPrefabCatalog prefabCatalog = null)
         {
-            Transform smokeRoot = LiftedSmokeRoot(root, "SmokeSprint48CharacterCloseProof");
+            Transform smokeRoot = LiftedSmokeRoot(root, "SmokeCharacterCloseUpProof");
             BlockoutMaterials materials = GetMaterials(prefabCatalog);
             Cube("CharacterCloseGround", new Vector3(-12f, 0.035f, 10.55f), new Vector3(4.6f, 0.05f, 2.6f), materials.Field, smokeRoot, ShadowCastingMode.Off, true);
             // Close enough to read each figure's props: the smith's tool and badge, the
             // commuter's dress, the hero's cape and blade.
-            CreateAnimatedProofActor(smokeRoot, materials, "Sprint48CloseSmith", new Vector3(-13.1f, 0.85f, 10.7f), ViewActorPose.Hammer, 821, materials.Worker, materials.Marker, materials.Stone);
-            CreateProofCommuter(smokeRoot, prefabCatalog, materials, "Sprint48CloseCommuter", new Vector3(-12f, 0.85f, 10.55f), BuildingKind.Bakery, 822);
-            CreateProofHero(smokeRoot, materials, prefabCatalog, "Sprint48CloseHero", new Vector3(-10.9f, 0.85f, 10.7f), ViewActorPose.HeroAbility, 823);
+            CreateAnimatedProofActor(smokeRoot, materials, "CloseUpSmith", new Vector3(-13.1f, 0.85f, 10.7f), ViewActorPose.Hammer, 821, materials.Worker, materials.Marker, materials.Stone);
+            CreateProofCommuter(smokeRoot, prefabCatalog, materials, "CloseUpCommuter", new Vector3(-12f, 0.85f, 10.55f), BuildingKind.Bakery, 822);
+            CreateProofHero(smokeRoot, materials, prefabCatalog, "CloseUpHero", new Vector3(-10.9f, 0.85f, 10.7f), ViewActorPose.HeroAbility, 823);
             Debug.Log("RiseOfAges Sprint48 character close proof created. Root=" + smokeRoot.position + " Children=" + smokeRoot.childCount);
         }
 

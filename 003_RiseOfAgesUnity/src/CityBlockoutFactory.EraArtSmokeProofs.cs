@@ -184,7 +184,7 @@ namespace RiseOfAges.Unity
 
         public static void CreateAnimationOverhaulSmokeProof(Transform root, BuildingPrefabCatalog prefabCatalog = null)
         {
-            Transform smokeRoot = FindOrCreateChild(root, "SmokeSprint37AnimationProof");
+            Transform smokeRoot = FindOrCreateChild(root, "SmokeAnimationOverhaulProof");
             Clear(smokeRoot);
             // The whole showcase is lifted 4 units and placed by local coordinates. Rotation and
             // scale are reset below so local offsets map one-to-one onto the root. A later run
@@ -212,21 +212,21 @@ namespace RiseOfAges.Unity
             // These local positions repeat the second walker point for the same building kind, so
             // each worker walks onto its own target. For example, the farm uses (-9.8, 0, 11.1) in
             // both places.
-            CreateWorksiteTargetProp(smokeRoot, "Sprint37FieldTarget", BuildingKind.Farm, 0, materials, prefabCatalog).transform.localPosition = new Vector3(-9.8f, 0f, 11.1f);
-            CreateWorksiteTargetProp(smokeRoot, "Sprint37TreeTarget", BuildingKind.Lumberyard, 0, materials, prefabCatalog).transform.localPosition = new Vector3(RiverBridgeZ, 0f, 11.4f);
-            CreateWorksiteTargetProp(smokeRoot, "Sprint37StoneTarget", BuildingKind.StoneQuarry, 0, materials, prefabCatalog).transform.localPosition = new Vector3(-0.8f, 0f, 11.3f);
-            CreateWorksiteTargetProp(smokeRoot, "Sprint37BakeryTarget", BuildingKind.Bakery, 0, materials, prefabCatalog).transform.localPosition = new Vector3(4.1f, 0f, 11.1f);
-            CreateWorksiteTargetProp(smokeRoot, "Sprint37ToolTarget", BuildingKind.ToolWorkshop, 0, materials, prefabCatalog).transform.localPosition = new Vector3(8.8f, 0f, 11.2f);
+            CreateWorksiteTargetProp(smokeRoot, "AnimationFieldTarget", BuildingKind.Farm, 0, materials, prefabCatalog).transform.localPosition = new Vector3(-9.8f, 0f, 11.1f);
+            CreateWorksiteTargetProp(smokeRoot, "AnimationTreeTarget", BuildingKind.Lumberyard, 0, materials, prefabCatalog).transform.localPosition = new Vector3(RiverBridgeZ, 0f, 11.4f);
+            CreateWorksiteTargetProp(smokeRoot, "AnimationStoneTarget", BuildingKind.StoneQuarry, 0, materials, prefabCatalog).transform.localPosition = new Vector3(-0.8f, 0f, 11.3f);
+            CreateWorksiteTargetProp(smokeRoot, "AnimationBakeryTarget", BuildingKind.Bakery, 0, materials, prefabCatalog).transform.localPosition = new Vector3(4.1f, 0f, 11.1f);
+            CreateWorksiteTargetProp(smokeRoot, "AnimationToolTarget", BuildingKind.ToolWorkshop, 0, materials, prefabCatalog).transform.localPosition = new Vector3(8.8f, 0f, 11.2f);
 
-            CreateAnimatedProofActor(smokeRoot, materials, "Sprint37FarmerPose", new Vector3(-11.5f, 0.85f, 15.0f), ViewActorPose.Farm, 731, materials.Crop, materials.Marker, materials.Crop);
-            CreateAnimatedProofActor(smokeRoot, materials, "Sprint37LumberjackPose", new Vector3(-6.8f, 0.85f, 15.0f), ViewActorPose.Chop, 732, materials.Wood, materials.Marker, materials.Wood);
-            CreateAnimatedProofActor(smokeRoot, materials, "Sprint37MinerPose", new Vector3(-2.2f, 0.85f, 15.0f), ViewActorPose.Mine, 733, materials.Stone, materials.Marker, materials.Stone);
-            CreateAnimatedProofActor(smokeRoot, materials, "Sprint37BakerPose", new Vector3(2.6f, 0.85f, 15.0f), ViewActorPose.Cook, 734, materials.Bread, materials.Marker, materials.Bread);
-            CreateAnimatedProofActor(smokeRoot, materials, "Sprint37EngineerPose", new Vector3(7.2f, 0.85f, 15.0f), ViewActorPose.Hammer, 735, materials.Worker, materials.Marker, materials.Stone);
-            CreateAnimatedProofActor(smokeRoot, materials, "Sprint37TechPose", new Vector3(11.8f, 0.85f, 15.0f), ViewActorPose.Tech, 736, materials.WaterHighlight, materials.Marker, materials.WaterHighlight);
+            CreateAnimatedProofActor(smokeRoot, materials, "AnimationFarmerPose", new Vector3(-11.5f, 0.85f, 15.0f), ViewActorPose.Farm, 731, materials.Crop, materials.Marker, materials.Crop);
+            CreateAnimatedProofActor(smokeRoot, materials, "AnimationLumberjackPose", new Vector3(-6.8f, 0.85f, 15.0f), ViewActorPose.Chop, 732, materials.Wood, materials.Marker, materials.Wood);
+            CreateAnimatedProofActor(smokeRoot, materials, "AnimationMinerPose", new Vector3(-2.2f, 0.85f, 15.0f), ViewActorPose.Mine, 733, materials.Stone, materials.Marker, materials.Stone);
+            CreateAnimatedProofActor(smokeRoot, materials, "AnimationBakerPose", new Vector3(2.6f, 0.85f, 15.0f), ViewActorPose.Cook, 734, materials.Bread, materials.Marker, materials.Bread);
+            CreateAnimatedProofActor(smokeRoot, materials, "AnimationEngineerPose", new Vector3(7.2f, 0.85f, 15.0f), ViewActorPose.Hammer, 735, materials.Worker, materials.Marker, materials.Stone);
+            CreateAnimatedProofActor(smokeRoot, materials, "AnimationTechPose", new Vector3(11.8f, 0.85f, 15.0f), ViewActorPose.Tech, 736, materials.WaterHighlight, materials.Marker, materials.WaterHighlight);
 
             GameObject hero = CreateHeroObject(smokeRoot, materials, prefabCatalog);
-            hero.name = "Sprint37HeroAbility";
+            hero.name = "AnimationHeroAbility";
             hero.transform.localPosition = new Vector3(-8f, 0.85f, 7.5f);
             ViewActorAnimator heroAnimator = hero.GetComponent<ViewActorAnimator>();
             // A hero from the catalog may not carry an animator. One is added so that
@@ -238,11 +238,11 @@ namespace RiseOfAges.Unity
 
             heroAnimator.ConfigureManual(ViewActorPose.HeroAbility, 710, true);
             // The blade is parented to the hero, so it follows the hero's ability animation.
-            Cube("Sprint37HeroBlade", new Vector3(0.34f, 0.94f, 0.2f), new Vector3(0.08f, 0.82f, 0.08f), materials.Marker, hero.transform, ShadowCastingMode.On, true);
+            Cube("AnimationHeroBlade", new Vector3(0.34f, 0.94f, 0.2f), new Vector3(0.08f, 0.82f, 0.08f), materials.Marker, hero.transform, ShadowCastingMode.On, true);
 
-            CreateCombatUnit(smokeRoot, prefabCatalog, materials, "Sprint37GuardAttack", new Vector3(-3.6f, 0.85f, 7.8f), ViewActorPose.UnitAttack, 721, materials.Wood);
-            CreateCombatUnit(smokeRoot, prefabCatalog, materials, "Sprint37RaiderAttack", new Vector3(-1.2f, 0.85f, 8.0f), ViewActorPose.UnitAttack, 722, materials.Marker);
-            CreateCombatUnit(smokeRoot, prefabCatalog, materials, "Sprint37FallenRaider", new Vector3(1.0f, 0.85f, 8.0f), ViewActorPose.UnitDeath, 723, materials.Marker);
+            CreateCombatUnit(smokeRoot, prefabCatalog, materials, "AnimationGuardAttack", new Vector3(-3.6f, 0.85f, 7.8f), ViewActorPose.UnitAttack, 721, materials.Wood);
+            CreateCombatUnit(smokeRoot, prefabCatalog, materials, "AnimationRaiderAttack", new Vector3(-1.2f, 0.85f, 8.0f), ViewActorPose.UnitAttack, 722, materials.Marker);
+            CreateCombatUnit(smokeRoot, prefabCatalog, materials, "AnimationFallenRaider", new Vector3(1.0f, 0.85f, 8.0f), ViewActorPose.UnitDeath, 723, materials.Marker);
 
             var carrier = CreateRouteObject(smokeRoot, ResourceId.Grain, "Sprint37CarrierRoute", materials, prefabCatalog);
             // The carrier route uses world points converted from local road positions at z = 5,
@@ -256,9 +256,9 @@ namespace RiseOfAges.Unity
             // The puff, spark and orb sit just above the bakery, forge and energy effects at the
             // same X and Z (4.4, 8.8 and 13.4). They are offset only in height, so each pair reads
             // as one source.
-            AnimatedCube("Sprint37SmokePuffProof", new Vector3(4.4f, 1.62f, 13.1f), new Vector3(0.46f, 0.46f, 0.46f), materials.Straw, smokeRoot, Vector3.zero, 0.06f, 2.2f, 0.12f, 4.8f, 0.2f, ShadowCastingMode.Off, false);
-            AnimatedCube("Sprint37SparkBurstProof", new Vector3(8.8f, 1.48f, 13.1f), new Vector3(0.4f, 0.4f, 0.4f), materials.Bread, smokeRoot, new Vector3(0f, 120f, 0f), 0.04f, 3.1f, 0.2f, 7.0f, 0.5f, ShadowCastingMode.Off, false);
-            AnimatedCube("Sprint37EnergyOrbProof", new Vector3(13.4f, 1.42f, 13.2f), new Vector3(0.52f, 0.52f, 0.52f), materials.WaterHighlight, smokeRoot, new Vector3(0f, -70f, 0f), 0.05f, 2.7f, 0.18f, 5.6f, 0.8f, ShadowCastingMode.Off, false);
+            AnimatedCube("AnimationSmokePuffProof", new Vector3(4.4f, 1.62f, 13.1f), new Vector3(0.46f, 0.46f, 0.46f), materials.Straw, smokeRoot, Vector3.zero, 0.06f, 2.2f, 0.12f, 4.8f, 0.2f, ShadowCastingMode.Off, false);
+            AnimatedCube("AnimationSparkBurstProof", new Vector3(8.8f, 1.48f, 13.1f), new Vector3(0.4f, 0.4f, 0.4f), materials.Bread, smokeRoot, new Vector3(0f, 120f, 0f), 0.04f, 3.1f, 0.2f, 7.0f, 0.5f, ShadowCastingMode.Off, false);
+            AnimatedCube("AnimationEnergyOrbProof", new Vector3(13.4f, 1.42f, 13.2f), new Vector3(0.52f, 0.52f, 0.52f), materials.WaterHighlight, smokeRoot, new Vector3(0f, -70f, 0f), 0.05f, 2.7f, 0.18f, 5.6f, 0.8f, ShadowCastingMode.Off, false);
             Label("Sprint 37: живые профессии, герой, бой, караван, стройка и VFX", new Vector3(6f, 2.6f, 17.2f), smokeRoot);
             // The root's world position and child count are logged, so a run can confirm that the
             // lifted scene was built and populated.
