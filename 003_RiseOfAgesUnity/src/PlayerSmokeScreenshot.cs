@@ -1257,7 +1257,7 @@ namespace RiseOfAges.Unity
                     var session = SimAuthority.BuildSession(1, 5926628310940636229UL, 1000, 500, BalanceCsvLoader.LoadEraCatalog(Path.Combine("Assets", "RiseOfAges", "Balance")));
                     // XOR with 1 flips the lowest bit, so the claimed hash always differs from the
                     // expected one by exactly that bit.
-                    uint wrongHash = ((uint)session.Checkpoints.Count > 1 ? session.Checkpoints[1].WorldHash : 0) ^ 0x00000001U;
+                    uint wrongHash = (session.Checkpoints.Count > 1 ? session.Checkpoints[1].WorldHash : 0) ^ 0x00000001U;
                     hud.ShowSmokeMessage($"Демо рассинхрона: тик 500, ожидалось {session.Checkpoints[1].WorldHash:X8}, заявлено {wrongHash:X8}.");
                     FrameMapCamera("overview");
                     break;

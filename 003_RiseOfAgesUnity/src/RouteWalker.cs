@@ -198,7 +198,7 @@ namespace RiseOfAges.Unity
             // Example: start 100, end 150, tick 125 gives phase 0.5. Ticks past the end clamp to
             // 1.
             float phase = Mathf.Clamp01(
-                (float)(_world.Tick - _tradeStartTick) / (float)duration);
+                (float)(_world.Tick - _tradeStartTick) / duration);
             TryApplyPosition(SamplePath(phase));
             SetActorMoving(true);
             Vector3 direction = SampleDirection(phase, false);
