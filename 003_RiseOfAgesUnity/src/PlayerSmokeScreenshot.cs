@@ -1811,8 +1811,8 @@ namespace RiseOfAges.Unity
         {
             SimDeterminismChecks.EnqueueStarterRoadGrid(world, 10);
             SimDeterminismChecks.EnqueueTradeArteryConnector(world, 11);
-            world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.House, new Int2(5, -5), 1, 20));
-            world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.Well, new Int2(7, -2), 1, 21));
+            world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.House, SmokeHutTile, 1, 20));
+            world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.Well, SmokeWellTile, 1, 21));
             AdvanceWorldTo(bootstrap, 260);
             int houseId = FindFirstBuildingId(world, BuildingKind.House);
             if (houseId > 0)
@@ -1949,7 +1949,7 @@ namespace RiseOfAges.Unity
         {
             ConfigureFastAgeLadderForSmoke(world);
             SimDeterminismChecks.EnqueueAgeLadderScript(world);
-            world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.Barracks, new Int2(11, 9), 1, 140));
+            world.EnqueueCommand(SimCommand.PlaceBuilding(BuildingKind.Barracks, SmokeBarracksTile, 1, 140));
             world.EnqueueCommand(SimCommand.ActivateSocialCore(220));
             world.EnqueueCommand(SimCommand.BuildWorldRoute("forest_clans", 260));
             world.EnqueueCommand(SimCommand.TrainUnit("clubman", 8, 900));
