@@ -336,11 +336,11 @@ namespace RiseOfAges.Unity
             {
                 // Alternating small offsets in x and z, and y = 0.092 just above the road, keep
                 // the dust patches from stacking exactly or z-fighting with the road surface.
-                var world_pos = ToWorld(roadTiles[i]) + new Vector3((i % 3 - 1) * 0.16f, 0.092f, i % 2 == 0 ? 0.15f : -0.15f);
+                var dustPosition = ToWorld(roadTiles[i]) + new Vector3((i % 3 - 1) * 0.16f, 0.092f, i % 2 == 0 ? 0.15f : -0.15f);
                 // Created once for each road tile at build time. Dust patches are named by index,
                 // and the three-digit format assumes fewer than 1000 tiles for the names to sort
                 // neatly.
-                var dust = Cube($"RoadDust_{i:000}", world_pos, new Vector3(0.86f, 0.012f, 0.42f), materials.RoadPatch, root, ShadowCastingMode.Off, true);
+                var dust = Cube($"RoadDust_{i:000}", dustPosition, new Vector3(0.86f, 0.012f, 0.42f), materials.RoadPatch, root, ShadowCastingMode.Off, true);
                 // Yaw steps through -16, -8, 0, 8 and 16 degrees as i % 5 goes from 0 to 4.
                 dust.transform.localRotation = Quaternion.Euler(0f, (i % 5 - 2) * 8f, 0f);
             }
