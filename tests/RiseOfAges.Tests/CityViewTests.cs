@@ -144,7 +144,7 @@ public sealed class CityViewTests : IDisposable
         foreach (var scene in scenes) scene(root, null);
         var counts = Enumerable.Range(0, root.childCount).Select(i => root.GetChild(i).childCount).ToList();
         Assert.Equal(string.Empty, RunFrames(20));
-        // The sprint 37 scenarios build their scene again right before the shot.
+        // Scenarios whose id starts with "sprint37_" build their scene again right before the shot.
         foreach (var scene in scenes) scene(root, null);
         Assert.Equal(counts, Enumerable.Range(0, root.childCount).Select(i => root.GetChild(i).childCount));
         Assert.Equal(string.Empty, RunFrames(20));
